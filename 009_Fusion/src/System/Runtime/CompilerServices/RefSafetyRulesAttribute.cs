@@ -1,0 +1,15 @@
+using System;
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// At most one per module; Version is set once in the constructor and never changes.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
+    internal sealed class RefSafetyRulesAttribute : Attribute
+    {
+        public readonly int Version;
+
+        public RefSafetyRulesAttribute(int version) { this.Version = version; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace JALMENIA.Core.Quest {
+    public enum QuestStatus {
+        NotStarted,
+        Active,
+        Complete,
+    }
+}
