@@ -263,7 +263,7 @@ namespace JALMENIA.Bootstrap
                     // Phase2 and Phase3 share one cue; all other phases except Victory play
                     // nothing.
                     if (phase == BossPhase.Phase2 || phase == BossPhase.Phase3) _audio.Play(AudioCue.BossPhase);
-                    else if (phase == BossPhase.Victory) _audio.Play(AudioCue.Victory);
+                    else if (phase == BossPhase.Defeated) _audio.Play(AudioCue.BossDefeated);
                 };
             }
 
@@ -272,7 +272,7 @@ namespace JALMENIA.Bootstrap
             {
                 // This handler is subscribed regardless of the audio check above, so the story
                 // still advances to BossVictory even when the audio service is null.
-                if (phase == BossPhase.Victory)
+                if (phase == BossPhase.Defeated)
                 {
                     _story.AdvanceTo(StoryPhase.BossVictory);
                 }

@@ -198,7 +198,7 @@ namespace JALMENIA.Net.Fusion
             // would hide the spawned avatar state.
             if (_state != NetworkSessionState.InGame)
             {
-                SetState(NetworkSessionState.InLobby);
+                SetState(NetworkSessionState.Lobby);
             }
 
             RaisePlayerCount();
@@ -576,7 +576,7 @@ namespace JALMENIA.Net.Fusion
             // A shutdown caused by LeaveAsync or by a reconnect attempt's own Shutdown must not
             // start another reconnect; only an unexpected drop while in lobby or in play does.
             if (!_intentionalLeave && !_reconnecting && (_state == NetworkSessionState.InGame ||
-                                                         _state == NetworkSessionState.InLobby))
+                                                         _state == NetworkSessionState.Lobby))
             {
                 // Connection died while we were in play — reconnect instead of dropping to menu.
                 StartReconnect();
@@ -638,7 +638,7 @@ namespace JALMENIA.Net.Fusion
                 return;
             }
 
-            if (_state != NetworkSessionState.InGame && _state != NetworkSessionState.InLobby)
+            if (_state != NetworkSessionState.InGame && _state != NetworkSessionState.Lobby)
             {
                 return;
             }

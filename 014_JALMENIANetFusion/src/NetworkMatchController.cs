@@ -184,7 +184,7 @@ namespace JALMENIA.Net.Fusion
                     break;
                 }
 
-                case MatchState.RoundActive:
+                case MatchState.Active:
                 {
                     if (!enoughPlayers)
                     {
@@ -335,7 +335,7 @@ namespace JALMENIA.Net.Fusion
         private void GoActive()
         {
             if (!HasStateAuthority) return;
-            PhaseRaw = (int)MatchState.RoundActive;
+            PhaseRaw = (int)MatchState.Active;
             RoundElapsed = 0f;
             _overtime = 0f;
             WinnerNick = default;

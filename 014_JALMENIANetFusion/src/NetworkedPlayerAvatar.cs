@@ -359,7 +359,7 @@ namespace JALMENIA.Net.Fusion
                 _lastSetIndex = nm.SetIndex;
 
                 var phase = nm.Phase;
-                if (phase == MatchState.Fighting || phase == MatchState.Finished)
+                if (phase == MatchState.Active || phase == MatchState.RoundOver)
                 {
                     NetIsOut = true;
                 }
@@ -382,7 +382,7 @@ namespace JALMENIA.Net.Fusion
                 RespawnAtTeamBase();
             }
 
-            if (NetIsOut && nm.Phase == MatchState.Intermission)
+            if (NetIsOut && nm.Phase == MatchState.Countdown)
             {
                 NetIsOut = false;
                 _wetness?.ResetDry();

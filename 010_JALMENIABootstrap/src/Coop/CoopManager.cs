@@ -54,7 +54,7 @@ namespace JALMENIA.Bootstrap.Coop
         {
             var difficulty = BotSettings.Difficulty;
             // With no difficulty chosen, no template prefab or no player one, no bots are spawned.
-            if (difficulty == BotDifficulty.None || player2Prefab == null || player1 == null)
+            if (difficulty == BotDifficulty.Off || player2Prefab == null || player1 == null)
             {
                 return;
             }
@@ -199,7 +199,7 @@ namespace JALMENIA.Bootstrap.Coop
             {
                 input = player1.AddComponent<LocalPlayerInput>();
             }
-            input.SetScheme(PlayerInputScheme.LocalPlayerOne);
+            input.SetScheme(PlayerInputScheme.CoopPlayer1);
 
             BindMovementInput(player1, input.Input);
             ApplyAppearance(player1, 0);
@@ -215,7 +215,7 @@ namespace JALMENIA.Bootstrap.Coop
             // Player two's input and combat components are added before injection so the container
             // can fill them too.
             var input2 = _player2.AddComponent<LocalPlayerInput>();
-            input2.SetScheme(PlayerInputScheme.LocalPlayerTwo);
+            input2.SetScheme(PlayerInputScheme.CoopPlayer2);
             var combat2 = _player2.AddComponent<ThrowController>();
             var melee2 = _player2.AddComponent<PlayerMelee>();
             if (scope != null)

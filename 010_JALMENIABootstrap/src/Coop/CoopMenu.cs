@@ -155,7 +155,7 @@ namespace JALMENIA.Bootstrap.Coop
             EnsureEventSystem();
 
             // Universal button-press sound — wired to every UIKit button built below.
-            UIKit.OnAnyClick = () => _audio?.Play(AudioCue.UIClick);
+            UIKit.OnAnyClick = () => _audio?.Play(AudioCue.UiClick);
 
             // Near-opaque backdrop so the in-scene menu stage (character + stage behind the panel) doesn't bleed through.
             UIKit.Backdrop("Backdrop", _root.transform, UITheme.BackdropTop, UITheme.BackdropBottom);
@@ -480,7 +480,7 @@ namespace JALMENIA.Bootstrap.Coop
             var options = new (ArenaId arena, string label)[]
             {
                 (ArenaId.PoolDay, T("menu.arena_poolday", "POOL DAY")),
-                (ArenaId.Pentagon, T("menu.arena_pentagon", "PENTAGON PLAYGROUND")),
+                (ArenaId.PentagonPlayground, T("menu.arena_pentagon", "PENTAGON PLAYGROUND")),
             };
 
             _arenaButtons.Clear();
@@ -1143,14 +1143,13 @@ namespace JALMENIA.Bootstrap.Coop
         {
             switch (state)
             {
-                case NetworkSessionState.LobbyHosting:
-                case NetworkSessionState.LobbyJoining:
+                case NetworkSessionState.Connecting:
                     break;
-                case NetworkSessionState.LobbyReady:
+                case NetworkSessionState.Lobby:
                     EnsurePartyBadge();
                     SetStatus(T("menu.in_lobby", "In lobby — waiting for players..."));
                     break;
-                case NetworkSessionState.Connected:
+                case NetworkSessionState.InGame:
                     EnsurePartyBadge();
                     // Session connected — switch to online play and close the menu.
                     coopManager?.EnterOnlineMode();

@@ -54,5 +54,8 @@ namespace JALMENIA.Core.Audio {
         UiConfirm = 31,
         UiError = 32,
         CosmeticEquip = 33,
+        BossPhase = 34,        // boss enters its next phase
+        CatCheer = 35,         // round ended in a draw
+        SabriIdle = 36,
     }
 }

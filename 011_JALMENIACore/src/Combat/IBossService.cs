@@ -7,6 +7,7 @@ namespace JALMENIA.Core.Combat {
         Phase2,     // Camille / La Defense
         Phase3,     // Auri / Final
         Defeated,
+        CyberHypnotist,
     }
 
     /// <summary>

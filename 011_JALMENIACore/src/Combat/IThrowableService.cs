@@ -4,6 +4,7 @@ namespace JALMENIA.Core.Combat {
     public enum ThrowableId {
         Snowball,
         WaterBalloon,
+        WaterGun,
     }
 
     /// <summary>

@@ -5,6 +5,8 @@ namespace JALMENIA.Core.Story {
         Intro,          // Level 0 awakening (§11.1)
         Investigation,  // Levels 1-4: three puppet clues + jungle route (§11.2–§11.4)
         BossEncounter,  // Levels 4-6 (§11.5–§11.7)
+        DjConfrontation,
+        BossVictory,
         Resolved,       // Level 6 tea/confrontation (§11.8)
     }
 

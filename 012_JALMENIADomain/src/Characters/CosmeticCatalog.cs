@@ -62,17 +62,17 @@ namespace JALMENIA.Domain.Characters
         /// </summary>
         public static CosmeticItem[] DefaultHats() => new[]
         {
-            new CosmeticItem(0, "No Hat", CosmeticStyle.None, 1f, 1f, 1f),
-            new CosmeticItem(1, "Cap", CosmeticStyle.Cap, 0.92f, 0.30f, 0.36f),
-            new CosmeticItem(2, "Top Hat", CosmeticStyle.TopHat, 0.16f, 0.14f, 0.26f),
-            new CosmeticItem(3, "Crown", CosmeticStyle.Crown, 0.98f, 0.82f, 0.18f),
+            new CosmeticItem(0, "No Hat", CosmeticStyle.HatNone, 1f, 1f, 1f),
+            new CosmeticItem(1, "Cap", CosmeticStyle.HatCap, 0.92f, 0.30f, 0.36f),
+            new CosmeticItem(2, "Top Hat", CosmeticStyle.HatTopHat, 0.16f, 0.14f, 0.26f),
+            new CosmeticItem(3, "Crown", CosmeticStyle.HatCrown, 0.98f, 0.82f, 0.18f),
         };
 
         public static CosmeticItem[] DefaultGlasses() => new[]
         {
-            new CosmeticItem(0, "No Glasses", CosmeticStyle.NoGlasses, 1f, 1f, 1f),
-            new CosmeticItem(1, "Round", CosmeticStyle.RoundGlasses, 0.20f, 0.55f, 0.95f),
-            new CosmeticItem(2, "Sunglasses", CosmeticStyle.Sunglasses, 0.06f, 0.07f, 0.10f),
+            new CosmeticItem(0, "No Glasses", CosmeticStyle.GlassesNone, 1f, 1f, 1f),
+            new CosmeticItem(1, "Round", CosmeticStyle.GlassesRound, 0.20f, 0.55f, 0.95f),
+            new CosmeticItem(2, "Sunglasses", CosmeticStyle.GlassesSun, 0.06f, 0.07f, 0.10f),
         };
     }
 }

@@ -61,7 +61,7 @@ namespace JALMENIA.Infrastructure.Input
         /// devices drive the map.
         /// </summary>
         [Inject]
-        public UnityInputService() : this(PlayerInputScheme.Auto) { }
+        public UnityInputService() : this(PlayerInputScheme.SinglePlayer) { }
 
         private float _lookSensScale = 1f;
 
@@ -79,7 +79,7 @@ namespace JALMENIA.Infrastructure.Input
         public UnityInputService(PlayerInputScheme scheme)
         {
             _scheme = scheme;
-            bool keyboard2 = scheme == PlayerInputScheme.Keyboard2;
+            bool keyboard2 = scheme == PlayerInputScheme.CoopPlayer2;
 
             actionMap = new InputActionMap("ISOT");
             moveAction = actionMap.AddAction("Move", InputActionType.Value);
@@ -176,7 +176,7 @@ namespace JALMENIA.Infrastructure.Input
         /// </summary>
         private void ApplyDeviceScheme(PlayerInputScheme scheme)
         {
-            if (scheme == PlayerInputScheme.Auto)
+            if (scheme == PlayerInputScheme.SinglePlayer)
             {
                 // A default (null) devices value removes the restriction, which is not the same as
                 // an empty array that would match no device.
@@ -187,7 +187,7 @@ namespace JALMENIA.Infrastructure.Input
             var devices = new System.Collections.Generic.List<InputDevice>();
             var gps = Gamepad.all;
 
-            if (scheme == PlayerInputScheme.Keyboard1)
+            if (scheme == PlayerInputScheme.CoopPlayer1)
             {
                 if (Keyboard.current != null)
                 {
@@ -433,7 +433,7 @@ namespace JALMENIA.Infrastructure.Input
             // Mouse delta is per frame, in pixels, so it is not scaled by dt. For example, 40 px
             // right at full scale gives 10 degrees of yaw. Keyboard2 ignores the mouse because the
             // mouse belongs to player one.
-            if (_scheme != PlayerInputScheme.Keyboard2 && Mouse.current != null)
+            if (_scheme != PlayerInputScheme.CoopPlayer2 && Mouse.current != null)
             {
                 Vector2 md = Mouse.current.delta.ReadValue();
                 _cameraYaw += md.x * MouseSensitivity * _lookSensScale;

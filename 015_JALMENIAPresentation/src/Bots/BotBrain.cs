@@ -91,7 +91,7 @@ namespace JALMENIA.Presentation.Bots
 
             // A null match or null participant counts as playing and active, so a bot without
             // those components still fights.
-            bool playing = _match == null || _match.State == MatchState.Playing;
+            bool playing = _match == null || _match.State == MatchState.Active;
             bool active = _self == null || _self.IsActivePlayer;
 
             if (!playing || !active)

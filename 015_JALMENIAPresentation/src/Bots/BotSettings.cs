@@ -42,7 +42,7 @@ namespace JALMENIA.Presentation.Bots
         /// <summary>
         /// Bots are on only when difficulty is not None and at least one team has a bot.
         /// </summary>
-        public static bool Enabled => Difficulty != BotDifficulty.None && (RedCount + BlueCount) > 0;
+        public static bool Enabled => Difficulty != BotDifficulty.Off && (RedCount + BlueCount) > 0;
 
         public static string NickFor(int slot)
         {

@@ -154,10 +154,10 @@ namespace JALMENIA.Presentation.Character
 
         private void BuildGlasses(Transform ct, CosmeticItem g)
         {
-            if (g.Style == CosmeticStyle.None) return;
+            if (g.IsNone) return;
             var dark = MakeMat(new Color(g.R, g.G, g.B));
             var lens = MakeMat(new Color(g.R * 0.5f, g.G * 0.5f, g.B * 0.5f));
-            float lensDepth = g.Style == CosmeticStyle.Shades ? 0.075f : 0.06f;
+            float lensDepth = g.Style == CosmeticStyle.GlassesSun ? 0.075f : 0.06f;
             AddPiece(ct, PrimitiveType.Sphere, new Vector3(-0.2f, 0.66f, 0.45f), new Vector3(0.18f, 0.20f, lensDepth), dark);
             AddPiece(ct, PrimitiveType.Sphere, new Vector3( 0.2f, 0.66f, 0.45f), new Vector3(0.18f, 0.20f, lensDepth), dark);
             AddPiece(ct, PrimitiveType.Cube,   new Vector3(0f,   0.66f, 0.45f), new Vector3(0.16f, 0.05f, 0.05f), lens);
@@ -168,11 +168,11 @@ namespace JALMENIA.Presentation.Character
             var costMat = MakeMat(new Color(h.R, h.G, h.B));
             switch (h.Style)
             {
-                case CosmeticStyle.Beanie:
+                case CosmeticStyle.HatCap:
                     AddPiece(ct, PrimitiveType.Sphere, new Vector3(0f, 1.0f, 0f), new Vector3(0.92f, 0.52f, 0.92f), costMat);
                     AddPiece(ct, PrimitiveType.Cube,   new Vector3(0f, 0.92f, 0.46f), new Vector3(0.78f, 0.06f, 0.48f), costMat);
                     break;
-                case CosmeticStyle.Aviator:
+                case CosmeticStyle.HatTopHat:
                 {
                     // The trim band is the hat color at 55% brightness: (1, 0.5, 0.2) becomes
                     // (0.55, 0.275, 0.11).
@@ -182,7 +182,7 @@ namespace JALMENIA.Presentation.Character
                     AddPiece(ct, PrimitiveType.Cylinder, new Vector3(0f, 1.26f, -0.02f), new Vector3(0.56f, 0.24f, 0.56f), costMat);
                     break;
                 }
-                case CosmeticStyle.CrownHead:
+                case CosmeticStyle.HatCrown:
                     AddPiece(ct, PrimitiveType.Cylinder, new Vector3(0f, 1.02f, 0f), new Vector3(0.78f, 0.12f, 0.78f), costMat);
                     for (int i = 0; i < 5; i++)
                     {

@@ -64,7 +64,7 @@ namespace JALMENIA.Presentation.Collectibles
             _hud?.HideActionPrompt();
 
             // Quest state'e göre advance et.
-            if (_quests?.GetStatus(questId) is not QuestStatus.InProgress and not QuestStatus.Completed)
+            if (_quests?.GetStatus(questId) is not QuestStatus.Active and not QuestStatus.Complete)
                 _quests?.StartQuest(questId);
             // StartQuest runs only when the status is neither InProgress nor Completed;
             // CompleteQuest then runs every time, even for a quest already completed.
@@ -73,7 +73,7 @@ namespace JALMENIA.Presentation.Collectibles
             // Ödül — quest id ve instance id'den türetilen id ile coin.
             if (coinReward > 0)
                 _collectibles?.Collect(
-                    CollectibleType.Coin,
+                    CollectibleType.ConfettiCoin,
                     $"{questId}_reward_{GetInstanceID()}",
                     coinReward);
 

@@ -218,7 +218,7 @@ namespace JALMENIA.Presentation.Combat
         private void OnStateChanged(MatchState state)
         {
             // Every switch to Running dries and revives the player, which starts each round clean.
-            if (state != MatchState.Running) return;
+            if (state != MatchState.Active) return;
             _wetness?.ResetDry();
             SetEliminated(false);
         }

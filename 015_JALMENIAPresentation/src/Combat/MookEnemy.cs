@@ -307,7 +307,7 @@ namespace JALMENIA.Presentation.Combat
             // so the enemy must spot the player again.
             _inWindup = false;
 
-            _audio?.Play(AudioCue.Hit);
+            _audio?.Play(AudioCue.EnemyHit);
             ApplyHitKnockback();
 
             // Death returns before rage, stun and alerting, so a killing blow neither tints nor
@@ -330,7 +330,7 @@ namespace JALMENIA.Presentation.Combat
 
             if (definition.coinDrop > 0)
                 _collectibles?.Collect(
-                    CollectibleType.Coin,
+                    CollectibleType.ConfettiCoin,
                     $"enemy_kill_{GetInstanceID()}",
                     definition.coinDrop);
 

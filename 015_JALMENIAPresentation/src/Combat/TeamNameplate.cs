@@ -12,7 +12,7 @@ namespace JALMENIA.Presentation.Combat
     public sealed class TeamNameplate : MonoBehaviour
     {
         /// Общая для сцены команда ЛОКАЛЬНОГО игрока — чтобы подсветить тиммейта сквозь стены.
-        public static Team LocalTeam = Team.Unassigned;
+        public static Team LocalTeam = Team.None;
 
         static readonly int ZTestId = Shader.PropertyToID("unity_GUIZTestMode");
 
@@ -64,7 +64,7 @@ namespace JALMENIA.Presentation.Combat
         void ApplyDepthMode()
         {
             if (_label == null) return;
-            bool wall = _team != Team.Unassigned && _team == LocalTeam;
+            bool wall = _team != Team.None && _team == LocalTeam;
             // The -1 sentinel in _team forces the first call to apply the mode even when wall
             // matches the default false; after SetInfo the early return skips redundant material
             // writes.

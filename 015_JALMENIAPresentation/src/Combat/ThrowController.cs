@@ -336,7 +336,7 @@ namespace JALMENIA.Presentation.Combat
 
         private void CycleWeaponSelection()
         {
-            _audio?.Play(AudioCue.UIClick);
+            _audio?.Play(AudioCue.UiClick);
 
             // With a gun: throwables → gun, gun → throwables (cycling to the next throwable).
             if (_hasGun)
@@ -402,7 +402,7 @@ namespace JALMENIA.Presentation.Combat
             }
             if (equip)
             {
-                _audio?.Play(AudioCue.PickupUse);
+                _audio?.Play(AudioCue.GunPickup);
                 EquipWaterGun(_offerKind);               // swap + refill
                 // Offer is cleared after use so one touch equips only once, even if OfferGroundGun
                 // isn't called again.
@@ -585,7 +585,7 @@ namespace JALMENIA.Presentation.Combat
 
         private void ThrowCurrent()
         {
-            _audio?.Play(AudioCue.BalloonThrow);
+            _audio?.Play(AudioCue.ThrowLob);
             (Vector3 origin, Vector3 dir) = AimRay();
             ThrowableId id = _weapons.Current;
             // No free pooled projectile of this kind means no throw, and no ammo is spent.
@@ -659,7 +659,7 @@ namespace JALMENIA.Presentation.Combat
             // refill loop, reset zoom and look speed.
             if (_gunModel != null) _gunModel.SetActive(false);
             if (_held != null && _held.gameObject.activeSelf) _held.gameObject.SetActive(false);
-            _audio?.StopLoop(AudioCue.WaterGunRefill);
+            _audio?.StopLoop(AudioCue.WaterRefill);
             _wasRefilling = false;
             ClearZoom();
             _input?.SetLookSensitivityScale(1f);
@@ -667,7 +667,7 @@ namespace JALMENIA.Presentation.Combat
         private void OnDestroy()
         {
             ClearZoom();
-            _audio?.StopLoop(AudioCue.WaterGunRefill);
+            _audio?.StopLoop(AudioCue.WaterRefill);
             if (_net != null) _net.RemoteThrowReceived = null;
             if (_reticle != null) Destroy(_reticle.gameObject);
             if (_held != null) Destroy(_held.gameObject);
@@ -698,8 +698,8 @@ namespace JALMENIA.Presentation.Combat
             }
             // Loop starts and stops only on edges, so the refill sound isn't restarted every
             // frame.
-            if (refilling && !_wasRefilling) _audio?.PlayLoop(AudioCue.WaterGunRefill);
-            else if (!refilling && _wasRefilling) _audio?.StopLoop(AudioCue.WaterGunRefill);
+            if (refilling && !_wasRefilling) _audio?.PlayLoop(AudioCue.WaterRefill);
+            else if (!refilling && _wasRefilling) _audio?.StopLoop(AudioCue.WaterRefill);
             _wasRefilling = refilling;
 
             // Decay tracer.
@@ -748,14 +748,14 @@ namespace JALMENIA.Presentation.Combat
             // An empty tank plays the denied sound at most every 0.4 s while the button is held.
             if (_waterAmmo < 1f)
             {
-                if (Time.time >= _nextWaterFire) { _audio?.Play(AudioCue.PickupDenied); _nextWaterFire = Time.time + 0.4f; }
+                if (Time.time >= _nextWaterFire) { _audio?.Play(AudioCue.WaterDryFire); _nextWaterFire = Time.time + 0.4f; }
                 return;
             }
             if (Time.time < _nextWaterFire) return;
             _nextWaterFire = Time.time + _gun.FireInterval;
             // Ammo is fractional from refill; a shot needs at least 1 and spends exactly 1.
             _waterAmmo = Mathf.Max(0f, _waterAmmo - 1f);
-            _audio?.Play(AudioCue.WaterGunShot);
+            _audio?.Play(AudioCue.WaterFire);
 
             (Vector3 origin, Vector3 dir) = AimRay();
             Vector3 endPoint = origin + dir * _gun.Range;

@@ -284,7 +284,7 @@ namespace JALMENIA.Presentation.HUD
         {
             if (_match == null) return;
             // Results text refreshes live only while the overlay is actually showing.
-            if (_matchState == MatchState.Results && _resultsShown)
+            if (_matchState == MatchState.SetOver && _resultsShown)
             {
                 RefreshResultsContent();
             }
@@ -318,7 +318,7 @@ namespace JALMENIA.Presentation.HUD
             RefreshResultsContent();
             _resultsGroup.blocksRaycasts = true;
             StartCoroutine(FadeGroup(_resultsGroup, 1f, 0.35f));
-            _audio?.Play(string.IsNullOrEmpty(winner) ? AudioCue.CatCheer : AudioCue.RoundLost);
+            _audio?.Play(string.IsNullOrEmpty(winner) ? AudioCue.CatCheer : AudioCue.RoundLose);
         }
 
         private void RefreshResultsContent()
@@ -419,7 +419,7 @@ namespace JALMENIA.Presentation.HUD
         {
             _matchState = state;
             RefreshTimerLabel();
-            if (state == MatchState.Active) _audio?.Play(AudioCue.MatchStart);
+            if (state == MatchState.Active) _audio?.Play(AudioCue.CountdownGo);
 
             // Entering RoundOver shows the banner. Any other state fades out a banner that is
             // still visible.
@@ -443,7 +443,7 @@ namespace JALMENIA.Presentation.HUD
 
             // Leaving Results clears the shown flag, so the next Results state rebuilds the
             // overlay content.
-            if (state != MatchState.Results)
+            if (state != MatchState.SetOver)
             {
                 _resultsShown = false;
                 if (_resultsGroup != null)
@@ -459,7 +459,7 @@ namespace JALMENIA.Presentation.HUD
         private void EnsureResultsVisible()
         {
             // Only during Results. Otherwise the per-frame check costs one comparison.
-            if (_match == null || _match.State != MatchState.Results) return;
+            if (_match == null || _match.State != MatchState.SetOver) return;
             if (!_resultsShown) OnRoundOver(_match.WinnerName);
             if (_resultsGroup != null)
             {

@@ -89,8 +89,8 @@ namespace JALMENIA.Presentation.HUD
         /// Connecting counts as online, so the game is not frozen while a session is still being
         /// set up.
         /// </summary>
-        private bool IsOnline => _net != null && (_net.State == NetworkSessionState.InSession
-                                               || _net.State == NetworkSessionState.Hosting
+        private bool IsOnline => _net != null && (_net.State == NetworkSessionState.InGame
+                                               || _net.State == NetworkSessionState.Lobby
                                                || _net.State == NetworkSessionState.Connecting);
 
         private void Toggle()

@@ -54,7 +54,7 @@ namespace JALMENIA.Presentation.HUD
         private void Update()
         {
             if (_match == null) return;
-            bool teamPhase = _match.State == MatchState.TeamLobby;
+            bool teamPhase = _match.State == MatchState.Lobby;
             // Visibility changes only when the phase flips, so the cursor state is saved and
             // restored exactly once per phase.
             if (teamPhase != _visible) SetVisible(teamPhase);

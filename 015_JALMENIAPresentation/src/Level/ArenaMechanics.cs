@@ -155,10 +155,10 @@ namespace JALMENIA.Presentation.Level
             if (_fired) return;
             if (!other.CompareTag("Player")) return;
             if (_story == null) return;
-            if (_story.Phase >= StoryPhase.Level2) return;
+            if (_story.Phase >= StoryPhase.BossEncounter) return;
 
             _fired = true;
-            _story.AdvanceTo(StoryPhase.Level2);
+            _story.AdvanceTo(StoryPhase.BossEncounter);
             _boss?.Activate();
 
             if (_hud != null)

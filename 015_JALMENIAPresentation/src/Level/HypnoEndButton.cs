@@ -154,7 +154,7 @@ namespace JALMENIA.Presentation.Level
             }
 
             // 2) Story arc → Aftermath.
-            _story?.AdvanceTo(StoryPhase.Aftermath);
+            _story?.AdvanceTo(StoryPhase.Resolved);
 
             // 3) Audio cue → SabriIdle.
             _audio?.Play(AudioCue.SabriIdle);

@@ -47,7 +47,7 @@ namespace JALMENIA.Presentation.Level
         private void OnPhaseChanged(StoryPhase phase)
         {
             // Guests keep swaying through the DJ confrontation as well as the hypnotised phase.
-            _active = phase == StoryPhase.Hypnotized || phase == StoryPhase.DjConfrontation;
+            _active = phase == StoryPhase.Investigation || phase == StoryPhase.DjConfrontation;
             if (spiralIndicator != null) { spiralIndicator.SetActive(_active); }
             // Going inactive resets the rotation so guests don't freeze mid-tilt.
             if (!_active) { transform.localRotation = _baseRot; }

@@ -77,7 +77,7 @@ namespace JALMENIA.Presentation.Level
             // The narrative beat that earns the player their first real tool.
             _story.GrantHeadphones();
             // Moving to Hypnotized starts the swaying of every HypnotizedNpc that is subscribed.
-            _story.AdvanceTo(StoryPhase.Hypnotized);
+            _story.AdvanceTo(StoryPhase.Investigation);
 
             if (_hud != null)
             {

@@ -80,7 +80,7 @@ namespace JALMENIA.Presentation.NPC
             _nearbyPlayer = other.gameObject;
 
             // No prompt once the quest is done, or while the cup is in hand.
-            if (_quests?.GetStatus(QuestId) == QuestStatus.Done)
+            if (_quests?.GetStatus(QuestId) == QuestStatus.Complete)
             {
                 return;
             }
@@ -131,7 +131,7 @@ namespace JALMENIA.Presentation.NPC
                 return;
             }
 
-            if (_dialogueHandled || _quests?.GetStatus(QuestId) == QuestStatus.Done)
+            if (_dialogueHandled || _quests?.GetStatus(QuestId) == QuestStatus.Complete)
             {
                 return;
             }

@@ -178,7 +178,7 @@ namespace JALMENIA.Presentation.NPC
             QuestStatus? status = _quests?.GetStatus(QuestId);
             // Starts the quest only on a fresh status, so CompleteQuest is preceded by StartQuest.
             // An Active or Done quest is not restarted.
-            if (status != QuestStatus.Active && status != QuestStatus.Done)
+            if (status != QuestStatus.Active && status != QuestStatus.Complete)
             {
                 _quests?.StartQuest(QuestId);
             }
@@ -189,7 +189,7 @@ namespace JALMENIA.Presentation.NPC
                 // One id per member object in this run. For example, instance ID -1234 gives
                 // "table7_-1234".
                 string tokenId = $"table7_{GetInstanceID()}";
-                _collectibles?.Collect(CollectibleType.Coin, tokenId, coinReward);
+                _collectibles?.Collect(CollectibleType.ConfettiCoin, tokenId, coinReward);
             }
 
             _dialogue.Show(Resolve(nameKey), ResolveLines(argumentLineKeys));

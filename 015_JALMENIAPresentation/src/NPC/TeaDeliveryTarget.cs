@@ -173,7 +173,7 @@ namespace JALMENIA.Presentation.NPC
             // An empty starTokenId skips the star, but the quest is still completed above.
             if (!string.IsNullOrEmpty(starTokenId))
             {
-                _collectibles?.Collect(CollectibleType.Star, starTokenId, 1);
+                _collectibles?.Collect(CollectibleType.StarToken, starTokenId, 1);
             }
 
             string speakerName = Resolve(nameKey);

@@ -1,0 +1,22 @@
+namespace JALMENIA.Core.Match {
+    /// <summary>
+    /// One player's row in the standings of a round or set.
+    /// </summary>
+    public readonly struct MatchStanding {
+        public readonly int PlayerId;
+        public readonly string Name;
+        public readonly int Score;
+        public readonly int SetPoints;
+        public readonly bool IsOut;
+        public readonly Team Team;
+
+        public MatchStanding(int playerId, string name, int score, int setPoints, bool isOut, Team team) {
+            PlayerId = playerId;
+            Name = name;
+            Score = score;
+            SetPoints = setPoints;
+            IsOut = isOut;
+            Team = team;
+        }
+    }
+}
