@@ -230,7 +230,7 @@ namespace Fusion
         }
       }
       // An empty result comes back as null, not as an empty buffer.
-      return stats._count > 0 ? stats : default;
+      return stats._count > 0 ? stats : null;
     }
 
     public OverTimeStatBuffer? GetStatsForLastSamples(int count)
@@ -241,7 +241,7 @@ namespace Fusion
       {
         stats.Add(Get(i), false);
       }
-      return stats._count > 0 ? stats : default;
+      return stats._count > 0 ? stats : null;
     }
 
     public int CopyInto(ref Sample[] sample)

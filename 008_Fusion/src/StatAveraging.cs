@@ -7,6 +7,7 @@ namespace Fusion {
     PerSecond = 1 << 1,
     Latest    = 1 << 2,
     RecentPeak = 1 << 3,
-    Peak = 1 << 4
+    Peak = 1 << 4,
+    Exponential = 1 << 5
   }
 }

@@ -2,7 +2,6 @@ namespace Fusion {
 	using System;
 	using UnityEngine;
 	using Debug = UnityEngine.Debug;
-	using LogType = Fusion.LogType;
 
 	public class LogSimpleUnity : ILogger {
 
