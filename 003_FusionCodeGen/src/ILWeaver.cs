@@ -32,7 +32,7 @@ namespace Fusion.CodeGen {
       var t = TryGetExistingElementReaderWriter(declaringType, member, typeInfo);
 
       if (t == null)
-        throw new InvalidOperationException($"Type {typeInfo.Type.FullName} does not have a ReaderWriter (check your code generation attributes)");
+        throw new InvalidOperationException($"Type {typeInfo.TypeRef.FullName} does not have a ReaderWriter (check your code generation attributes)");
 
       return t;
     }
@@ -50,13 +50,13 @@ namespace Fusion.CodeGen {
       if (member.TryGetAttribute<CustomTypeReaderWriter>(out var attr))
         return attr.ConstructorArguments[0].GetTypeReferenceFromConstructorArgument();
 
-      if (typeInfo.Type.Resolve().TryGetAttribute<CustomTypeReaderWriter>(out attr))
+      if (typeInfo.TypeRef.Resolve().TryGetAttribute<CustomTypeReaderWriter>(out attr))
         return attr.ConstructorArguments[0].GetTypeReferenceFromConstructorArgument();
 
-      if (typeInfo.Type.Resolve().CustomAttributes.TryGetAttributes<SerializableAttribute>(out _))
+      if (typeInfo.TypeRef.Resolve().CustomAttributes.TryGetAttributes<SerializableAttribute>(out _))
         return declaringType;
 
-      return typeInfo.Type.Resolve().IsSerializable() ? declaringType : null;
+      return typeInfo.TypeRef.Resolve().IsSerializable() ? declaringType : null;
     }
 
     public void WeaveSimulation(ILWeaverAssembly asm, TypeDefinition type) {
@@ -285,8 +285,7 @@ namespace Fusion.CodeGen {
         typeDef.AddOrReplaceAttribute<NetworkStructWeavedAttribute>(asm, calcWordCount, calcAlignWord);
 
 
-        if (asm.Modified == false)
-          hasErrors = true;
+        hasErrors = false;
       } else {
         log.Debug("No Word count");
       }

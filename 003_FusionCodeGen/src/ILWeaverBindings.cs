@@ -64,6 +64,7 @@ namespace Fusion.CodeGen {
             SymbolReaderProvider       = new PortablePdbReaderProvider(),
             ReflectionImporterProvider = new ReflectionImporterProvider(),
             ReadingMode                = ReadingMode.Immediate,
+            AssemblyResolver           = AssemblyResolver.FromReferences(compiledAssembly.References),
           }),
           Errors = new List<string>(),
         };

@@ -3,6 +3,7 @@ namespace Fusion.CodeGen {
   using System.Collections.Generic;
   using Mono.Cecil;
   using Mono.Cecil.Cil;
+  using Mono.Cecil.Rocks;
   using MethodAttributes = Mono.Cecil.MethodAttributes;
 
   /// <summary>
@@ -100,8 +101,9 @@ namespace Fusion.CodeGen {
       // The test compares the incremented counter, already on the stack, with the bound pushed by
       // Start. blt is first given a placeholder, then retargeted to the trailing br.
       // OptimizeMacros then shortens branch forms where offsets allow.
+      var start = Start;
       Action<ILProcessor> test = _ => {
-        Start(_);
+        start(_);
         _.Emit(OpCodes.Blt, il.Create(OpCodes.Nop));
         var e = _.Body.Instructions[_.Body.Instructions.Count - 1];
         _.Emit(OpCodes.Br, il.Create(OpCodes.Nop));

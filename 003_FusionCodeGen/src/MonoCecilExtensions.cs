@@ -191,7 +191,7 @@ namespace Fusion.CodeGen {
     /// only on itself.
     /// </summary>
     public static bool TryGetAttribute<T>(this Mono.Cecil.ICustomAttributeProvider type, out CustomAttribute attribute) where T : Attribute {
-      var typeReference = type as TypeReference;
+      var typeReference = type as TypeDefinition;
       if (typeReference != null) {
         typeReference = typeReference.Resolve();
         var td = (TypeDefinition)typeReference;
@@ -405,7 +405,7 @@ namespace Fusion.CodeGen {
       if (position < provider.GenericParameters.Count)
         return provider.GenericParameters[position];
 
-      var result = new GenericParameter(position, GenericParameterType.Type, provider.Module);
+      var result = new GenericParameter(provider);
       provider.GenericParameters.Add(result);
       return result;
     }

@@ -263,7 +263,7 @@ namespace Fusion.CodeGen
 
     public ILMacroStruct VerifyRawNetworkUnwrap(TypeReference type, int maxByteCount)
     {
-      var method = new GenericInstanceMethod(Assembly.ReadWriteUtils.GetMethod("VerifyRawNetworkUnwrap", paramCount: 1));
+      var method = new GenericInstanceMethod(Assembly.ReadWriteUtils.GetMethod("VerifyRawNetworkUnwrap", argsCount: 1));
       method.GenericArguments.Add(type);
       return new[] {
         ILWeaverOpCodes.Ldc_I4(maxByteCount),
@@ -273,7 +273,7 @@ namespace Fusion.CodeGen
 
     public ILMacroStruct VerifyRawNetworkWrap(TypeReference type, int maxByteCount)
     {
-      var method = new GenericInstanceMethod(Assembly.ReadWriteUtils.GetMethod("VerifyRawNetworkWrap", paramCount: 1));
+      var method = new GenericInstanceMethod(Assembly.ReadWriteUtils.GetMethod("VerifyRawNetworkWrap", argsCount: 1));
       method.GenericArguments.Add(type);
       return new[] {
         ILWeaverOpCodes.Ldc_I4(maxByteCount),
