@@ -1,0 +1,639 @@
+// Stand-in for the Unity Editor's inspectors, property drawers, windows and IMGUI editor controls.
+// Controls write what they draw to UnityEngine.GUIScreen and return the value they were given, unless the
+// host queued an input for them. PropertyField finds the [CustomPropertyDrawer] for the field's attribute or
+// type, as the editor does; Editor.CreateEditor the [CustomEditor].
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace UnityEditor
+{
+    public abstract class GUIDrawer { }
+
+    public abstract class PropertyDrawer : GUIDrawer
+    {
+        internal PropertyAttribute m_Attribute;
+        internal FieldInfo m_FieldInfo;
+        internal int m_Order;
+        public PropertyAttribute attribute => m_Attribute;
+        public FieldInfo fieldInfo => m_FieldInfo;
+        public virtual void OnGUI(Rect position, SerializedProperty property, GUIContent label) =>
+            EditorGUI.LabelField(position, label, new GUIContent("No GUI Implemented"));
+        public virtual float GetPropertyHeight(SerializedProperty property, GUIContent label) => EditorGUIUtility.singleLineHeight;
+        public virtual bool CanCacheInspectorGUI(SerializedProperty property) => true;
+    }
+
+    public abstract class DecoratorDrawer : GUIDrawer { }
+
+    /// <summary>The editor's lookup of fields, attributes and drawers behind a serialized property.</summary>
+    public static class ScriptAttributeUtility
+    {
+        static List<(CustomPropertyDrawer attr, Type drawer)> s_Drawers;
+
+        static List<(CustomPropertyDrawer, Type)> Drawers => s_Drawers ??= TypeCache.GetTypesWithAttribute<CustomPropertyDrawer>()
+            .Where(t => typeof(PropertyDrawer).IsAssignableFrom(t) && !t.IsAbstract)
+            .SelectMany(t => t.GetCustomAttributes<CustomPropertyDrawer>(false).Select(a => (a, t))).ToList();
+
+        public static List<PropertyAttribute> GetFieldAttributes(FieldInfo field) =>
+            field == null ? null : field.GetCustomAttributes<PropertyAttribute>(true).OrderBy(a => a.order).ToList();
+
+        public static FieldInfo GetFieldInfoFromProperty(SerializedProperty property, out Type type)
+        {
+            type = property.valueType;
+            return property.fieldInfo;
+        }
+
+        public static Type GetDrawerTypeForType(Type type)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                foreach (var (attr, drawer) in Drawers)
+                {
+                    bool match = attr.type == t || t.IsGenericType && attr.type == t.GetGenericTypeDefinition();
+                    if (match && (t == type || attr.useForChildren)) return drawer;
+                }
+                if (t != type) continue;
+                foreach (var i in type.GetInterfaces())
+                    foreach (var (attr, drawer) in Drawers)
+                        if (attr.type == i && attr.useForChildren) return drawer;
+            }
+            return null;
+        }
+
+        /// <summary>The drawers of a property in the order the editor runs them: its attributes' drawers, then its type's.</summary>
+        public static List<PropertyDrawer> GetDrawers(SerializedProperty property)
+        {
+            var result = new List<PropertyDrawer>();
+            var field = property.fieldInfo;
+            bool isElement = property.m_Steps.Length > 0 && property.m_Steps.Last().Index >= 0;
+            bool isArray = property.isArray;
+            if (field != null && !isArray)
+            {
+                foreach (var attr in GetFieldAttributes(field))
+                {
+                    var dt = GetDrawerTypeForType(attr.GetType());
+                    if (dt == null) continue;
+                    var d = (PropertyDrawer)Activator.CreateInstance(dt, true);
+                    d.m_Attribute = attr; d.m_FieldInfo = field; d.m_Order = result.Count;
+                    result.Add(d);
+                }
+            }
+            if (property.valueType != null && !isArray)
+            {
+                var tt = GetDrawerTypeForType(property.propertyType == SerializedPropertyType.ManagedReference && property.managedReferenceValue != null
+                    ? property.valueType : property.valueType);
+                if (tt != null)
+                {
+                    var d = (PropertyDrawer)Activator.CreateInstance(tt, true);
+                    d.m_FieldInfo = field; d.m_Order = result.Count;
+                    result.Add(d);
+                }
+            }
+            return result;
+        }
+    }
+
+    public class Editor : ScriptableObject
+    {
+        Object[] m_Targets;
+        SerializedObject m_SerializedObject;
+        public Object target { get => m_Targets[0]; set => m_Targets = new[] { value }; }
+        public Object[] targets => m_Targets;
+        public SerializedObject serializedObject => m_SerializedObject ??= new SerializedObject(m_Targets);
+
+        public virtual void OnInspectorGUI() => DrawDefaultInspector();
+        public virtual bool RequiresConstantRepaint() => false;
+        public virtual bool UseDefaultMargins() => true;
+        public void Repaint() { }
+
+        public bool DrawDefaultInspector()
+        {
+            GUI.changed = false;
+            var it = serializedObject.GetIterator();
+            for (bool enter = true; it.NextVisible(enter); enter = false)
+                EditorGUILayout.PropertyField(it, true);
+            serializedObject.ApplyModifiedProperties();
+            return GUI.changed;
+        }
+
+        public static Editor CreateEditor(Object targetObject) => CreateEditor(new[] { targetObject }, null);
+        public static Editor CreateEditor(Object targetObject, Type editorType) => CreateEditor(new[] { targetObject }, editorType);
+        public static Editor CreateEditor(Object[] targetObjects) => CreateEditor(targetObjects, null);
+
+        /// <summary>The [CustomEditor] for the objects' type (the closest one), else the default inspector.</summary>
+        public static Editor CreateEditor(Object[] targetObjects, Type editorType)
+        {
+            var type = targetObjects[0].GetType();
+            editorType ??= FindEditorType(type) ?? typeof(Editor);
+            var editor = (Editor)Activator.CreateInstance(editorType, true);
+            editor.m_Targets = targetObjects;
+            editor.name = editorType.Name;
+            Message(editor, "OnEnable");
+            return editor;
+        }
+
+        internal static Type FindEditorType(Type type)
+        {
+            var editors = TypeCache.GetTypesWithAttribute<CustomEditor>().Where(t => typeof(Editor).IsAssignableFrom(t))
+                .SelectMany(t => t.GetCustomAttributes<CustomEditor>(false).Select(a => (a, t))).ToList();
+            for (var t = type; t != null; t = t.BaseType)
+                foreach (var (a, e) in editors)
+                    if (a.inspectedType == t && (t == type || a.editorForChildClasses)) return e;
+            return null;
+        }
+
+        internal static void Message(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (m != null) { m.Invoke(target, null); return; }
+            }
+        }
+    }
+
+    public class EditorWindow : ScriptableObject
+    {
+        internal static readonly List<EditorWindow> s_Open = new List<EditorWindow>();
+        public Rect position { get; set; } = new Rect(0, 0, 800, 600);
+        public Vector2 minSize { get; set; }
+        public Vector2 maxSize { get; set; }
+        public bool wantsMouseMove { get; set; }
+        public GUIContent titleContent { get; set; } = new GUIContent("");
+
+        public static T GetWindow<T>() where T : EditorWindow => GetWindow<T>(false, null, true);
+        public static T GetWindow<T>(bool utility, string title) where T : EditorWindow => GetWindow<T>(utility, title, true);
+        public static T GetWindow<T>(bool utility, string title, bool focus) where T : EditorWindow => (T)GetWindow(typeof(T), utility, title, focus);
+        public static EditorWindow GetWindow(Type t) => GetWindow(t, false, null, true);
+        public static EditorWindow GetWindow(Type t, bool utility, string title, bool focus)
+        {
+            var w = s_Open.FirstOrDefault(t.IsInstanceOfType);
+            if (w == null)
+            {
+                w = (EditorWindow)CreateInstance(t);
+                if (title != null) w.titleContent = new GUIContent(title);
+                s_Open.Add(w);
+                Editor.Message(w, "Awake");
+                Editor.Message(w, "OnEnable");
+            }
+            return w;
+        }
+        public static bool HasOpenInstances<T>() where T : EditorWindow => s_Open.Any(w => w is T);
+        public static IReadOnlyList<EditorWindow> OpenWindows => s_Open;
+
+        public void Show() { if (!s_Open.Contains(this)) s_Open.Add(this); }
+        public void ShowUtility() => Show();
+        public void Focus() { }
+        public void Repaint() { }
+        public void Close() { s_Open.Remove(this); Editor.Message(this, "OnDisable"); Editor.Message(this, "OnDestroy"); }
+
+        /// <summary>Draws the window once, as the editor's repaint does.</summary>
+        public void DrawForHost()
+        {
+            GUIScreen.WriteLine("== " + (titleContent?.text ?? GetType().Name) + " ==");
+            Editor.Message(this, "OnGUI");
+        }
+    }
+
+    public abstract class PopupWindowContent
+    {
+        public EditorWindow editorWindow { get; internal set; }
+        public abstract void OnGUI(Rect rect);
+        public virtual Vector2 GetWindowSize() => new Vector2(200, 200);
+        public virtual void OnOpen() { }
+        public virtual void OnClose() { }
+    }
+
+    public class PopupWindow : EditorWindow
+    {
+        /// <summary>The last popup shown.</summary>
+        public static PopupWindowContent Current { get; private set; }
+        public static void Show(Rect activatorRect, PopupWindowContent windowContent)
+        {
+            Current = windowContent;
+            windowContent.OnOpen();
+        }
+    }
+
+    public sealed class GenericMenu
+    {
+        public delegate void MenuFunction();
+        public delegate void MenuFunction2(object userData);
+        readonly List<(string, Action)> m_Items = new List<(string, Action)>();
+        public void AddItem(GUIContent content, bool on, MenuFunction func) => m_Items.Add((content.text, () => func()));
+        public void AddItem(GUIContent content, bool on, MenuFunction2 func, object userData) => m_Items.Add((content.text, () => func(userData)));
+        public void AddDisabledItem(GUIContent content) => m_Items.Add((content.text, null));
+        public void AddDisabledItem(GUIContent content, bool on) => m_Items.Add((content.text, null));
+        public void AddSeparator(string path) { }
+        public int GetItemCount() => m_Items.Count;
+        public void ShowAsContext() => Show();
+        public void DropDown(Rect position) => Show();
+        void Show()
+        {
+            foreach (var (text, _) in m_Items) GUIScreen.WriteLine("- " + text);
+            foreach (var (text, action) in m_Items) if (action != null && GUIScreen.Button("menu:" + text)) action();
+        }
+    }
+
+    public static class EditorStyles
+    {
+        public static GUIStyle label { get; } = new GUIStyle("label");
+        public static GUIStyle boldLabel { get; } = new GUIStyle("boldLabel") { fontStyle = FontStyle.Bold };
+        public static GUIStyle miniLabel { get; } = new GUIStyle("miniLabel");
+        public static GUIStyle miniBoldLabel { get; } = new GUIStyle("miniBoldLabel");
+        public static GUIStyle largeLabel { get; } = new GUIStyle("largeLabel");
+        public static GUIStyle wordWrappedLabel { get; } = new GUIStyle("wordWrappedLabel") { wordWrap = true };
+        public static GUIStyle miniButton { get; } = new GUIStyle("miniButton");
+        public static GUIStyle miniButtonLeft { get; } = new GUIStyle("miniButtonLeft");
+        public static GUIStyle miniButtonMid { get; } = new GUIStyle("miniButtonMid");
+        public static GUIStyle miniButtonRight { get; } = new GUIStyle("miniButtonRight");
+        public static GUIStyle foldout { get; } = new GUIStyle("foldout");
+        public static GUIStyle foldoutHeader { get; } = new GUIStyle("foldoutHeader");
+        public static GUIStyle helpBox { get; } = new GUIStyle("helpBox");
+        public static GUIStyle miniTextField { get; } = new GUIStyle("miniTextField");
+        public static GUIStyle textField { get; } = new GUIStyle("textField");
+        public static GUIStyle textArea { get; } = new GUIStyle("textArea");
+        public static GUIStyle popup { get; } = new GUIStyle("popup");
+        public static GUIStyle toolbar { get; } = new GUIStyle("toolbar");
+        public static GUIStyle toolbarButton { get; } = new GUIStyle("toolbarButton");
+        public static GUIStyle iconButton { get; } = new GUIStyle("iconButton");
+        public static GUIStyle toggle { get; } = new GUIStyle("toggle");
+        public static GUIStyle objectField { get; } = new GUIStyle("objectField");
+        public static GUIStyle inspectorDefaultMargins { get; } = new GUIStyle("inspectorDefaultMargins");
+    }
+
+    public static class EditorGUIUtility
+    {
+        public static float singleLineHeight => 18f;
+        public static float standardVerticalSpacing => 2f;
+        public static float labelWidth { get; set; } = 150f;
+        public static float fieldWidth { get; set; } = 50f;
+        public static float currentViewWidth => 600f;
+        public static bool wideMode { get; set; } = true;
+        public static bool hierarchyMode { get; set; } = true;
+        public static bool isProSkin => false;
+        public static Texture2D whiteTexture => Texture2D.whiteTexture;
+        public static GUIContent IconContent(string name) => new GUIContent(new Texture2D { name = name });
+        public static GUIContent IconContent(string name, string text) => new GUIContent(new Texture2D { name = name }, text);
+        public static GUIContent TrTextContent(string text) => new GUIContent(text);
+        public static GUIContent TrTextContent(string text, string tooltip) => new GUIContent(text, tooltip);
+        public static GUIContent TrTextContent(string text, string tooltip, Texture icon) => new GUIContent(text, icon, tooltip);
+        public static GUIContent TrTempContent(string text) => new GUIContent(text);
+        public static Texture2D FindTexture(string name) => new Texture2D { name = name };
+        public static void PingObject(Object obj) { if (obj) Debug.Log($"Ping: {obj.name}"); }
+        public static void PingObject(int instanceID) => PingObject(ObjectIds.Find(instanceID));
+        public static void AddCursorRect(Rect position, MouseCursor mouse) { }
+        public static void AddCursorRect(Rect position, MouseCursor mouse, int controlID) { }
+        public static void SetIconSize(Vector2 size) { }
+        public static Vector2 GetIconSize() => new Vector2(16, 16);
+    }
+
+    public static class EditorGUI
+    {
+        static readonly Stack<bool> s_ChangeStack = new Stack<bool>();
+        static readonly Stack<bool> s_DisabledStack = new Stack<bool>();
+        static readonly HashSet<PropertyDrawer> s_Drawing = new HashSet<PropertyDrawer>();
+
+        public static int indentLevel { get => GUIScreen.Indent; set => GUIScreen.Indent = value; }
+        public static bool showMixedValue { get; set; }
+        public static bool actionKey => false;
+
+        // ---- change checks and groups ----
+
+        public static void BeginChangeCheck() { s_ChangeStack.Push(GUI.changed); GUI.changed = false; }
+        public static bool EndChangeCheck()
+        {
+            bool changed = GUI.changed;
+            GUI.changed = (s_ChangeStack.Count > 0 && s_ChangeStack.Pop()) | changed;
+            return changed;
+        }
+        public static void BeginDisabledGroup(bool disabled) { s_DisabledStack.Push(GUI.enabled); GUI.enabled = GUI.enabled && !disabled; }
+        public static void EndDisabledGroup() { if (s_DisabledStack.Count > 0) GUI.enabled = s_DisabledStack.Pop(); }
+        public static GUIContent BeginProperty(Rect totalPosition, GUIContent label, SerializedProperty property) => label;
+        public static void EndProperty() { }
+
+        public class ChangeCheckScope : IDisposable
+        {
+            bool m_Disposed;
+            public bool changed { get; private set; }
+            public ChangeCheckScope() { BeginChangeCheck(); }
+            public void Dispose() { if (m_Disposed) return; m_Disposed = true; changed = EndChangeCheck(); }
+        }
+
+        public class DisabledScope : IDisposable
+        {
+            bool m_Disposed;
+            public DisabledScope(bool disabled) { BeginDisabledGroup(disabled); }
+            public void Dispose() { if (m_Disposed) return; m_Disposed = true; EndDisabledGroup(); }
+        }
+
+        public class DisabledGroupScope : DisabledScope { public DisabledGroupScope(bool disabled) : base(disabled) { } }
+
+        public class IndentLevelScope : IDisposable
+        {
+            readonly int m_Increment;
+            public IndentLevelScope() : this(1) { }
+            public IndentLevelScope(int increment) { m_Increment = increment; indentLevel += increment; }
+            public void Dispose() => indentLevel -= m_Increment;
+        }
+
+        public class PropertyScope : IDisposable
+        {
+            public GUIContent content { get; }
+            public PropertyScope(Rect totalPosition, GUIContent label, SerializedProperty property) { content = BeginProperty(totalPosition, label, property); }
+            public void Dispose() => EndProperty();
+        }
+
+        // ---- property fields ----
+
+        public static bool PropertyField(Rect position, SerializedProperty property) => PropertyField(position, property, null, false);
+        public static bool PropertyField(Rect position, SerializedProperty property, bool includeChildren) => PropertyField(position, property, null, includeChildren);
+        public static bool PropertyField(Rect position, SerializedProperty property, GUIContent label) => PropertyField(position, property, label, false);
+
+        public static bool PropertyField(Rect position, SerializedProperty property, GUIContent label, bool includeChildren)
+        {
+            label ??= new GUIContent(property.displayName);
+            var drawer = NextDrawer(property, null);
+            if (drawer != null)
+            {
+                s_Drawing.Add(drawer);
+                try { drawer.OnGUI(position, property, label); }
+                finally { s_Drawing.Remove(drawer); }
+                return false;
+            }
+            return DefaultPropertyField(position, property, label, includeChildren);
+        }
+
+        /// <summary>The drawer that runs after <paramref name="current"/> for the property (the first when null).</summary>
+        public static PropertyDrawer NextDrawer(SerializedProperty property, PropertyDrawer current)
+        {
+            var drawers = ScriptAttributeUtility.GetDrawers(property);
+            int start = current == null ? 0 : current.m_Order + 1;
+            if (current == null)
+                while (start < drawers.Count && s_Drawing.Any(d => d.GetType() == drawers[start].GetType() && d.m_Attribute == drawers[start].m_Attribute)) start++;
+            return start < drawers.Count ? drawers[start] : null;
+        }
+
+        public static bool DefaultPropertyField(Rect position, SerializedProperty property, GUIContent label, bool includeChildren)
+        {
+            string text = label?.text;
+            switch (property.propertyType)
+            {
+                case SerializedPropertyType.Integer:
+                    if (property.valueType == typeof(long) || property.valueType == typeof(ulong) || property.valueType == typeof(uint))
+                    { var l = GUIScreen.Control(text, property.longValue, v => v.ToString()); if (l != property.longValue) property.longValue = l; }
+                    else { var i = GUIScreen.Control(text, property.intValue, v => v.ToString()); if (i != property.intValue) property.intValue = i; }
+                    return false;
+                case SerializedPropertyType.Boolean:
+                    { var b = GUIScreen.Control(text, property.boolValue, GUIScreen.Check); if (b != property.boolValue) property.boolValue = b; }
+                    return false;
+                case SerializedPropertyType.Float:
+                    { var f = GUIScreen.Control(text, property.doubleValue, v => v.ToString(System.Globalization.CultureInfo.InvariantCulture)); if (f != property.doubleValue) property.doubleValue = f; }
+                    return false;
+                case SerializedPropertyType.String:
+                case SerializedPropertyType.Character:
+                    { var s = GUIScreen.Control(text, property.stringValue, v => "\"" + v + "\""); if (s != property.stringValue) property.stringValue = s; }
+                    return false;
+                case SerializedPropertyType.Enum:
+                    {
+                        var e = (Enum)property.boxedValue;
+                        var n = GUIScreen.Control(text, e, v => v.ToString());
+                        if (!Equals(n, e)) property.boxedValue = n;
+                    }
+                    return false;
+                case SerializedPropertyType.ObjectReference:
+                    {
+                        var o = property.objectReferenceValue;
+                        var n = GUIScreen.Control(text, o, v => v ? $"{v.name} ({v.GetType().Name})" : $"None ({property.valueType.Name})");
+                        if (n != o) property.objectReferenceValue = n;
+                    }
+                    return false;
+                case SerializedPropertyType.Generic:
+                    {
+                        if (!includeChildren || !property.hasChildren) { GUIScreen.Prefix(text); return false; }
+                        string header = property.isArray ? $"{text} [{property.arraySize}]" : text;
+                        property.isExpanded = GUIScreen.Control(header, property.isExpanded, v => v ? "v" : ">");
+                        if (property.isExpanded)
+                        {
+                            using (new IndentLevelScope())
+                                foreach (var child in property.Children())
+                                    if (!child.m_Steps.Last().IsSize) PropertyField(position, child, new GUIContent(child.displayName), true);
+                        }
+                        return property.isExpanded;
+                    }
+                default:
+                    {
+                        var v = property.boxedValue;
+                        var n = GUIScreen.Control(text, v, x => x?.ToString());
+                        if (!Equals(n, v)) property.boxedValue = n;
+                        return false;
+                    }
+            }
+        }
+
+        public static float GetPropertyHeight(SerializedProperty property) => GetPropertyHeight(property, null, true);
+        public static float GetPropertyHeight(SerializedProperty property, bool includeChildren) => GetPropertyHeight(property, null, includeChildren);
+        public static float GetPropertyHeight(SerializedProperty property, GUIContent label) => GetPropertyHeight(property, label, true);
+        public static float GetPropertyHeight(SerializedProperty property, GUIContent label, bool includeChildren)
+        {
+            var drawer = NextDrawer(property, null);
+            if (drawer != null) return drawer.GetPropertyHeight(property, label ?? new GUIContent(property.displayName));
+            return GetDefaultPropertyHeight(property, includeChildren);
+        }
+        public static float GetDefaultPropertyHeight(SerializedProperty property, bool includeChildren)
+        {
+            float h = EditorGUIUtility.singleLineHeight;
+            if (includeChildren && property.isExpanded && property.propertyType == SerializedPropertyType.Generic)
+                foreach (var c in property.Children()) h += GetPropertyHeight(c, null, true) + EditorGUIUtility.standardVerticalSpacing;
+            return h;
+        }
+
+        // ---- labels and messages ----
+
+        public static void LabelField(Rect position, string label) => GUIScreen.WriteLine(label);
+        public static void LabelField(Rect position, string label, GUIStyle style) => GUIScreen.WriteLine(label);
+        public static void LabelField(Rect position, GUIContent label) { if (!string.IsNullOrEmpty(label?.text)) GUIScreen.WriteLine(label.text); }
+        public static void LabelField(Rect position, GUIContent label, GUIStyle style) => LabelField(position, label);
+        public static void LabelField(Rect position, string label, string label2) => GUIScreen.WriteLine(label + ": " + label2);
+        public static void LabelField(Rect position, string label, string label2, GUIStyle style) => LabelField(position, label, label2);
+        public static void LabelField(Rect position, GUIContent label, GUIContent label2)
+        {
+            if (string.IsNullOrEmpty(label?.text)) LabelField(position, label2);
+            else GUIScreen.WriteLine(label.text + (string.IsNullOrEmpty(label2?.text) ? ":" : ": " + label2.text));
+        }
+        public static void LabelField(Rect position, GUIContent label, GUIContent label2, GUIStyle style) => LabelField(position, label, label2);
+        public static Rect PrefixLabel(Rect totalPosition, GUIContent label) { GUIScreen.Prefix(label?.text); return totalPosition; }
+        public static Rect PrefixLabel(Rect totalPosition, GUIContent label, GUIStyle style) => PrefixLabel(totalPosition, label);
+        public static Rect PrefixLabel(Rect totalPosition, int id, GUIContent label) => PrefixLabel(totalPosition, label);
+        public static void SelectableLabel(Rect position, string text) => GUIScreen.WriteLine(text);
+        public static void SelectableLabel(Rect position, string text, GUIStyle style) => GUIScreen.WriteLine(text);
+        public static void HelpBox(Rect position, string message, MessageType type) => GUIScreen.WriteLine($"[{type}] {message}");
+        public static void HelpBox(Rect position, GUIContent content) => GUIScreen.WriteLine($"[Info] {content.text}");
+        public static void DrawRect(Rect rect, Color color) { }
+        public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType) => GUIScreen.Button(content?.text);
+        public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType, GUIStyle style) => GUIScreen.Button(content?.text);
+        public static bool Foldout(Rect position, bool foldout, string content) => GUIScreen.Control(content, foldout, v => v ? "v" : ">");
+        public static bool Foldout(Rect position, bool foldout, GUIContent content) => Foldout(position, foldout, content?.text);
+        public static bool Foldout(Rect position, bool foldout, GUIContent content, bool toggleOnLabelClick) => Foldout(position, foldout, content?.text);
+        public static bool Foldout(Rect position, bool foldout, GUIContent content, bool toggleOnLabelClick, GUIStyle style) => Foldout(position, foldout, content?.text);
+
+        // ---- value controls ----
+
+        static string Mixed(string s) => showMixedValue ? "—" : s;
+        public static bool Toggle(Rect position, bool value) => GUIScreen.Control(null, value, v => Mixed(GUIScreen.Check(v)));
+        public static bool Toggle(Rect position, bool value, GUIStyle style) => Toggle(position, value);
+        public static bool Toggle(Rect position, string label, bool value) => GUIScreen.Control(label, value, v => Mixed(GUIScreen.Check(v)));
+        public static bool Toggle(Rect position, GUIContent label, bool value) => GUIScreen.Control(label?.text, value, v => Mixed(GUIScreen.Check(v)));
+        public static bool Toggle(Rect position, GUIContent label, bool value, GUIStyle style) => Toggle(position, label, value);
+        public static bool ToggleLeft(Rect position, string label, bool value) => GUIScreen.Control(label, value, v => Mixed(GUIScreen.Check(v)));
+        public static bool ToggleLeft(Rect position, GUIContent label, bool value) => GUIScreen.Control(label?.text, value, v => Mixed(GUIScreen.Check(v)));
+        public static string TextField(Rect position, string text) => GUIScreen.Control(null, text, v => Mixed("\"" + v + "\""));
+        public static string TextField(Rect position, string label, string text) => GUIScreen.Control(label, text, v => Mixed("\"" + v + "\""));
+        public static string TextField(Rect position, GUIContent label, string text) => GUIScreen.Control(label?.text, text, v => Mixed("\"" + v + "\""));
+        public static string TextField(Rect position, string text, GUIStyle style) => TextField(position, text);
+        public static string DelayedTextField(Rect position, string text) => TextField(position, text);
+        public static string DelayedTextField(Rect position, GUIContent label, string text) => TextField(position, label, text);
+        public static int IntField(Rect position, int value) => GUIScreen.Control(null, value, v => Mixed(v.ToString()));
+        public static int IntField(Rect position, string label, int value) => GUIScreen.Control(label, value, v => Mixed(v.ToString()));
+        public static int IntField(Rect position, GUIContent label, int value) => GUIScreen.Control(label?.text, value, v => Mixed(v.ToString()));
+        public static long LongField(Rect position, long value) => GUIScreen.Control(null, value, v => Mixed(v.ToString()));
+        public static long LongField(Rect position, GUIContent label, long value) => GUIScreen.Control(label?.text, value, v => Mixed(v.ToString()));
+        static string F(float v) => v.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        public static float FloatField(Rect position, float value) => GUIScreen.Control(null, value, v => Mixed(F(v)));
+        public static float FloatField(Rect position, string label, float value) => GUIScreen.Control(label, value, v => Mixed(F(v)));
+        public static float FloatField(Rect position, GUIContent label, float value) => GUIScreen.Control(label?.text, value, v => Mixed(F(v)));
+        public static float DelayedFloatField(Rect position, float value) => FloatField(position, value);
+        public static float DelayedFloatField(Rect position, float value, GUIStyle style) => FloatField(position, value);
+        public static float DelayedFloatField(Rect position, GUIContent label, float value) => FloatField(position, label, value);
+        public static int DelayedIntField(Rect position, int value) => IntField(position, value);
+        public static Vector2 Vector2Field(Rect position, GUIContent label, Vector2 value) => GUIScreen.Control(label?.text, value, v => v.ToString());
+        public static Vector3 Vector3Field(Rect position, GUIContent label, Vector3 value) => GUIScreen.Control(label?.text, value, v => v.ToString());
+        public static Vector4 Vector4Field(Rect position, GUIContent label, Vector4 value) => GUIScreen.Control(label?.text, value, v => v.ToString());
+        public static Vector3Int Vector3IntField(Rect position, GUIContent label, Vector3Int value) => GUIScreen.Control(label?.text, value, v => v.ToString());
+        public static float Slider(Rect position, float value, float leftValue, float rightValue) => GUIScreen.Control(null, value, v => "<" + F(v) + ">");
+        public static int IntSlider(Rect position, int value, int leftValue, int rightValue) => GUIScreen.Control(null, value, v => "<" + v + ">");
+
+        static string Options(int selected, IEnumerable<string> names) => string.Join(" | ", names.Select((n, i) => i == selected ? "(" + n + ")" : n));
+        public static int Popup(Rect position, int selectedIndex, string[] displayedOptions) => GUIScreen.Control(null, selectedIndex, v => Mixed(Options(v, displayedOptions)));
+        public static int Popup(Rect position, string label, int selectedIndex, string[] displayedOptions) => GUIScreen.Control(label, selectedIndex, v => Mixed(Options(v, displayedOptions)));
+        public static int Popup(Rect position, int selectedIndex, GUIContent[] displayedOptions) => Popup(position, selectedIndex, displayedOptions.Select(o => o.text).ToArray());
+        public static int Popup(Rect position, GUIContent label, int selectedIndex, GUIContent[] displayedOptions) =>
+            GUIScreen.Control(label?.text, selectedIndex, v => Mixed(Options(v, displayedOptions.Select(o => o.text))));
+        public static int Popup(Rect position, int selectedIndex, string[] displayedOptions, GUIStyle style) => Popup(position, selectedIndex, displayedOptions);
+        public static int IntPopup(Rect position, int selectedValue, GUIContent[] displayedOptions, int[] optionValues)
+        {
+            int i = Popup(position, Array.IndexOf(optionValues, selectedValue), displayedOptions);
+            return i >= 0 && i < optionValues.Length ? optionValues[i] : selectedValue;
+        }
+        public static Enum EnumPopup(Rect position, Enum selected) => GUIScreen.Control(null, selected, v => Mixed(v?.ToString()));
+        public static Enum EnumPopup(Rect position, string label, Enum selected) => GUIScreen.Control(label, selected, v => Mixed(v?.ToString()));
+        public static Enum EnumPopup(Rect position, GUIContent label, Enum selected) => GUIScreen.Control(label?.text, selected, v => Mixed(v?.ToString()));
+        public static Enum EnumPopup(Rect position, Enum selected, GUIStyle style) => EnumPopup(position, selected);
+        public static Enum EnumFlagsField(Rect position, Enum enumValue) => GUIScreen.Control(null, enumValue, v => Mixed(v?.ToString()));
+        public static Enum EnumFlagsField(Rect position, string label, Enum enumValue) => GUIScreen.Control(label, enumValue, v => Mixed(v?.ToString()));
+        public static Enum EnumFlagsField(Rect position, GUIContent label, Enum enumValue) => GUIScreen.Control(label?.text, enumValue, v => Mixed(v?.ToString()));
+        static string ObjText(Object o, Type t) => o ? $"{o.name} ({o.GetType().Name})" : $"None ({t.Name})";
+        public static Object ObjectField(Rect position, Object obj, Type objType, bool allowSceneObjects) => GUIScreen.Control(null, obj, v => Mixed(ObjText(v, objType)));
+        public static Object ObjectField(Rect position, string label, Object obj, Type objType, bool allowSceneObjects) => GUIScreen.Control(label, obj, v => Mixed(ObjText(v, objType)));
+        public static Object ObjectField(Rect position, GUIContent label, Object obj, Type objType, bool allowSceneObjects) => GUIScreen.Control(label?.text, obj, v => Mixed(ObjText(v, objType)));
+        public static void ObjectField(Rect position, SerializedProperty property, Type objType, GUIContent label) => PropertyField(position, property, label);
+    }
+
+    public static class EditorGUILayout
+    {
+        static Rect R => new Rect(0, 0, 300, EditorGUIUtility.singleLineHeight);
+
+        public static Rect GetControlRect(params GUILayoutOption[] options) => R;
+        public static Rect GetControlRect(bool hasLabel, params GUILayoutOption[] options) => R;
+        public static Rect GetControlRect(bool hasLabel, float height, params GUILayoutOption[] options) => new Rect(0, 0, 300, height);
+        public static Rect GetControlRect(bool hasLabel, float height, GUIStyle style, params GUILayoutOption[] options) => new Rect(0, 0, 300, height);
+
+        public static bool PropertyField(SerializedProperty property, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, null, false);
+        public static bool PropertyField(SerializedProperty property, bool includeChildren, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, null, includeChildren);
+        public static bool PropertyField(SerializedProperty property, GUIContent label, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, label, false);
+        public static bool PropertyField(SerializedProperty property, GUIContent label, bool includeChildren, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, label, includeChildren);
+
+        public static void LabelField(string label, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
+        public static void LabelField(string label, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
+        public static void LabelField(GUIContent label, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
+        public static void LabelField(GUIContent label, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
+        public static void LabelField(string label, string label2, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label, label2);
+        public static void LabelField(string label, string label2, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label, label2);
+        public static void LabelField(GUIContent label, GUIContent label2, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label, label2);
+        public static void SelectableLabel(string text, params GUILayoutOption[] options) => EditorGUI.SelectableLabel(R, text);
+        public static void SelectableLabel(string text, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.SelectableLabel(R, text);
+        public static void PrefixLabel(string label) => EditorGUI.PrefixLabel(R, new GUIContent(label));
+        public static void PrefixLabel(GUIContent label) => EditorGUI.PrefixLabel(R, label);
+        public static void PrefixLabel(GUIContent label, GUIStyle followingStyle) => EditorGUI.PrefixLabel(R, label);
+        public static void HelpBox(string message, MessageType type) => EditorGUI.HelpBox(R, message, type);
+        public static void HelpBox(string message, MessageType type, bool wide) => EditorGUI.HelpBox(R, message, type);
+        public static void Space() { }
+        public static void Space(float width) { }
+        public static void Space(float width, bool expand) { }
+        public static void Separator() { }
+
+        public static bool Toggle(bool value, params GUILayoutOption[] options) => EditorGUI.Toggle(R, value);
+        public static bool Toggle(string label, bool value, params GUILayoutOption[] options) => EditorGUI.Toggle(R, label, value);
+        public static bool Toggle(GUIContent label, bool value, params GUILayoutOption[] options) => EditorGUI.Toggle(R, label, value);
+        public static bool Toggle(GUIContent label, bool value, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.Toggle(R, label, value);
+        public static bool ToggleLeft(string label, bool value, params GUILayoutOption[] options) => EditorGUI.ToggleLeft(R, label, value);
+        public static int IntField(int value, params GUILayoutOption[] options) => EditorGUI.IntField(R, value);
+        public static int IntField(string label, int value, params GUILayoutOption[] options) => EditorGUI.IntField(R, label, value);
+        public static int IntField(GUIContent label, int value, params GUILayoutOption[] options) => EditorGUI.IntField(R, label, value);
+        public static float FloatField(string label, float value, params GUILayoutOption[] options) => EditorGUI.FloatField(R, label, value);
+        public static string TextField(string text, params GUILayoutOption[] options) => EditorGUI.TextField(R, text);
+        public static string TextField(string label, string text, params GUILayoutOption[] options) => EditorGUI.TextField(R, label, text);
+        public static string TextField(string label, string text, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.TextField(R, label, text);
+        public static string TextField(GUIContent label, string text, params GUILayoutOption[] options) => EditorGUI.TextField(R, label, text);
+        public static int Popup(int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options) => EditorGUI.Popup(R, selectedIndex, displayedOptions);
+        public static int Popup(string label, int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options) => EditorGUI.Popup(R, label, selectedIndex, displayedOptions);
+        public static int Popup(GUIContent label, int selectedIndex, GUIContent[] displayedOptions, params GUILayoutOption[] options) => EditorGUI.Popup(R, label, selectedIndex, displayedOptions);
+        public static Enum EnumPopup(Enum selected, params GUILayoutOption[] options) => EditorGUI.EnumPopup(R, selected);
+        public static Enum EnumPopup(string label, Enum selected, params GUILayoutOption[] options) => EditorGUI.EnumPopup(R, label, selected);
+        public static Enum EnumPopup(GUIContent label, Enum selected, params GUILayoutOption[] options) => EditorGUI.EnumPopup(R, label, selected);
+        public static Object ObjectField(string label, Object obj, Type objType, bool allowSceneObjects, params GUILayoutOption[] options) => EditorGUI.ObjectField(R, label, obj, objType, allowSceneObjects);
+        public static bool Foldout(bool foldout, string content) => EditorGUI.Foldout(R, foldout, content);
+        public static bool Foldout(bool foldout, string content, bool toggleOnLabelClick) => EditorGUI.Foldout(R, foldout, content);
+        public static bool Foldout(bool foldout, GUIContent content) => EditorGUI.Foldout(R, foldout, content);
+        public static bool Foldout(bool foldout, GUIContent content, bool toggleOnLabelClick) => EditorGUI.Foldout(R, foldout, content);
+        public static bool Foldout(bool foldout, string content, GUIStyle style) => EditorGUI.Foldout(R, foldout, content);
+        public static bool Foldout(bool foldout, GUIContent content, bool toggleOnLabelClick, GUIStyle style) => EditorGUI.Foldout(R, foldout, content);
+
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) => scrollPosition;
+        public static void EndScrollView() { }
+        public static Rect BeginHorizontal(params GUILayoutOption[] options) => R;
+        public static Rect BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) => R;
+        public static void EndHorizontal() { }
+        public static Rect BeginVertical(params GUILayoutOption[] options) => R;
+        public static Rect BeginVertical(GUIStyle style, params GUILayoutOption[] options) => R;
+        public static void EndVertical() { }
+
+        public class HorizontalScope : IDisposable
+        {
+            public Rect rect => R;
+            public HorizontalScope(params GUILayoutOption[] options) { }
+            public HorizontalScope(GUIStyle style, params GUILayoutOption[] options) { }
+            public void Dispose() { }
+        }
+
+        public class VerticalScope : IDisposable
+        {
+            public Rect rect => R;
+            public VerticalScope(params GUILayoutOption[] options) { }
+            public VerticalScope(GUIStyle style, params GUILayoutOption[] options) { }
+            public void Dispose() { }
+        }
+
+        public class ScrollViewScope : IDisposable
+        {
+            public Vector2 scrollPosition { get; }
+            public ScrollViewScope(Vector2 scrollPosition, params GUILayoutOption[] options) { this.scrollPosition = scrollPosition; }
+            public void Dispose() { }
+        }
+    }
+}
