@@ -7,6 +7,7 @@ namespace Fusion.Editor {
   using UnityEditor;
   using UnityEditor.Build;
   using UnityEditor.PackageManager;
+  using Fusion.Protocol;
   using UnityEngine;
 
   /// <summary>

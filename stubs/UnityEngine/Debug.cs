@@ -16,6 +16,9 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception e) => Write(LogType.Exception, e);
         public static void LogException(Exception e, Object context) => Write(LogType.Exception, e);
+        public static void LogAssertion(object message) => Write(LogType.Assert, message);
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));

@@ -215,6 +215,8 @@ namespace UnityEngine
         public static bool Button(Rect position, string text, GUIStyle style) => GUIScreen.Button(text);
         public static bool Button(Rect position, GUIContent content) => GUIScreen.Button(content?.text ?? content?.tooltip);
         public static bool Button(Rect position, GUIContent content, GUIStyle style) => GUIScreen.Button(content?.text ?? content?.tooltip);
+        public static bool Button(Rect position, Texture image, GUIStyle style) => GUIScreen.Button(image ? image.name : "");
+        public static void Label(Rect position, Texture image, GUIStyle style) { }
         public static bool Toggle(Rect position, bool value, string text) => GUIScreen.Control(text, value, GUIScreen.Check);
         public static bool Toggle(Rect position, bool value, GUIContent content) => GUIScreen.Control(content?.text, value, GUIScreen.Check);
         public static bool Toggle(Rect position, bool value, string text, GUIStyle style) => GUIScreen.Control(text, value, GUIScreen.Check);
@@ -224,6 +226,7 @@ namespace UnityEngine
         public static int SelectionGrid(Rect position, int selected, GUIContent[] contents, int xCount) =>
             SelectionGrid(position, selected, contents.Select(c => c.text).ToArray(), xCount);
         public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) => SelectionGrid(position, selected, texts, xCount);
+        public static int SelectionGrid(Rect position, int selected, GUIContent[] contents, int xCount, GUIStyle style) => SelectionGrid(position, selected, contents, xCount);
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) =>
             GUIScreen.Control(null, value, v => "<" + v + ">");
         public static void DrawTexture(Rect position, Texture image) { }

@@ -28,5 +28,10 @@ namespace Fusion
         {
             if (!condition) throw new InvalidOperationException("Assertion failed");
         }
+
+        public static void Check(bool condition, string message)
+        {
+            if (!condition) throw new InvalidOperationException("Assertion failed: " + message);
+        }
     }
 }

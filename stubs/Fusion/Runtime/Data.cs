@@ -10,7 +10,11 @@ namespace Fusion
 
     /// <summary>The header in front of a networked object's state words: 20 words.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 80)]
-    public struct NetworkObjectHeader { }
+    public struct NetworkObjectHeader
+    {
+        public NetworkId NestingRoot;
+        public int NestingKey;
+    }
 
     public struct NetworkSceneInfo
     {

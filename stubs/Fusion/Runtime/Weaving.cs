@@ -65,7 +65,7 @@ namespace Fusion
         public static void VerifyRawNetworkUnwrap<T>(int maxByteCount) { }
     }
 
-    public static class NetworkBehaviourUtils { }
+    public static partial class NetworkBehaviourUtils { }
 
     public abstract class SimulationMessage { }
 
@@ -79,7 +79,7 @@ namespace Fusion
 
     public partial class NetworkObject : UnityEngine.MonoBehaviour { }
 
-    public partial class SimulationBehaviour : UnityEngine.MonoBehaviour
+    public partial class SimulationBehaviour : Behaviour
     {
         public NetworkRunner Runner { get; internal set; }
     }
