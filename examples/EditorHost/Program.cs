@@ -1,0 +1,131 @@
+// The Unity Editor's part for the Fusion editor extensions: opens a project folder, runs the load hooks,
+// then runs the menu items, inspectors and windows named on the command line and prints what they draw.
+//
+//   EditorHost <project folder> [--assembly <dll>]... [command]...
+//   commands: --menu "<path>"          run a menu item
+//             --inspect <type>         inspect a new object of the type (its custom editor, or the default inspector)
+//             --asset <path>           make the last inspected object an asset at that path (labelled FusionPrefab)
+//             --set <control>=<value>  queue an input for a control, then draw the inspector or window again
+//             --window <type>          open a window and draw it
+//             --tick                   run the editor's delayed calls and update once
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEditor;
+using UnityEngine;
+
+static class Program
+{
+    static Action s_Redraw;
+    static UnityEngine.Object s_Last;
+
+    static int Main(string[] args)
+    {
+        if (args.Length == 0 || args[0].StartsWith("--"))
+        {
+            Console.Error.WriteLine("usage: EditorHost <project folder> [--assembly <dll>]... [--menu <path> | --inspect <type> | --asset <path> | --set <control>=<value> | --window <type> | --tick]...");
+            return 2;
+        }
+
+        AssetDatabase.OpenProject(args[0]);
+        Assembly.Load("Fusion.Editor");
+        for (int i = 1; i + 1 < args.Length; i++)
+            if (args[i] == "--assembly") Assembly.LoadFrom(args[++i]);
+
+        RunLoadHooks();
+
+        for (int i = 1; i < args.Length; i++)
+        {
+            string arg = args[i], value = i + 1 < args.Length ? args[i + 1] : null;
+            try
+            {
+                switch (arg)
+                {
+                    case "--assembly": i++; break;
+                    case "--menu": i++; RunMenuItem(value); break;
+                    case "--inspect": i++; Inspect(FindType(value)); break;
+                    case "--asset": i++; AssetDatabase.AddAsset(s_Last is Component c ? c.gameObject : s_Last, value, null, "FusionPrefab"); s_Redraw?.Invoke(); break;
+                    case "--set": i++; Set(value); break;
+                    case "--window": i++; OpenWindow(FindType(value)); break;
+                    case "--tick": EditorApplication.Tick(); break;
+                    default: Console.Error.WriteLine($"unknown argument: {arg}"); return 2;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"{arg} {value}: {(e is TargetInvocationException t ? t.InnerException : e)}");
+            }
+        }
+        return 0;
+    }
+
+    /// <summary>[InitializeOnLoad] static constructors, then [InitializeOnLoadMethod] methods, as the editor runs them after a load.</summary>
+    static void RunLoadHooks()
+    {
+        foreach (var type in EditorTypes().Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
+        {
+            try { RuntimeHelpers.RunClassConstructor(type.TypeHandle); }
+            catch (TypeInitializationException e) { Console.WriteLine($"[InitializeOnLoad] {type.Name}: {e.InnerException?.Message}"); }
+        }
+        foreach (var method in TypeCache.GetMethodsWithAttribute<InitializeOnLoadMethodAttribute>())
+        {
+            try { method.Invoke(null, null); }
+            catch (TargetInvocationException e) { Console.WriteLine($"[InitializeOnLoadMethod] {method.DeclaringType.Name}.{method.Name}: {e.InnerException?.Message}"); }
+        }
+    }
+
+    static IEnumerable<Type> EditorTypes() => AppDomain.CurrentDomain.GetAssemblies()
+        .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEditor"))
+        .SelectMany(a => a.GetTypes());
+
+    static void RunMenuItem(string path)
+    {
+        var method = TypeCache.GetMethodsWithAttribute<MenuItem>()
+            .FirstOrDefault(m => m.GetCustomAttributes<MenuItem>().Any(a => a.menuItem == path && !a.validate))
+            ?? throw new ArgumentException($"no menu item {path}");
+        Console.WriteLine($"== menu {path} ==");
+        method.Invoke(null, null);
+        EditorApplication.Tick();
+    }
+
+    static Type FindType(string name) =>
+        AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+            .FirstOrDefault(t => t.FullName == name || t.Name == name) ?? throw new ArgumentException($"no type {name}");
+
+    static void Inspect(Type type)
+    {
+        s_Last = typeof(Component).IsAssignableFrom(type)
+            ? new GameObject(type.Name).AddComponent(type)
+            : ScriptableObject.CreateInstance(type);
+        var editor = UnityEditor.Editor.CreateEditor(s_Last);
+        s_Redraw = () => Draw($"inspector {type.Name} ({editor.GetType().Name})", editor.OnInspectorGUI);
+        s_Redraw();
+    }
+
+    static void OpenWindow(Type type)
+    {
+        var window = EditorWindow.GetWindow(type);
+        s_Redraw = () => Draw($"window {type.Name}", window.DrawForHost);
+        s_Redraw();
+    }
+
+    static void Set(string assignment)
+    {
+        int eq = assignment.IndexOf('=');
+        string control = assignment.Substring(0, eq), text = assignment.Substring(eq + 1);
+        object value = bool.TryParse(text, out var b) ? b : long.TryParse(text, out var l) ? l : double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : text;
+        GUIScreen.QueueInput(control, value);
+        s_Redraw?.Invoke();
+    }
+
+    static void Draw(string title, Action draw)
+    {
+        GUIScreen.Clear();
+        GUI.changed = false;
+        draw();
+        Console.WriteLine($"== {title} ==");
+        Console.WriteLine(GUIScreen.Text);
+    }
+}
