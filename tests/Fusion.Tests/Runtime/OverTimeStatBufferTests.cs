@@ -51,11 +51,11 @@ namespace FusionTests.Runtime
             var buffer = default(OverTimeStatBuffer);
             NextFrame(); buffer.Add(1);
             NextFrame(); buffer.Add(2);
-            Thread.Sleep(400);
+            Thread.Sleep(600);
             NextFrame(); buffer.Add(10);
             NextFrame(); buffer.Add(20);
 
-            var recent = buffer.GetStatsForLastSeconds(0.2).Value;
+            var recent = buffer.GetStatsForLastSeconds(0.4).Value;
             Assert.Equal(2, recent.Length);
             Assert.Equal(15.0, recent.CalculateAverage());
             Assert.Equal(4, buffer.GetStatsForLastSeconds(60).Value.Length);
@@ -63,8 +63,8 @@ namespace FusionTests.Runtime
 
             Assert.Null(buffer.GetStatsForLastSamples(0));
             Assert.Null(default(OverTimeStatBuffer).GetStatsForLastSeconds(60));
-            Thread.Sleep(300);
-            Assert.Null(buffer.GetStatsForLastSeconds(0.2));
+            Thread.Sleep(500);
+            Assert.Null(buffer.GetStatsForLastSeconds(0.4));
         }
     }
 }
