@@ -11,15 +11,15 @@ namespace JALMENIA.Services.Characters {
 
         private readonly CharacterOption[] _options;
         private readonly int[] _selected = new int[SlotCount];
-        private readonly int[] _teams = new int[SlotCount];
 
+        /// <summary>
+        /// defaultTeam is taken as GameLifetimeScope passes it; no member of the selection reads a
+        /// team, so it is not kept.
+        /// </summary>
         public CharacterSelectionService(CharacterOption[] options, int defaultCharacter, int defaultTeam) {
             _options = options ?? new CharacterOption[0];
             int first = _options.Length > 0 ? _options[System.Math.Clamp(defaultCharacter, 0, _options.Length - 1)].Id : 0;
-            for (int i = 0; i < SlotCount; i++) {
-                _selected[i] = first;
-                _teams[i] = defaultTeam;
-            }
+            for (int i = 0; i < SlotCount; i++) _selected[i] = first;
         }
 
         public IReadOnlyList<CharacterOption> Options => _options;

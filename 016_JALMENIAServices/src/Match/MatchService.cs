@@ -45,7 +45,6 @@ namespace JALMENIA.Services.Match {
 
         public MatchService(IGameClock clock) {
             _clock = clock;
-            _setRemaining = SetDuration;
         }
 
         public MatchState State => _state;
@@ -62,7 +61,7 @@ namespace JALMENIA.Services.Match {
                     case MatchState.Countdown:
                         return _phaseTimer;
                     default:
-                        return _setRemaining;
+                        return _setStarted ? _setRemaining : SetDuration;
                 }
             }
         }
