@@ -1,7 +1,7 @@
 using UnityEngine;
 using VContainer;
 using VContainer.Unity;
-using SA.Services.Movement;
+using JALMENIA.Services.Movement;
 using JALMENIA.Presentation.Camera;
 using JALMENIA.Presentation.Combat;
 using JALMENIA.Presentation.Level;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SA.Services.Movement;
+using JALMENIA.Services.Movement;
 
 namespace JALMENIA.Presentation.HUD
 {
