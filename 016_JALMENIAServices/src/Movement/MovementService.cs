@@ -94,7 +94,7 @@ namespace JALMENIA.Services.Movement {
             JumpsUsedSinceGrounded = 0;
             LastEvents = MovementEvents.None;
             IsGrounded = _rb != null && ProbeGround();
-            if (IsGrounded) _lastGroundedTime = Time.time;
+            _lastGroundedTime = IsGrounded ? Time.time : float.NegativeInfinity;
             CurrentState = InWater ? MovementState.Swimming : IsGrounded ? MovementState.Grounded : MovementState.Airborne;
         }
 
