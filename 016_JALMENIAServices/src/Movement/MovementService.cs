@@ -44,6 +44,7 @@ namespace JALMENIA.Services.Movement {
         private float _arenaSpeedScale = 1f;
         private Vector3 _arenaPush;
         private Vector3 _appliedPush;
+        private MovementEvents _waterEvents;
 
         public MovementState CurrentState { get; private set; } = MovementState.Airborne;
         public bool IsGrounded { get; private set; }
@@ -71,13 +72,13 @@ namespace JALMENIA.Services.Movement {
         public void AddArenaPush(Vector3 velocity) => _arenaPush += velocity;
 
         public void EnterWater() {
-            if (_waterCount++ == 0) LastEvents |= MovementEvents.EnteredWater;
+            if (_waterCount++ == 0) _waterEvents |= MovementEvents.EnteredWater;
         }
 
         public void ExitWater() {
             if (_waterCount == 0) return;
             if (--_waterCount == 0) {
-                LastEvents |= MovementEvents.ExitedWater;
+                _waterEvents |= MovementEvents.ExitedWater;
                 if (CurrentState == MovementState.Swimming) CurrentState = MovementState.Airborne;
             }
         }
@@ -112,7 +113,8 @@ namespace JALMENIA.Services.Movement {
             if (_rb == null || _rb.isKinematic) return;
 
             float dt = Time.fixedDeltaTime, now = Time.time;
-            MovementEvents events = LastEvents & (MovementEvents.EnteredWater | MovementEvents.ExitedWater);
+            MovementEvents events = _waterEvents;
+            _waterEvents = MovementEvents.None;
             InputSnapshot inp = _input != null ? _input.Current : default;
             ReadPresses(inp, now);
 
