@@ -22,6 +22,21 @@ namespace UnityEngine
 
         private sealed class Contact { public Vector3 point, normal, relVel; public float separation; }
 
+        /// <summary>An active collider with its body and bounds, taken once per step.</summary>
+        private sealed class Entry { public Collider collider; public Rigidbody body; public Bounds bounds; public bool dynamic; }
+
+        private static Entry[] Snapshot()
+        {
+            var list = new List<Entry>();
+            foreach (Collider c in s_Colliders)
+            {
+                if (!c.Active) continue;
+                Rigidbody rb = c.attachedRigidbody;
+                list.Add(new Entry { collider = c, body = rb, bounds = c.bounds, dynamic = rb != null && !rb.isKinematic && rb.detectCollisions && rb.Simulated });
+            }
+            return list.ToArray();
+        }
+
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesHitBackfaces { get; set; }
@@ -78,9 +93,11 @@ namespace UnityEngine
                 }
             }
 
+            Entry[] world = Snapshot();
             var contacts = new Dictionary<(Collider, Collider), Contact>();
-            for (int iteration = 0; iteration < 4; iteration++) Resolve(contacts, iteration == 0);
-            var triggers = FindTriggers();
+            for (int iteration = 0; iteration < 4; iteration++) Resolve(world, contacts);
+            foreach (Entry e in world) if (e.dynamic) e.bounds = e.collider.bounds;
+            var triggers = FindTriggers(world);
             SendCollisionMessages(contacts);
             SendTriggerMessages(triggers);
         }
@@ -88,36 +105,35 @@ namespace UnityEngine
         private static bool Collides(Collider a, Collider b) =>
             !s_IgnoreLayers[a.gameObject.layer & 31, b.gameObject.layer & 31] && !s_IgnorePairs.Contains(Key(a, b));
 
-        private static void Resolve(Dictionary<(Collider, Collider), Contact> contacts, bool record)
+        private static void Resolve(Entry[] world, Dictionary<(Collider, Collider), Contact> contacts)
         {
             const float skin = 0.002f;
-            Collider[] solids = s_Colliders.Where(c => c.Active && !c.isTrigger).ToArray();
-            foreach (Collider a in solids)
+            foreach (Entry ea in world)
             {
-                Rigidbody ra = a.attachedRigidbody;
-                if (ra == null || ra.isKinematic || !ra.detectCollisions || !ra.Simulated) continue;
-                foreach (Collider b in solids)
+                if (!ea.dynamic || ea.collider.isTrigger) continue;
+                Collider a = ea.collider;
+                Rigidbody ra = ea.body;
+                foreach (Entry eb in world)
                 {
-                    if (ReferenceEquals(a, b)) continue;
-                    Rigidbody rbb = b.attachedRigidbody;
-                    if (ReferenceEquals(rbb, ra) || (rbb != null && !rbb.detectCollisions) || !Collides(a, b)) continue;
-                    bool otherDynamic = rbb != null && !rbb.isKinematic && rbb.Simulated;
+                    Collider b = eb.collider;
+                    Rigidbody rbb = eb.body;
+                    if (ReferenceEquals(eb, ea) || b.isTrigger || ReferenceEquals(rbb, ra) || (rbb != null && !rbb.detectCollisions)) continue;
                     // Each dynamic pair is handled once, from the collider with the lower id.
-                    if (otherDynamic && a.GetInstanceID() > b.GetInstanceID()) continue;
-                    Bounds ba = a.bounds, bb = b.bounds;
+                    if (eb.dynamic && a.GetInstanceID() > b.GetInstanceID()) continue;
+                    Bounds ba = a.bounds, bb = eb.dynamic ? b.bounds : eb.bounds;
                     if (!Penetration(ba, bb, out Vector3 n, out float depth) || depth < -skin) continue;
-                    if (!ShapesTouch(a, b, ba, bb, skin)) continue;
+                    if (!Collides(a, b) || !ShapesTouch(a, b, ba, bb, skin)) continue;
                     Vector3 rel = ra.linearVelocity - (rbb != null ? rbb.linearVelocity : Vector3.zero);
                     if (depth > 0f)
                     {
-                        float share = otherDynamic ? rbb.mass / (ra.mass + rbb.mass) : 1f;
+                        float share = eb.dynamic ? rbb.mass / (ra.mass + rbb.mass) : 1f;
                         ra.transform.position += n * (depth * share);
-                        if (otherDynamic) rbb.transform.position -= n * (depth * (1f - share));
+                        if (eb.dynamic) rbb.transform.position -= n * (depth * (1f - share));
                     }
                     float rn = Vector3.Dot(rel, n);
                     if (rn < 0f)
                     {
-                        if (otherDynamic)
+                        if (eb.dynamic)
                         {
                             float j = -rn / (1f / ra.mass + 1f / rbb.mass);
                             ra.linearVelocity += n * (j / ra.mass);
@@ -129,8 +145,8 @@ namespace UnityEngine
                     if (!contacts.ContainsKey(key))
                     {
                         // The normal is stored pointing from the second collider of the key towards the first.
-                        Vector3 kn = ReferenceEquals(key.Item1, a) ? n : -n;
-                        contacts[key] = new Contact { point = b.ClosestPoint(ba.center), normal = kn, relVel = ReferenceEquals(key.Item1, a) ? rel : -rel, separation = -MathF.Max(depth, 0f) };
+                        bool first = ReferenceEquals(key.Item1, a);
+                        contacts[key] = new Contact { point = b.ClosestPoint(ba.center), normal = first ? n : -n, relVel = first ? rel : -rel, separation = -MathF.Max(depth, 0f) };
                     }
                 }
             }
@@ -174,19 +190,17 @@ namespace UnityEngine
             return true;
         }
 
-        private static HashSet<(Collider, Collider)> FindTriggers()
+        private static HashSet<(Collider, Collider)> FindTriggers(Entry[] world)
         {
             var set = new HashSet<(Collider, Collider)>();
-            Collider[] active = s_Colliders.Where(c => c.Active).ToArray();
-            for (int i = 0; i < active.Length; i++)
-                for (int j = i + 1; j < active.Length; j++)
+            for (int i = 0; i < world.Length; i++)
+                for (int j = i + 1; j < world.Length; j++)
                 {
-                    Collider a = active[i], b = active[j];
+                    Entry ea = world[i], eb = world[j];
+                    Collider a = ea.collider, b = eb.collider;
                     if (!a.isTrigger && !b.isTrigger) continue;
-                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-                    if ((ra == null && rb == null) || (ra != null && ReferenceEquals(ra, rb)) || !Collides(a, b)) continue;
-                    Bounds ba = a.bounds, bb = b.bounds;
-                    if (!ba.Intersects(bb) || !ShapesTouch(a, b, ba, bb, 0f)) continue;
+                    if ((ea.body == null && eb.body == null) || (ea.body != null && ReferenceEquals(ea.body, eb.body))) continue;
+                    if (!ea.bounds.Intersects(eb.bounds) || !Collides(a, b) || !ShapesTouch(a, b, ea.bounds, eb.bounds, 0f)) continue;
                     set.Add(Key(a, b));
                 }
             return set;
