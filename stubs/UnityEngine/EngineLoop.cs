@@ -18,8 +18,12 @@ namespace UnityEngine
 
         /// <summary>Each frame after time advanced, before FixedUpdate/Update (input devices latch their state here).</summary>
         public static event Action BeforeUpdate;
+        /// <summary>Each fixed step before the MonoBehaviours' FixedUpdate.</summary>
+        public static event Action BeforeFixedUpdate;
         /// <summary>Each fixed step after FixedUpdate and the physics step.</summary>
         public static event Action AfterFixedUpdate;
+        /// <summary>Each frame right after the MonoBehaviours' Update, before Invoke and coroutines (per-frame ticks).</summary>
+        public static event Action AfterScriptUpdate;
         /// <summary>Each frame after Update, Invoke and coroutines, before LateUpdate (entry points' late ticks may use it).</summary>
         public static event Action BeforeLateUpdate;
         /// <summary>Each frame after LateUpdate (UI layout, screen text, entry points' post-late ticks).</summary>
@@ -64,6 +68,7 @@ namespace UnityEngine
                 try
                 {
                     RunStarts();
+                    Raise(BeforeFixedUpdate);
                     CallAll("FixedUpdate");
                     Physics.Simulate(fdt);
                     ResumeCoroutines(Phase.Fixed);
@@ -73,6 +78,7 @@ namespace UnityEngine
             }
             RunStarts();
             CallAll("Update");
+            Raise(AfterScriptUpdate);
             RunInvokes();
             ResumeCoroutines(Phase.Update);
             Raise(BeforeLateUpdate);
@@ -110,6 +116,7 @@ namespace UnityEngine
             s_Invokes.Clear();
             s_PendingDestroy.Clear();
             Time.ResetAll();
+            Random.InitState(Random.DefaultSeed);
             Physics.ResetWorld();
             SceneManager.ResetState();
             Application.ResetState();
@@ -120,6 +127,18 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
                 if (mb.isActiveAndEnabled && FindMethod(mb.GetType(), methodName) != null) CallMessage(mb, methodName, arg);
+        }
+
+        /// <summary>
+        /// Takes a GameObject hierarchy out of the scene to serve as a prefab: it never runs (no Awake, Update...)
+        /// and Find calls do not see it; Instantiate makes live copies of it. Call it right after building the
+        /// prefab's objects (components already awake get OnDisable).
+        /// </summary>
+        public static void MarkAsPrefab(GameObject root)
+        {
+            bool was = root.activeInHierarchy;
+            root.m_IsPrefab = true;
+            if (was) HierarchyActiveChanged(root, false);
         }
 
         /// <summary>The live GameObjects, in creation order.</summary>
@@ -137,7 +156,7 @@ namespace UnityEngine
         // ---- registry ----
 
         internal static void Register(GameObject go) => s_GameObjects.Add(go);
-        internal static GameObject[] AllGameObjects() => s_GameObjects.Where(g => !g.destroyed).ToArray();
+        internal static GameObject[] AllGameObjects() => s_GameObjects.Where(g => !g.destroyed && !g.transform.root.gameObject.m_IsPrefab).ToArray();
         internal static int RootIndex(Transform t) => s_GameObjects.Where(g => !g.destroyed && g.transform.m_Parent == null).ToList().IndexOf(t.gameObject);
 
         // ---- lifecycle ----

@@ -13,6 +13,8 @@ namespace UnityEngine
         [NonSerialized] internal bool m_DontDestroyOnLoad;
         /// <summary>True while Instantiate builds the clone: no Awake/OnEnable until it is complete.</summary>
         [NonSerialized] internal bool m_Constructing;
+        /// <summary>A prefab kept outside the scene (see EngineLoop.MarkAsPrefab): never active, never found.</summary>
+        [NonSerialized] internal bool m_IsPrefab;
         [NonSerialized] private string m_Tag = "Untagged";
         [NonSerialized] private int m_Layer;
 
@@ -60,7 +62,7 @@ namespace UnityEngine
         {
             get
             {
-                if (destroyed || m_Constructing) return false;
+                if (destroyed || m_Constructing || m_IsPrefab) return false;
                 Transform p = transform.parent;
                 return m_ActiveSelf && (p == null || p.gameObject.activeInHierarchy);
             }

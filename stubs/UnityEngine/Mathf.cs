@@ -117,7 +117,8 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random rng = new System.Random(12345);
+        internal const int DefaultSeed = 12345;
+        private static System.Random rng = new System.Random(DefaultSeed);
 
         /// <summary>Seeds the generator (the host or a test may call it for repeatable runs).</summary>
         public static void InitState(int seed) => rng = new System.Random(seed);

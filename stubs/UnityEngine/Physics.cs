@@ -258,7 +258,8 @@ namespace UnityEngine
         private static void SendTo(GameObject go, string message, object arg)
         {
             foreach (Component c in go.m_Components.ToArray())
-                if (c is MonoBehaviour mb && mb.isActiveAndEnabled && EngineLoop.FindMethod(mb.GetType(), message) != null)
+                // As in Unity, disabled behaviours get physics messages too (so they can turn themselves on).
+                if (c is MonoBehaviour mb && !mb.destroyed && mb.m_Awakened && EngineLoop.FindMethod(mb.GetType(), message) != null)
                     EngineLoop.CallMessage(mb, message, arg);
         }
 
