@@ -19,11 +19,11 @@ namespace JALMENIA.Infrastructure.Audio
 
         private void Update()
         {
-            if (Time.unscaledTime < _nextCheck)
+            if (UnityEngine.Time.unscaledTime < _nextCheck)
             {
                 return;
             }
-            _nextCheck = Time.unscaledTime + CheckInterval;
+            _nextCheck = UnityEngine.Time.unscaledTime + CheckInterval;
 
             // These are global switches: one stale frame silences the whole session.
             if (AudioListener.pause)

@@ -396,7 +396,7 @@ namespace JALMENIA.Infrastructure.Input
             // Any deliberate yaw or pitch delta counts as manual look.
             if (Mathf.Abs(yawDeltaDegrees) > 0.01f || Mathf.Abs(pitchDeltaDegrees) > 0.01f)
             {
-                _lastManualLookTime = Time.time;
+                _lastManualLookTime = UnityEngine.Time.time;
             }
         }
 
@@ -405,14 +405,14 @@ namespace JALMENIA.Infrastructure.Input
         {
             // For example, with the last input at t=10.0, this stays true until t=10.55. The
             // starting value of -100 keeps it false at startup.
-            get { return Time.time - _lastManualLookTime < ManualLookHold; }
+            get { return UnityEngine.Time.time - _lastManualLookTime < ManualLookHold; }
         }
 
         // Called from Current getter. Guards against being called more than once
         // per frame by keying on Time.frameCount.
         private void AccumulateCameraYawOnce()
         {
-            int frame = Time.frameCount;
+            int frame = UnityEngine.Time.frameCount;
             // The frameCount guard stops a second read of Current in the same frame from adding
             // the mouse delta twice.
             if (frame == _lastAccumulationFrame)
@@ -423,12 +423,12 @@ namespace JALMENIA.Infrastructure.Input
 
             // While paused, the frame is still marked as handled but no look is added, so mouse
             // movement during the pause is dropped and not replayed later.
-            if (Time.timeScale == 0f)
+            if (UnityEngine.Time.timeScale == 0f)
             {
                 return;
             }
 
-            float dt = Time.deltaTime;
+            float dt = UnityEngine.Time.deltaTime;
 
             // Mouse delta is per frame, in pixels, so it is not scaled by dt. For example, 40 px
             // right at full scale gives 10 degrees of yaw. Keyboard2 ignores the mouse because the
@@ -442,7 +442,7 @@ namespace JALMENIA.Infrastructure.Input
                 _cameraPitch = Mathf.Clamp(_cameraPitch - md.y * MousePitchSensitivity * _lookSensScale, MinPitch, MaxPitch);
                 if (Mathf.Abs(md.x) > 0.5f || Mathf.Abs(md.y) > 0.5f)
                 {
-                    _lastManualLookTime = Time.time;
+                    _lastManualLookTime = UnityEngine.Time.time;
                 }
             }
 
@@ -454,7 +454,7 @@ namespace JALMENIA.Infrastructure.Input
             // 0.04 is a radius of 0.2, so stick drift below that does not count as manual look.
             if (gp.sqrMagnitude > 0.04f)
             {
-                _lastManualLookTime = Time.time;
+                _lastManualLookTime = UnityEngine.Time.time;
             }
         }
 
