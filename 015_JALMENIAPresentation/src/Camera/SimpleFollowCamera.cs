@@ -226,6 +226,7 @@ namespace JALMENIA.Presentation.Camera
             if (inputService != null && inputSnap.ToggleViewPressed)
             {
                 inputService.ConsumeToggleViewPress();
+                SetFirstPerson(!_firstPerson);
             }
 
             // First person: stand at the head and look along the full (yaw + pitch) view, keeping the eye clear of the body and walls.

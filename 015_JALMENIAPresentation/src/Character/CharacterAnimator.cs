@@ -1,5 +1,5 @@
 using UnityEngine;
-using SA.Services.Movement;
+using JALMENIA.Services.Movement;
 using JALMENIA.Domain.Movement;
 
 namespace JALMENIA.Presentation.Character

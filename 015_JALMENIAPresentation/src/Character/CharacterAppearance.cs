@@ -28,7 +28,7 @@ namespace JALMENIA.Presentation.Character
             var tint = new Color(option.TintR, option.TintG, option.TintB);
             for (int i = 0; i < _tintRenderers.Count; i++)
                 ApplyTint(_tintRenderers[i], _tintOrig[i] * tint);
-            RemoveVariantLook();
+            if (option.IsVariant) BuildVariantLook(); else RemoveVariantLook();
             _appliedId = option.Id;
         }
 

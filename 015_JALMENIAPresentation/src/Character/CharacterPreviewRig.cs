@@ -11,7 +11,7 @@ namespace JALMENIA.Presentation.Character
         /// </summary>
         private static readonly Vector3 PreviewOrigin = new(0f, 6000f, 0f);
 
-        private Camera           _cam;
+        private UnityEngine.Camera _cam;
         private RenderTexture    _rt;
         private Transform        _spin;
         private CharacterAppearance _appearance;
@@ -73,7 +73,7 @@ namespace JALMENIA.Presentation.Character
 
             var camGo = new GameObject("PreviewCamera");
             camGo.transform.SetParent(transform, false);
-            _cam = camGo.AddComponent<Camera>();
+            _cam = camGo.AddComponent<UnityEngine.Camera>();
             _cam.clearFlags      = CameraClearFlags.SolidColor;
             _cam.backgroundColor = new Color(0.13f, 0.32f, 0.52f, 1f);
             _cam.fieldOfView     = 30f;

@@ -1,4 +1,4 @@
-using SA.Services.Movement;
+using JALMENIA.Services.Movement;
 using UnityEngine;
 
 namespace JALMENIA.Presentation.Character

@@ -1,6 +1,6 @@
 using UnityEngine;
 using JALMENIA.Core.Match;
-using SA.Services.Movement;
+using JALMENIA.Services.Movement;
 using JALMENIA.Presentation.Camera;
 using VContainer;
 

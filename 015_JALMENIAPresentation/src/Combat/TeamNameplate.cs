@@ -143,10 +143,10 @@ namespace JALMENIA.Presentation.Combat
 
             // Разворот в сторону камеры (Camera.main, иначе первая из Camera.allCameras). Без
             // камеры — оставляем как есть.
-            var cam = Camera.main;
+            var cam = UnityEngine.Camera.main;
             if (cam == null)
             {
-                var cams = Camera.allCameras;
+                var cams = UnityEngine.Camera.allCameras;
                 if (cams != null && cams.Length > 0) cam = cams[0];
             }
             if (cam == null) return;

@@ -250,6 +250,7 @@ namespace JALMENIA.Presentation.Combat
             if (_audio != null) foreach (var p in _pool) p.SetAudio(_audio);
             GameObject heldGo = new GameObject("HeldThrowable");
             _held = heldGo.AddComponent<HeldThrowable>();       // display only
+            _reticle = new GameObject("AimReticle").AddComponent<AimReticle>();
         }
 
         private void Update()

@@ -1,0 +1,49 @@
+using JALMENIA.Services.Movement;
+using UnityEngine;
+
+namespace JALMENIA.Presentation.Combat
+{
+    /// <summary>
+    /// Puts a body that fell out of the arena back on its feet: below the fall height it is moved to
+    /// a spawn of its team (or where it started) with its motion cleared.
+    /// </summary>
+    [DisallowMultipleComponent]
+    public sealed class FallFailsafe : MonoBehaviour
+    {
+        [Tooltip("World height below which the body counts as fallen out.")]
+        [SerializeField] private float fallY = -15f;
+
+        private Vector3 _startPos;
+        private Quaternion _startRot;
+
+        private void Start()
+        {
+            _startPos = transform.position;
+            _startRot = transform.rotation;
+        }
+
+        private void Update()
+        {
+            if (transform.position.y >= fallY) return;
+            var participant = GetComponent<MatchParticipant>();
+            if (participant == null || !TeamSpawnPicker.TryPickSpawn(participant.Team, out Vector3 pos, out Quaternion rot))
+            {
+                pos = _startPos;
+                rot = _startRot;
+            }
+            var rb = GetComponent<Rigidbody>();
+            if (rb != null)
+            {
+                rb.position = pos;
+                rb.rotation = rot;
+                if (!rb.isKinematic)
+                {
+                    rb.linearVelocity = Vector3.zero;
+                    rb.angularVelocity = Vector3.zero;
+                }
+            }
+            transform.SetPositionAndRotation(pos, rot);
+            GetComponentInChildren<MovementService>(true)?.ResetLocomotionState();
+        }
+    }
+}
