@@ -5,9 +5,9 @@ using VContainer;
 namespace JALMENIA.Presentation.Combat
 {
     /// <summary>
-    /// Offline rounds: when a round ends, every offline participant is dried, revived and placed at
-    /// a spawn on its team's side, held still until the next round starts (MatchParticipant frees
-    /// them when the match goes Active).
+    /// Offline rounds: when a round's countdown begins, every offline participant is dried, revived
+    /// and placed at a spawn on its team's side, held still until the round starts (MatchParticipant
+    /// frees them when the match goes Active).
     /// </summary>
     [DisallowMultipleComponent]
     public sealed class RoundSpawnDirector : MonoBehaviour
@@ -25,7 +25,7 @@ namespace JALMENIA.Presentation.Combat
 
         private void OnStateChanged(MatchState state)
         {
-            if (state != MatchState.RoundOver && state != MatchState.SetOver) return;
+            if (state != MatchState.Countdown) return;
             foreach (var p in Object.FindObjectsByType<MatchParticipant>(FindObjectsSortMode.None))
             {
                 if (p == null || p.IsOnline) continue;
