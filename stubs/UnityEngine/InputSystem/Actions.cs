@@ -32,13 +32,13 @@ namespace UnityEngine.InputSystem
         {
             if (enabled) return;
             enabled = true;
-            lock (InputSystem.s_EnabledMaps) InputSystem.s_EnabledMaps.Add(this);
+            lock (InputSystem.s_Lock) InputSystem.s_EnabledMaps.Add(this);
         }
 
         public void Disable()
         {
             enabled = false;
-            lock (InputSystem.s_EnabledMaps) InputSystem.s_EnabledMaps.Remove(this);
+            lock (InputSystem.s_Lock) InputSystem.s_EnabledMaps.Remove(this);
         }
 
         public void Dispose() => Disable();

@@ -98,7 +98,24 @@ namespace UnityEngine.InputSystem
     {
         private static readonly List<InputDevice> s_Devices = new List<InputDevice> { new Keyboard(), new Mouse() };
         internal static readonly List<InputActionMap> s_EnabledMaps = new List<InputActionMap>();
-        private static readonly object s_Lock = new object();
+        internal static readonly object s_Lock = new object();
+
+        // From first use on, the frame loop latches the host's device state at the start of every
+        // frame; a reset leaves a fresh keyboard and mouse and no enabled actions.
+        static InputSystem()
+        {
+            EngineLoop.BeforeUpdate += Update;
+            EngineLoop.Resetting += () =>
+            {
+                lock (s_Lock)
+                {
+                    s_Devices.Clear();
+                    s_Devices.Add(new Keyboard());
+                    s_Devices.Add(new Mouse());
+                    s_EnabledMaps.Clear();
+                }
+            };
+        }
 
         public static ReadOnlyArray<InputDevice> devices { get { lock (s_Lock) return new ReadOnlyArray<InputDevice>(s_Devices.ToArray()); } }
 
