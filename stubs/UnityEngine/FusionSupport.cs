@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine types the Fusion runtime pieces and the weaver name
-// (UnityEngine.Scripting; MonoBehaviour and the maths structs come from the engine core).
+// (UnityEngine.Scripting; MonoBehaviour and the vector and rotation structs live in the engine core files).
 namespace UnityEngine.Scripting
 {
     [System.AttributeUsage(System.AttributeTargets.All)]
