@@ -1,13 +1,11 @@
 using JALMENIA.Core.Input;
 using JALMENIA.Domain.Movement;
 using JALMENIA.Services.Movement;
-using JALMENIA.Tests.Support;
 using UnityEngine;
 using Xunit;
 
 namespace JALMENIA.Tests.Services
 {
-    [Collection(EngineCollection.Name)]
     public class MovementServiceTests
     {
         /// <summary>A pad: stick and jump set by the test; presses stay latched until consumed.</summary>
