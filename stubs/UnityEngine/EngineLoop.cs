@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 #pragma warning disable SYSLIB0050 // FieldAttributes.NotSerialized: how [NonSerialized] shows on a field
 using UnityEngine.SceneManagement;
 
@@ -47,8 +48,29 @@ namespace UnityEngine
 
         // ---- frames ----
 
+        private static readonly MainThreadContext s_Context = new MainThreadContext();
+
+        /// <summary>
+        /// Makes the loop's SynchronizationContext current on the calling thread for good (a host's main thread).
+        /// Without it, the context is current only while Step runs.
+        /// </summary>
+        public static void InstallSynchronizationContext()
+        {
+            s_Context.m_ThreadId = Environment.CurrentManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(s_Context);
+        }
+
         /// <summary>Runs one frame.</summary>
         public static void Step()
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            s_Context.m_ThreadId = Environment.CurrentManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(s_Context);
+            try { RunFrame(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
+
+        private static void RunFrame()
         {
             float dt = Time.captureDeltaTime > 0f ? Time.captureDeltaTime : FrameDeltaTime;
             Time.frameCount++;
@@ -79,6 +101,7 @@ namespace UnityEngine
             RunStarts();
             CallAll("Update");
             Raise(AfterScriptUpdate);
+            s_Context.Pump();
             RunInvokes();
             ResumeCoroutines(Phase.Update);
             Raise(BeforeLateUpdate);
@@ -115,6 +138,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Invokes.Clear();
             s_PendingDestroy.Clear();
+            s_Context.Clear();
             Time.ResetAll();
             Random.InitState(Random.DefaultSeed);
             Physics.ResetWorld();
