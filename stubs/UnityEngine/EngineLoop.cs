@@ -138,12 +138,38 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Invokes.Clear();
             s_PendingDestroy.Clear();
+            s_DeferredAwake.Clear();
             s_Context.Clear();
             Time.ResetAll();
             Random.InitState(Random.DefaultSeed);
             Physics.ResetWorld();
             SceneManager.ResetState();
             Application.ResetState();
+        }
+
+        private static int s_SceneBuildDepth;
+        private static readonly List<MonoBehaviour> s_DeferredAwake = new List<MonoBehaviour>();
+
+        /// <summary>
+        /// Builds a scene as Unity loads one: the objects <paramref name="build"/> creates get no Awake/OnEnable
+        /// until it returns; then every active one is woken, in [DefaultExecutionOrder] order (creation order
+        /// among equals). SceneManager's reloads run the host's loader inside this too.
+        /// </summary>
+        public static void BuildScene(Action build)
+        {
+            s_SceneBuildDepth++;
+            try { build(); }
+            finally { s_SceneBuildDepth--; }
+            if (s_SceneBuildDepth > 0) return;
+            MonoBehaviour[] batch = s_DeferredAwake.OrderBy(mb => OrderOf(mb.GetType())).ToArray();
+            s_DeferredAwake.Clear();
+            foreach (MonoBehaviour mb in batch)
+                if (!mb.destroyed && !mb.m_Awakened && mb.gameObject.activeInHierarchy) Awaken(mb);
+        }
+
+        private static void Defer(MonoBehaviour mb)
+        {
+            if (!s_DeferredAwake.Contains(mb)) s_DeferredAwake.Add(mb);
         }
 
         /// <summary>Calls a message (OnGUI, OnApplicationPause, OnApplicationQuit...) on every active, enabled MonoBehaviour.</summary>
@@ -188,7 +214,9 @@ namespace UnityEngine
         internal static void ComponentAdded(Component c)
         {
             c.OnAddedInternal();
-            if (c is MonoBehaviour mb && c.gameObject.activeInHierarchy) Awaken(mb);
+            if (!(c is MonoBehaviour mb)) return;
+            if (s_SceneBuildDepth > 0) Defer(mb);
+            else if (c.gameObject.activeInHierarchy) Awaken(mb);
         }
 
         private static void Awaken(MonoBehaviour mb)
@@ -237,7 +265,8 @@ namespace UnityEngine
                 if (active)
                 {
                     if (!go.activeInHierarchy) return;
-                    if (!mb.m_Awakened) Awaken(mb);
+                    if (!mb.m_Awakened && s_SceneBuildDepth > 0) Defer(mb);
+                    else if (!mb.m_Awakened) Awaken(mb);
                     else if (mb.enabled) Enable(mb);
                 }
                 else

@@ -97,7 +97,7 @@ namespace UnityEngine.SceneManagement
             sceneUnloaded?.Invoke(old);
             s_Active = scene;
             activeSceneChanged?.Invoke(old, scene);
-            try { Loader?.Invoke(scene); } catch (Exception e) { Debug.LogException(e); }
+            try { EngineLoop.BuildScene(() => Loader?.Invoke(scene)); } catch (Exception e) { Debug.LogException(e); }
             sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
         }
 
