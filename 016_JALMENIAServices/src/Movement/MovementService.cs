@@ -105,12 +105,18 @@ namespace JALMENIA.Services.Movement {
             if (_collider == null) _collider = GetComponent<Collider>();
         }
 
+        // A push from before the pause must not be taken back out of the velocity later.
+        private void OnDisable() => _appliedPush = Vector3.zero;
+
         private void FixedUpdate() {
             float scale = _arenaSpeedScale;
             Vector3 push = _arenaPush;
             _arenaSpeedScale = 1f;
             _arenaPush = Vector3.zero;
-            if (_rb == null || _rb.isKinematic) return;
+            if (_rb == null || _rb.isKinematic) {
+                _appliedPush = Vector3.zero;
+                return;
+            }
 
             float dt = Time.fixedDeltaTime, now = Time.time;
             MovementEvents events = _waterEvents;
