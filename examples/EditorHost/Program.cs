@@ -29,6 +29,7 @@ static class Program
             return 2;
         }
 
+        Application.isPlaying = false; // edit mode
         AssetDatabase.OpenProject(args[0]);
         Assembly.Load("Fusion.Editor");
         for (int i = 1; i + 1 < args.Length; i++)

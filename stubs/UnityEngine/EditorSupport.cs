@@ -1,6 +1,6 @@
 // Stand-in for the parts of the Unity engine API that the editor extensions call beyond the engine core:
 // immediate-mode GUI (GUI, GUILayout, GUIContent, GUIStyle, GUISkin, Event...) drawing to a text screen,
-// textures, the Animator type, lazy asset references and a few engine namespaces the editor files name.
+// texture pixels, JSON, lazy asset references and a few engine namespaces the editor files name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -271,12 +271,6 @@ namespace UnityEngine
         public static void Space(float pixels) { }
     }
 
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-    }
-
     public class Texture2D : Texture
     {
         public Texture2D() { }
@@ -287,13 +281,12 @@ namespace UnityEngine
         public static Texture2D whiteTexture => new Texture2D(4, 4);
     }
 
-    public class Animator : Behaviour
+    /// <summary>Plain objects to and from JSON, by their fields.</summary>
+    public static class JsonUtility
     {
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public static int StringToHash(string name)
-        {
-            unchecked { int h = (int)2166136261; foreach (char c in name ?? "") h = (h ^ c) * 16777619; return h; }
-        }
+        static readonly System.Text.Json.JsonSerializerOptions s_Options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+        public static string ToJson(object obj) => System.Text.Json.JsonSerializer.Serialize(obj, obj.GetType(), s_Options);
+        public static T FromJson<T>(string json) => System.Text.Json.JsonSerializer.Deserialize<T>(json, s_Options);
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -58,6 +58,10 @@ namespace UnityEngine
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
+        public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
+        public static Vector2 NormalizedToPoint(Rect r, Vector2 n) => new Vector2(r.x + r.width * n.x, r.y + r.height * n.y);
+        public static Vector2 PointToNormalized(Rect r, Vector2 p) =>
+            new Vector2(r.width == 0f ? 0f : Mathf.Clamp01((p.x - r.x) / r.width), r.height == 0f ? 0f : Mathf.Clamp01((p.y - r.y) / r.height));
         public static Rect zero => new Rect(0f, 0f, 0f, 0f);
         public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
         public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }

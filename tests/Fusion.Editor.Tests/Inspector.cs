@@ -9,7 +9,11 @@ namespace FusionEditorTests
     /// <summary>Draws an object's inspector as the editor host does and returns the text screen.</summary>
     static class Inspector
     {
-        static Inspector() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(FusionEditor).TypeHandle);
+        static Inspector()
+        {
+            Application.isPlaying = false; // the editor, not play mode
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(FusionEditor).TypeHandle);
+        }
 
         public static string Draw(UnityEngine.Object target, params (string control, object value)[] inputs)
         {

@@ -267,7 +267,7 @@ namespace Fusion
 
     public static class FusionUnitySceneManagerUtils
     {
-        public static int CompareRawHandle(Scene scene, EntityId id) => scene.handle.CompareTo((int)id);
+        public static int CompareRawHandle(Scene scene, EntityId id) => scene.GetHashCode().CompareTo((int)id); // a scene's hash is its handle
     }
 
     public static partial class NetworkBehaviourUtils
