@@ -7,6 +7,7 @@
 //             --asset <path>           make the last inspected object an asset at that path (labelled FusionPrefab)
 //             --set <control>=<value>  queue an input for a control, then draw the inspector or window again
 //             --window <type>          open a window and draw it
+//             --answer <value>         the answer to the next dialog or file panel (true/false, a button index, a path)
 //             --tick                   run the editor's delayed calls and update once
 using System;
 using System.Collections.Generic;
@@ -25,7 +26,7 @@ static class Program
     {
         if (args.Length == 0 || args[0].StartsWith("--"))
         {
-            Console.Error.WriteLine("usage: EditorHost <project folder> [--assembly <dll>]... [--menu <path> | --inspect <type> | --asset <path> | --set <control>=<value> | --window <type> | --tick]...");
+            Console.Error.WriteLine("usage: EditorHost <project folder> [--assembly <dll>]... [--menu <path> | --inspect <type> | --asset <path> | --set <control>=<value> | --window <type> | --answer <value> | --tick]...");
             return 2;
         }
 
@@ -50,6 +51,7 @@ static class Program
                     case "--asset": i++; AssetDatabase.AddAsset(s_Last is Component c ? c.gameObject : s_Last, value, null, "FusionPrefab"); s_Redraw?.Invoke(); break;
                     case "--set": i++; Set(value); break;
                     case "--window": i++; OpenWindow(FindType(value)); break;
+                    case "--answer": i++; EditorUtility.ScriptedAnswers.Enqueue(Parse(value)); break;
                     case "--tick": EditorApplication.Tick(); break;
                     default: Console.Error.WriteLine($"unknown argument: {arg}"); return 2;
                 }
@@ -116,10 +118,13 @@ static class Program
     {
         int eq = assignment.IndexOf('=');
         string control = assignment.Substring(0, eq), text = assignment.Substring(eq + 1);
-        object value = bool.TryParse(text, out var b) ? b : long.TryParse(text, out var l) ? l : double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : text;
-        GUIScreen.QueueInput(control, value);
+        GUIScreen.QueueInput(control, Parse(text));
         s_Redraw?.Invoke();
     }
+
+    static object Parse(string text) =>
+        bool.TryParse(text, out var b) ? b : int.TryParse(text, out var n) ? n : long.TryParse(text, out var l) ? l :
+        double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : text;
 
     static void Draw(string title, Action draw)
     {

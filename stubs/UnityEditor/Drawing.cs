@@ -413,8 +413,8 @@ namespace UnityEditor
                     return false;
                 case SerializedPropertyType.Generic:
                     {
-                        if (!includeChildren || !property.hasChildren) { GUIScreen.Prefix(text); return false; }
                         string header = property.isArray ? $"{text} [{property.arraySize}]" : text;
+                        if (!includeChildren || !property.hasChildren) { GUIScreen.Prefix(header); return false; }
                         property.isExpanded = GUIScreen.Control(header, property.isExpanded, v => v ? "v" : ">");
                         if (property.isExpanded)
                         {

@@ -50,8 +50,7 @@ namespace UnityEngine
             if (key != null && s_Inputs.TryGetValue(key, out object input))
             {
                 s_Inputs.Remove(key);
-                result = input is T t ? t : (T)Convert.ChangeType(input, typeof(T).IsEnum ? Enum.GetUnderlyingType(typeof(T)) : typeof(T));
-                if (typeof(T).IsEnum && !(input is T)) result = (T)Enum.ToObject(typeof(T), input);
+                result = Convert<T>(input, value);
                 GUI.changed = true;
             }
             string text = show(result);
@@ -60,6 +59,14 @@ namespace UnityEngine
             else WriteLine(text);
             if (!string.IsNullOrEmpty(label) || Lines.Count > 0) s_Prefix = true;
             return result;
+        }
+
+        static T Convert<T>(object input, T current)
+        {
+            if (input is T t) return t;
+            var target = current?.GetType() ?? typeof(T);
+            if (target.IsEnum) return (T)(input is string name ? Enum.Parse(target, name) : Enum.ToObject(target, input));
+            return (T)System.Convert.ChangeType(input, target, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>A button: true when the host queued a click for its caption.</summary>
