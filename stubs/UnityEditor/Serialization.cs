@@ -205,15 +205,31 @@ namespace UnityEditor
             if (count > 1 && owner.GetType().IsValueType) SetAt(target, count - 1, owner);
         }
 
-        object Convert2(object v) => m_Type.IsEnum ? Enum.ToObject(m_Type, v) : Convert.ChangeType(v, m_Type);
+        /// <summary>A number stored into the field's type, wrapping as the editor does (a uint field takes -1 as 4294967295).</summary>
+        object ToFieldType(object v)
+        {
+            var code = Type.GetTypeCode(m_Type.IsEnum ? Enum.GetUnderlyingType(m_Type) : m_Type);
+            long l = code is TypeCode.Single or TypeCode.Double or TypeCode.Boolean or TypeCode.String ? 0 : AsLong(v);
+            object n = code switch
+            {
+                TypeCode.SByte => unchecked((sbyte)l), TypeCode.Byte => unchecked((byte)l),
+                TypeCode.Int16 => unchecked((short)l), TypeCode.UInt16 => unchecked((ushort)l),
+                TypeCode.Int32 => unchecked((int)l), TypeCode.UInt32 => unchecked((uint)l),
+                TypeCode.Int64 => l, TypeCode.UInt64 => unchecked((ulong)l), TypeCode.Char => (char)l,
+                _ => Convert.ChangeType(v, m_Type, System.Globalization.CultureInfo.InvariantCulture),
+            };
+            return m_Type.IsEnum ? Enum.ToObject(m_Type, n) : n;
+        }
 
-        public int intValue { get => Convert.ToInt32(Value); set => SetValue(Convert2(m_Type.IsEnum ? value : Convert.ChangeType(value, m_Type.IsEnum ? Enum.GetUnderlyingType(m_Type) : m_Type))); }
-        public uint uintValue { get => Convert.ToUInt32(Value); set => SetValue(Convert2(value)); }
-        public long longValue { get => Convert.ToInt64(Value); set => SetValue(Convert2(m_Type.IsEnum ? value : unchecked(value))); }
-        public ulong ulongValue { get => Convert.ToUInt64(Value); set => SetValue(Convert2(value)); }
+        static long AsLong(object v) => v is ulong u ? unchecked((long)u) : v is Enum e ? Convert.ToInt64(e) : Convert.ToInt64(v);
+
+        public int intValue { get => unchecked((int)AsLong(Value)); set => SetValue(ToFieldType(value)); }
+        public uint uintValue { get => unchecked((uint)AsLong(Value)); set => SetValue(ToFieldType(value)); }
+        public long longValue { get => AsLong(Value); set => SetValue(ToFieldType(value)); }
+        public ulong ulongValue { get => unchecked((ulong)AsLong(Value)); set => SetValue(ToFieldType(unchecked((long)value))); }
         public bool boolValue { get => (bool)Value; set => SetValue(value); }
-        public float floatValue { get => Convert.ToSingle(Value); set => SetValue(Convert2(value)); }
-        public double doubleValue { get => Convert.ToDouble(Value); set => SetValue(Convert2(value)); }
+        public float floatValue { get => Convert.ToSingle(Value); set => SetValue(ToFieldType(value)); }
+        public double doubleValue { get => Convert.ToDouble(Value); set => SetValue(ToFieldType(value)); }
         public string stringValue { get => Value as string ?? (m_Type == typeof(char) ? Value.ToString() : ""); set => SetValue(value); }
         public Color colorValue { get => (Color)Value; set => SetValue(value); }
         public Object objectReferenceValue { get => Value as Object; set => SetValue(value); }
@@ -234,7 +250,7 @@ namespace UnityEditor
             get => Array.IndexOf(Enum.GetValues(m_Type), Value);
             set => SetValue(Enum.GetValues(m_Type).GetValue(value));
         }
-        public int enumValueFlag { get => Convert.ToInt32(Value); set => SetValue(Enum.ToObject(m_Type, value)); }
+        public int enumValueFlag { get => intValue; set => intValue = value; }
         public string[] enumNames => m_Type.IsEnum ? Enum.GetNames(m_Type) : new string[0];
         public string[] enumDisplayNames => enumNames.Select(Nicify).ToArray();
 

@@ -4,6 +4,9 @@ using System;
 using UnityEditor;
 using UnityEngine;
 
+// The editor's GUI state is one per process, as in the editor: tests draw one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FusionEditorTests
 {
     /// <summary>Draws an object's inspector as the editor host does and returns the text screen.</summary>
