@@ -159,8 +159,6 @@ namespace Fusion
         public enum FusionHubMode { Advanced, Beginner }
 
         public FusionHubMode HubMode;
-        public TickRate.Selection TickRateSelection = TickRate.Default;
-        public InterestManagementConfig InterestManagement = new InterestManagementConfig();
 
         public static NetworkProjectConfig Global => NetworkProjectConfigAsset.TryGetGlobal(out var a) ? a.Config : null;
     }

@@ -41,7 +41,6 @@ namespace Fusion
         [SerializeField] internal TSize _data;
 
         public int Capacity => sizeof(TSize) / 4;
-        public int Length => _length;
 
         public NetworkString(string value) { _length = 0; _data = default; Value = value; }
 
@@ -71,22 +70,20 @@ namespace Fusion
     {
         public struct ConversionResult
         {
-            public int CodePointCount;
             public int CharacterCount;
         }
 
         /// <summary>Writes the string's code points into the buffer, up to its capacity, and returns how many were written.</summary>
         public static ConversionResult Convert(string str, uint* dst, int dstCapacity)
         {
-            int written = 0, chars = 0;
+            int written = 0;
             for (int i = 0; i < str.Length && written < dstCapacity; written++)
             {
                 int cp = char.ConvertToUtf32(str, i);
                 dst[written] = (uint)cp;
                 i += char.IsSurrogatePair(str, i) ? 2 : 1;
-                chars = i;
             }
-            return new ConversionResult { CodePointCount = written, CharacterCount = written };
+            return new ConversionResult { CharacterCount = written };
         }
     }
 
@@ -95,16 +92,12 @@ namespace Fusion
     public struct SceneRef : IEquatable<SceneRef>
     {
         public ulong RawValue;
-        public static SceneRef None => default;
-        public bool IsValid => RawValue != 0;
         public static SceneRef FromIndex(int index) => new SceneRef { RawValue = (ulong)index + 1 };
-        public static SceneRef FromPath(string path) => new SceneRef { RawValue = 0x8000_0000_0000_0000UL | (uint)path.GetHashCode() };
         public int AsIndex => (int)RawValue - 1;
         public bool Equals(SceneRef o) => RawValue == o.RawValue;
         public override bool Equals(object o) => o is SceneRef s && Equals(s);
         public override int GetHashCode() => RawValue.GetHashCode();
-        public string ToString(bool brackets, bool prefix) => RawValue == 0 ? "None" : (prefix ? "Index:" : "") + (brackets ? $"[{AsIndex}]" : AsIndex.ToString());
-        public override string ToString() => ToString(true, true);
+        public override string ToString() => RawValue == 0 ? "None" : $"[Index:{AsIndex}]";
     }
 
     /// <summary>The asset GUID of a network object prefab, as two longs.</summary>
@@ -248,11 +241,6 @@ namespace Fusion
             get => i switch { 0 => _a, 1 => _b, 2 => _c, 3 => _d, _ => throw new IndexOutOfRangeException() };
             set { switch (i) { case 0: _a = value; break; case 1: _b = value; break; case 2: _c = value; break; case 3: _d = value; break; default: throw new IndexOutOfRangeException(); } }
         }
-        public void SetBit(int bit, bool value)
-        {
-            long m = 1L << (bit % 64);
-            this[bit / 64] = value ? this[bit / 64] | m : this[bit / 64] & ~m;
-        }
         public bool IsNothing() => (_a | _b | _c | _d) == 0;
         public static Mask256 operator &(Mask256 x, Mask256 y) => new Mask256(x._a & y._a, x._b & y._b, x._c & y._c, x._d & y._d);
         public static Mask256 operator |(Mask256 x, Mask256 y) => new Mask256(x._a | y._a, x._b | y._b, x._c | y._c, x._d | y._d);
@@ -268,13 +256,9 @@ namespace Fusion
     public struct PlayerRef : IEquatable<PlayerRef>
     {
         [SerializeField] int _index;
-        public static PlayerRef None => default;
-        public static PlayerRef Invalid => new PlayerRef { _index = -1 };
         public static PlayerRef FromIndex(int index) => new PlayerRef { _index = index };
         public int PlayerId => _index;
-        public int AsIndex => _index;
         public bool IsRealPlayer => _index > 0;
-        public bool IsNone => _index == 0;
         public bool Equals(PlayerRef o) => _index == o._index;
         public override bool Equals(object o) => o is PlayerRef p && Equals(p);
         public override int GetHashCode() => _index;
