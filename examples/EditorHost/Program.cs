@@ -17,7 +17,7 @@ using System.Runtime.CompilerServices;
 using UnityEditor;
 using UnityEngine;
 
-static class Program
+static partial class Program
 {
     static Action s_Redraw;
     static UnityEngine.Object s_Last;
@@ -37,6 +37,7 @@ static class Program
             if (args[i] == "--assembly") Assembly.LoadFrom(args[++i]);
 
         RunLoadHooks();
+        Report();
 
         for (int i = 1; i < args.Length; i++)
         {
@@ -60,6 +61,7 @@ static class Program
             {
                 Console.WriteLine($"{arg} {value}: {(e is TargetInvocationException t ? t.InnerException : e)}");
             }
+            Report();
         }
         return 0;
     }

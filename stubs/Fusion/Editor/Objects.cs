@@ -215,7 +215,7 @@ namespace Fusion
     }
 
     /// <summary>Bakes the networked data of prefabs and scene objects.</summary>
-    public abstract class NetworkObjectBaker
+    public abstract partial class NetworkObjectBaker
     {
         protected virtual bool TryGetExecutionOrder(MonoBehaviour obj, out int order) { order = 0; return false; }
         protected virtual void SetDirty(MonoBehaviour obj) { }
