@@ -8,7 +8,6 @@ namespace UnityEditor
     {
         public readonly Type inspectedType;
         public readonly bool editorForChildClasses;
-        public bool isFallback { get; set; }
         public CustomEditor(Type inspectedType) { this.inspectedType = inspectedType; }
         public CustomEditor(Type inspectedType, bool editorForChildClasses) { this.inspectedType = inspectedType; this.editorForChildClasses = editorForChildClasses; }
     }

@@ -23,7 +23,6 @@ namespace UnityEditor
         public virtual void OnGUI(Rect position, SerializedProperty property, GUIContent label) =>
             EditorGUI.LabelField(position, label, new GUIContent("No GUI Implemented"));
         public virtual float GetPropertyHeight(SerializedProperty property, GUIContent label) => EditorGUIUtility.singleLineHeight;
-        public virtual bool CanCacheInspectorGUI(SerializedProperty property) => true;
     }
 
     public abstract class DecoratorDrawer : GUIDrawer { }
@@ -105,8 +104,6 @@ namespace UnityEditor
         public SerializedObject serializedObject => m_SerializedObject ??= new SerializedObject(m_Targets);
 
         public virtual void OnInspectorGUI() => DrawDefaultInspector();
-        public virtual bool RequiresConstantRepaint() => false;
-        public virtual bool UseDefaultMargins() => true;
         public void Repaint() { }
 
         public bool DrawDefaultInspector()
@@ -160,7 +157,6 @@ namespace UnityEditor
         internal static readonly List<EditorWindow> s_Open = new List<EditorWindow>();
         public Rect position { get; set; } = new Rect(0, 0, 800, 600);
         public Vector2 minSize { get; set; }
-        public Vector2 maxSize { get; set; }
         public bool wantsMouseMove { get; set; }
         public GUIContent titleContent { get; set; } = new GUIContent("");
 
@@ -182,10 +178,8 @@ namespace UnityEditor
             return w;
         }
         public static bool HasOpenInstances<T>() where T : EditorWindow => s_Open.Any(w => w is T);
-        public static IReadOnlyList<EditorWindow> OpenWindows => s_Open;
 
         public void Show() { if (!s_Open.Contains(this)) s_Open.Add(this); }
-        public void ShowUtility() => Show();
         public void Focus() { }
         public void Repaint() { }
         public void Close() { s_Open.Remove(this); Editor.Message(this, "OnDisable"); Editor.Message(this, "OnDestroy"); }
@@ -202,9 +196,7 @@ namespace UnityEditor
     {
         public EditorWindow editorWindow { get; internal set; }
         public abstract void OnGUI(Rect rect);
-        public virtual Vector2 GetWindowSize() => new Vector2(200, 200);
         public virtual void OnOpen() { }
-        public virtual void OnClose() { }
     }
 
     public class PopupWindow : EditorWindow
@@ -227,8 +219,6 @@ namespace UnityEditor
         public void AddItem(GUIContent content, bool on, MenuFunction2 func, object userData) => m_Items.Add((content.text, () => func(userData)));
         public void AddDisabledItem(GUIContent content) => m_Items.Add((content.text, null));
         public void AddDisabledItem(GUIContent content, bool on) => m_Items.Add((content.text, null));
-        public void AddSeparator(string path) { }
-        public int GetItemCount() => m_Items.Count;
         public void ShowAsContext() => Show();
         public void DropDown(Rect position) => Show();
         void Show()
@@ -270,25 +260,18 @@ namespace UnityEditor
         public static float singleLineHeight => 18f;
         public static float standardVerticalSpacing => 2f;
         public static float labelWidth { get; set; } = 150f;
-        public static float fieldWidth { get; set; } = 50f;
         public static float currentViewWidth => 600f;
         public static bool wideMode { get; set; } = true;
-        public static bool hierarchyMode { get; set; } = true;
-        public static bool isProSkin => false;
         public static Texture2D whiteTexture => Texture2D.whiteTexture;
         public static GUIContent IconContent(string name) => new GUIContent(new Texture2D { name = name });
         public static GUIContent IconContent(string name, string text) => new GUIContent(new Texture2D { name = name }, text);
         public static GUIContent TrTextContent(string text) => new GUIContent(text);
         public static GUIContent TrTextContent(string text, string tooltip) => new GUIContent(text, tooltip);
         public static GUIContent TrTextContent(string text, string tooltip, Texture icon) => new GUIContent(text, icon, tooltip);
-        public static GUIContent TrTempContent(string text) => new GUIContent(text);
-        public static Texture2D FindTexture(string name) => new Texture2D { name = name };
         public static void PingObject(Object obj) { if (obj) Debug.Log($"Ping: {obj.name}"); }
         public static void PingObject(int instanceID) => PingObject(ObjectIds.Find(instanceID));
         public static void AddCursorRect(Rect position, MouseCursor mouse) { }
         public static void AddCursorRect(Rect position, MouseCursor mouse, int controlID) { }
-        public static void SetIconSize(Vector2 size) { }
-        public static Vector2 GetIconSize() => new Vector2(16, 16);
     }
 
     public static class EditorGUI
@@ -299,7 +282,6 @@ namespace UnityEditor
 
         public static int indentLevel { get => GUIScreen.Indent; set => GUIScreen.Indent = value; }
         public static bool showMixedValue { get; set; }
-        public static bool actionKey => false;
 
         // ---- change checks and groups ----
 
@@ -508,13 +490,6 @@ namespace UnityEditor
         public static float DelayedFloatField(Rect position, float value) => FloatField(position, value);
         public static float DelayedFloatField(Rect position, float value, GUIStyle style) => FloatField(position, value);
         public static float DelayedFloatField(Rect position, GUIContent label, float value) => FloatField(position, label, value);
-        public static int DelayedIntField(Rect position, int value) => IntField(position, value);
-        public static Vector2 Vector2Field(Rect position, GUIContent label, Vector2 value) => GUIScreen.Control(label?.text, value, v => v.ToString());
-        public static Vector3 Vector3Field(Rect position, GUIContent label, Vector3 value) => GUIScreen.Control(label?.text, value, v => v.ToString());
-        public static Vector4 Vector4Field(Rect position, GUIContent label, Vector4 value) => GUIScreen.Control(label?.text, value, v => v.ToString());
-        public static Vector3Int Vector3IntField(Rect position, GUIContent label, Vector3Int value) => GUIScreen.Control(label?.text, value, v => v.ToString());
-        public static float Slider(Rect position, float value, float leftValue, float rightValue) => GUIScreen.Control(null, value, v => "<" + F(v) + ">");
-        public static int IntSlider(Rect position, int value, int leftValue, int rightValue) => GUIScreen.Control(null, value, v => "<" + v + ">");
 
         static string Options(int selected, IEnumerable<string> names) => string.Join(" | ", names.Select((n, i) => i == selected ? "(" + n + ")" : n));
         public static int Popup(Rect position, int selectedIndex, string[] displayedOptions) => GUIScreen.Control(null, selectedIndex, v => Mixed(Options(v, displayedOptions)));
@@ -573,7 +548,6 @@ namespace UnityEditor
         public static void Space() { }
         public static void Space(float width) { }
         public static void Space(float width, bool expand) { }
-        public static void Separator() { }
 
         public static bool Toggle(bool value, params GUILayoutOption[] options) => EditorGUI.Toggle(R, value);
         public static bool Toggle(string label, bool value, params GUILayoutOption[] options) => EditorGUI.Toggle(R, label, value);

@@ -28,16 +28,13 @@ namespace UnityEditor
         public SerializedObject(Object[] objs) { m_Targets = objs; }
         public Object targetObject => m_Targets[0];
         public Object[] targetObjects => m_Targets;
-        public bool isEditingMultipleObjects => m_Targets.Length > 1;
         public bool hasModifiedProperties { get; internal set; }
 
         public SerializedProperty FindProperty(string propertyPath) => SerializedProperty.Find(this, null, propertyPath);
         public SerializedProperty GetIterator() => new SerializedProperty(this, new SerializedProperty.Step[0], null, "", -1);
         public bool ApplyModifiedProperties() { bool m = hasModifiedProperties; hasModifiedProperties = false; return m; }
-        public bool ApplyModifiedPropertiesWithoutUndo() => ApplyModifiedProperties();
         public void Update() { }
         public bool UpdateIfRequiredOrScript() => true;
-        public void SetIsDifferentCacheDirty() { }
         public void Dispose() { }
 
         /// <summary>The fields Unity serializes for a type, in declaration order (base types first).</summary>
@@ -136,13 +133,11 @@ namespace UnityEditor
         public string tooltip => "";
         public string type => m_Type == null ? "" : propertyType == SerializedPropertyType.Generic ? m_Type.Name : m_Type.Name.ToLowerInvariant();
         public string arrayElementType => isArray ? ElementType(m_Type).Name : "";
-        public bool editable => true;
         public bool isExpanded
         {
             get => s_Expanded.TryGetValue((m_Object.targetObject, m_Path), out var e) && e;
             set => s_Expanded[(m_Object.targetObject, m_Path)] = value;
         }
-        public bool hasVisibleChildren => hasChildren;
         public bool hasChildren => isArray || isFixedBuffer || (propertyType == SerializedPropertyType.Generic && Children().Any());
 
         internal FieldInfo fieldInfo => m_Steps.LastOrDefault(s => s.Field != null)?.Field;
@@ -224,35 +219,21 @@ namespace UnityEditor
         static long AsLong(object v) => v is ulong u ? unchecked((long)u) : v is Enum e ? Convert.ToInt64(e) : Convert.ToInt64(v);
 
         public int intValue { get => unchecked((int)AsLong(Value)); set => SetValue(ToFieldType(value)); }
-        public uint uintValue { get => unchecked((uint)AsLong(Value)); set => SetValue(ToFieldType(value)); }
         public long longValue { get => AsLong(Value); set => SetValue(ToFieldType(value)); }
-        public ulong ulongValue { get => unchecked((ulong)AsLong(Value)); set => SetValue(ToFieldType(unchecked((long)value))); }
         public bool boolValue { get => (bool)Value; set => SetValue(value); }
-        public float floatValue { get => Convert.ToSingle(Value); set => SetValue(ToFieldType(value)); }
         public double doubleValue { get => Convert.ToDouble(Value); set => SetValue(ToFieldType(value)); }
         public string stringValue { get => Value as string ?? (m_Type == typeof(char) ? Value.ToString() : ""); set => SetValue(value); }
-        public Color colorValue { get => (Color)Value; set => SetValue(value); }
         public Object objectReferenceValue { get => Value as Object; set => SetValue(value); }
-        public int objectReferenceInstanceIDValue => objectReferenceValue ? objectReferenceValue.GetInstanceID() : 0;
-        public Vector2 vector2Value { get => (Vector2)Value; set => SetValue(value); }
-        public Vector3 vector3Value { get => (Vector3)Value; set => SetValue(value); }
-        public Vector4 vector4Value { get => (Vector4)Value; set => SetValue(value); }
-        public Vector2Int vector2IntValue { get => (Vector2Int)Value; set => SetValue(value); }
         public Vector3Int vector3IntValue { get => (Vector3Int)Value; set => SetValue(value); }
-        public Quaternion quaternionValue { get => (Quaternion)Value; set => SetValue(value); }
         public Rect rectValue { get => (Rect)Value; set => SetValue(value); }
-        public Bounds boundsValue { get => (Bounds)Value; set => SetValue(value); }
         public object managedReferenceValue { get => Value; set => SetValue(value); }
-        public string managedReferenceFullTypename => Value == null ? "" : $"{Value.GetType().Assembly.GetName().Name} {Value.GetType().FullName}";
         public object boxedValue { get => Value; set => SetValue(value); }
         public int enumValueIndex
         {
             get => Array.IndexOf(Enum.GetValues(m_Type), Value);
             set => SetValue(Enum.GetValues(m_Type).GetValue(value));
         }
-        public int enumValueFlag { get => intValue; set => intValue = value; }
         public string[] enumNames => m_Type.IsEnum ? Enum.GetNames(m_Type) : new string[0];
-        public string[] enumDisplayNames => enumNames.Select(Nicify).ToArray();
 
         public bool hasMultipleDifferentValues
         {
@@ -402,8 +383,6 @@ namespace UnityEditor
         static IEnumerable<SerializedProperty> Visible(IEnumerable<SerializedProperty> props, bool visibleOnly) =>
             visibleOnly ? props.Where(p => p.fieldInfo == null || p.m_Steps.Last().Field == null || !p.fieldInfo.IsDefined(typeof(HideInInspector))) : props;
 
-        public bool DuplicateCommand() => false;
-        public bool DeleteCommand() => false;
         public void DeleteArrayElementAtIndex(int index)
         {
             var list = ((IList)Value).Cast<object>().ToList();
@@ -411,8 +390,6 @@ namespace UnityEditor
             arraySize = list.Count;
             for (int i = 0; i < list.Count; i++) GetArrayElementAtIndex(i).SetValue(list[i]);
         }
-        public void InsertArrayElementAtIndex(int index) { arraySize = arraySize + 1; }
-        public void ClearArray() => arraySize = 0;
         public bool EqualContents(SerializedProperty other) => Equals(ValueKey(Value), ValueKey(other.Value));
         public static bool DataEquals(SerializedProperty a, SerializedProperty b) => a.EqualContents(b);
         public void Dispose() { }

@@ -143,7 +143,6 @@ namespace UnityEngine
             active = other.active; focused = other.focused; imagePosition = other.imagePosition;
         }
         public static GUIStyle none => new GUIStyle();
-        public float lineHeight => 18f;
         public Vector2 CalcSize(GUIContent content) => new Vector2(7f * (content?.text?.Length ?? 0) + padding.horizontal, 18f);
         public float CalcHeight(GUIContent content, float width) => 18f;
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus)
@@ -166,7 +165,6 @@ namespace UnityEngine
             if (!m_Custom.TryGetValue(styleName, out var s)) m_Custom[styleName] = s = new GUIStyle(styleName);
             return s;
         }
-        public GUIStyle FindStyle(string styleName) => GetStyle(styleName);
     }
 
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, DragUpdated = 9, DragPerform = 10, DragExited = 15, Ignore = 11, Used = 12, ValidateCommand = 13, ExecuteCommand = 14, ContextClick = 16, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
@@ -180,14 +178,8 @@ namespace UnityEngine
         public Vector2 mousePosition;
         public Vector2 delta;
         public bool shift, control, alt;
-        public int clickCount;
-        public KeyCode keyCode;
-        public string commandName;
-        public EventType rawType => type;
         public void Use() { type = EventType.Used; }
     }
-
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, Delete = 127 }
 
     public sealed class ExitGUIException : Exception { }
 
@@ -207,7 +199,6 @@ namespace UnityEngine
         public static bool changed { get; set; }
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static GUISkin skin { get; set; } = new GUISkin();
 
         public static void Label(Rect position, string text) => Label(position, new GUIContent(text));
@@ -252,10 +243,7 @@ namespace UnityEngine
         public static GUILayoutOption Height(float height) => new GUILayoutOption();
         public static GUILayoutOption MinWidth(float width) => new GUILayoutOption();
         public static GUILayoutOption MaxWidth(float width) => new GUILayoutOption();
-        public static GUILayoutOption MinHeight(float height) => new GUILayoutOption();
-        public static GUILayoutOption MaxHeight(float height) => new GUILayoutOption();
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
-        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption();
 
         public static void Label(string text, params GUILayoutOption[] options) => GUI.Label(default, text);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Label(default, text);
@@ -274,7 +262,6 @@ namespace UnityEngine
         public static void BeginVertical(params GUILayoutOption[] options) { }
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndVertical() { }
-        public static void FlexibleSpace() { }
         public static void Space(float pixels) { }
     }
 
@@ -282,8 +269,6 @@ namespace UnityEngine
     {
         public Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public void SetPixel(int x, int y, Color color) { }
-        public void SetPixels(Color[] colors) { }
         public void Apply() { }
         public static Texture2D whiteTexture => new Texture2D(4, 4);
     }
@@ -317,7 +302,6 @@ namespace UnityEngine
         public LazyLoadReference(T asset) { m_Asset = asset; m_InstanceID = asset ? asset.GetInstanceID() : 0; }
         public LazyLoadReference(int instanceID) { m_Asset = null; m_InstanceID = instanceID; }
         public bool isSet => m_Asset || m_InstanceID != 0;
-        public bool isBroken => false;
         public int instanceID => m_Asset ? m_Asset.GetInstanceID() : m_InstanceID;
         public T asset
         {
@@ -370,7 +354,6 @@ namespace Unity.Collections.LowLevel.Unsafe
     public static unsafe class UnsafeUtility
     {
         public static void MemClear(void* destination, long size) => new Span<byte>(destination, checked((int)size)).Clear();
-        public static void MemCpy(void* destination, void* source, long size) => Buffer.MemoryCopy(source, destination, size, size);
     }
 }
 
