@@ -1,7 +1,7 @@
 using UnityEngine;
 using VContainer;
 using VContainer.Unity;
-using SA.Services.Movement;
+using JALMENIA.Services.Movement;
 using JALMENIA.Presentation.Camera;
 using JALMENIA.Presentation.Combat;
 using JALMENIA.Presentation.Level;
@@ -10,7 +10,7 @@ using JALMENIA.Core.Input;
 using JALMENIA.Core.Match;
 using JALMENIA.Core.Round;
 using JALMENIA.Domain.Characters;
-using SA.Services.Characters;
+using JALMENIA.Services.Characters;
 using JALMENIA.Infrastructure.Characters;
 using JALMENIA.Presentation.Character;
 using JALMENIA.Presentation.HUD;
