@@ -5,6 +5,7 @@ using JALMENIA.Domain.Bots;
 using JALMENIA.Presentation.Combat;
 using JALMENIA.Presentation.Level;
 using JALMENIA.Services.Movement;
+using JALMENIA.Services.Weapons;
 using VContainer;
 using UnityEngine;
 
