@@ -274,6 +274,8 @@ namespace JALMENIA.Bootstrap
                 // still advances to BossVictory even when the audio service is null.
                 if (phase == BossPhase.Defeated)
                 {
+                    // The beaten boss's DJ is confronted first: he escapes by jetpack.
+                    _story.AdvanceTo(StoryPhase.DjConfrontation);
                     _story.AdvanceTo(StoryPhase.BossVictory);
                 }
             };

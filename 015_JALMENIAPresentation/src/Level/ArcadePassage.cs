@@ -104,7 +104,7 @@ namespace JALMENIA.Presentation.Level
             _hud?.HideActionPrompt();
             // Stop listening until the player enters the zone again.
             _playerNearby = false;
-            _nearbyRider.Begin(path, drainDuration, riding: true, onComplete: null);
+            _nearbyRider.Begin(path, drainDuration, absolutePath: true, onComplete: null);
         }
 
         private Vector3[] BuildPath(Vector3 playerStart)

@@ -72,7 +72,7 @@ namespace JALMENIA.Presentation.Level
 
             // Only this completion callback sets the cooldown. A ride that never completes leaves
             // the zone without one.
-            rider.Begin(path, returnDuration, riding: false, onComplete: OnReturnComplete);
+            rider.Begin(path, returnDuration, absolutePath: false, onComplete: OnReturnComplete);
         }
 
         private void OnReturnComplete()

@@ -11,7 +11,7 @@ namespace JALMENIA.Presentation.Level
     ///   • Already riding → ignored entirely.
     ///   • On foot → the ride begins: player.position →
     ///     returnWaypoints[0..N], with
-    ///     <c>restoreControlOnComplete = false</c>.
+    ///     <c>absolutePath = false</c>.
     ///
     /// Usage:
     ///   Add a Collider (isTrigger = true is forced on Awake).

@@ -1,5 +1,5 @@
 using JALMENIA.Presentation.Combat;
-using SA.Services.Movement;
+using JALMENIA.Services.Movement;
 using UnityEngine;
 
 namespace JALMENIA.Presentation.Level
