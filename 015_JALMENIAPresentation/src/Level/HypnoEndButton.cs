@@ -147,10 +147,9 @@ namespace JALMENIA.Presentation.Level
             //    phase, register every remaining hit.
             if (_boss != null && _boss.IsActive && _boss.CurrentPhase != BossPhase.CyberHypnotist)
             {
-                // Read once so the loop count stays fixed even if RegisterHit changes
-                // HitsRemaining.
-                int remaining = _boss.HitsRemaining;
-                for (int i = 0; i < remaining; i++) _boss.RegisterHit();
+                // HitsRemaining only counts the current phase, so hits go in until the fight
+                // is over (or reaches the CyberHypnotist phase).
+                while (_boss.IsActive && _boss.CurrentPhase != BossPhase.CyberHypnotist) _boss.RegisterHit();
             }
 
             // 2) Story arc → Aftermath.
