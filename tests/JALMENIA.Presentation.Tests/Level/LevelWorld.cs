@@ -32,7 +32,7 @@ namespace JALMENIA.Presentation.Tests.Level
         public readonly StoryService Story = new StoryService();
         public readonly BossService Boss = new BossService();
         public readonly HealthService Health = new HealthService(new UnityGameClock());
-        public readonly UnityInputService Input = new UnityInputService();
+        public readonly UnityInputService Input;
         public readonly UnityLocalizationService Loc;
         /// <summary>The prompt on screen, null when hidden.</summary>
         public string Prompt;
@@ -40,6 +40,7 @@ namespace JALMENIA.Presentation.Tests.Level
         public LevelWorld(params (string key, string value)[] texts)
         {
             EngineLoop.Reset();
+            Input = new UnityInputService();
             var table = ScriptableObject.CreateInstance<LocalizationTable>();
             table.Locale = LocaleCode.TR;
             var entries = new List<LocalizationTable.Entry>();
@@ -51,11 +52,8 @@ namespace JALMENIA.Presentation.Tests.Level
             EngineLoop.BeforeUpdate += TickInput;
         }
 
-        private void TickInput()
-        {
-            InputSystem.Update();
-            Input.Tick();
-        }
+        // The container ticks the input service as an entry point; here the scene does.
+        private void TickInput() => Input.Tick();
 
         public GameObject Player(Vector3 at)
         {
