@@ -56,6 +56,33 @@ namespace JALMENIA.Presentation.Tests.Level
         }
 
         [Fact]
+        public void The_arcade_teleporter_sends_the_player_on_for_a_token_from_the_dispenser()
+        {
+            using var w = new LevelWorld();
+            var player = w.Player(new Vector3(0f, 0f, -20f));
+            var teleporter = w.Zone<ArcadeTeleporter>(new Vector3(10f, 0f, 0f));
+            LevelWorld.Set(teleporter, "destination", LevelWorld.Point(new Vector3(50f, 0f, 50f)));
+            teleporter.Init(w.Input, w.Hud, w.Loc);
+            var dispenser = w.Zone<ArcadeTokenDispenser>(new Vector3(20f, 0f, 0f));
+            LevelWorld.Set(dispenser, "teleporter", teleporter);
+            dispenser.Init(w.Input, w.Hud, w.Loc);
+
+            w.Walk(player, new Vector3(10f, 0f, 0f));
+            Assert.Equal("Jeton gerekli.", w.Prompt);
+
+            w.Walk(player, new Vector3(20f, 0f, 0f));
+            Assert.Equal("[E]  Jeton al", w.Prompt);
+            w.PressInteract();
+            Assert.True(teleporter.HasToken);
+            w.Walk(player, new Vector3(0f, 0f, -20f));
+            w.Walk(player, new Vector3(10f, 0f, 0f));
+            Assert.Equal("[E]  Işınlan", w.Prompt);
+            w.PressInteract();
+            Assert.Equal(new Vector3(50f, 0f, 50f), player.transform.position);
+            Assert.False(teleporter.HasToken);
+        }
+
+        [Fact]
         public void A_quest_door_opens_when_its_quest_completes()
         {
             using var w = new LevelWorld();

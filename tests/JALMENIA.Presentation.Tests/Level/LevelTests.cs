@@ -6,6 +6,7 @@ using JALMENIA.Presentation.Collectibles;
 using JALMENIA.Presentation.Combat;
 using JALMENIA.Presentation.Level;
 using JALMENIA.Presentation.NPC;
+using JALMENIA.Services.Movement;
 using UnityEngine;
 using Xunit;
 
@@ -119,6 +120,10 @@ namespace JALMENIA.Presentation.Tests.Level
         {
             using var w = new LevelWorld();
             var player = w.Player(new Vector3(0f, 0f, -20f));
+            var floor = new GameObject("Floor").AddComponent<BoxCollider>();
+            floor.transform.position = new Vector3(0f, -1f, 0f);
+            floor.size = new Vector3(40f, 1f, 40f);
+            var movement = player.AddComponent<MovementService>();
             var rider = player.AddComponent<PlayerRideController>();
             var body = player.GetComponent<Rigidbody>();
             var pipe = w.Zone<ArcadePassage>(Vector3.zero);
@@ -130,12 +135,14 @@ namespace JALMENIA.Presentation.Tests.Level
             w.PressInteract();
             Assert.True(rider.IsRiding);
             Assert.True(body.isKinematic);
+            Assert.False(movement.enabled);
             EngineLoop.RunFor(1.5f);
             Assert.True(Vector3.Distance(new Vector3(0f, 0f, 10f), player.transform.position) < 0.5f);
 
             EngineLoop.RunFor(1.6f);
             Assert.False(rider.IsRiding);
             Assert.False(body.isKinematic);
+            Assert.True(movement.enabled);
             Assert.True(Vector3.Distance(new Vector3(10f, 0f, 10f), player.transform.position) < 1e-3f);
         }
 
