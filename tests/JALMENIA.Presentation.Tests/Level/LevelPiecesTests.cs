@@ -70,6 +70,7 @@ namespace JALMENIA.Presentation.Tests.Level
             w.Walk(player, new Vector3(10f, 0f, 0f));
             Assert.Equal("Jeton gerekli.", w.Prompt);
 
+            w.Walk(player, new Vector3(0f, 0f, -20f));
             w.Walk(player, new Vector3(20f, 0f, 0f));
             Assert.Equal("[E]  Jeton al", w.Prompt);
             w.PressInteract();
