@@ -100,7 +100,7 @@ namespace JALMENIA.Presentation.Tests.Combat
         }
 
         [Fact]
-        public void A_soaked_offline_player_is_out_and_spectates_a_teammate_until_the_next_round()
+        public void A_soaked_offline_player_is_out_and_spectates_a_teammate_until_the_next_round_starts_at_the_team_spawns()
         {
             TestScope.Setup = b =>
             {
@@ -109,7 +109,11 @@ namespace JALMENIA.Presentation.Tests.Combat
             };
             new GameObject("Scope").AddComponent<TestScope>();
             var match = Object.FindFirstObjectByType<TestScope>().Container.Resolve<IMatchService>();
-            Floor();
+            var arena = new GameObject("Arena");
+            Set(arena.AddComponent<ArenaRoot>(), "id", ArenaId.PoolDay);
+            Floor().transform.SetParent(arena.transform, true);
+            ArenaRoot.Apply(ArenaId.PoolDay);
+            new GameObject("Rounds").AddComponent<RoundSpawnDirector>();
             MatchParticipant Join(string name, Team team, Vector3 at)
             {
                 var p = Body(name, at).AddComponent<MatchParticipant>();
@@ -119,7 +123,7 @@ namespace JALMENIA.Presentation.Tests.Combat
             }
             var ada = Join("Ada", Team.Red, Vector3.zero);
             var cy = Join("Cy", Team.Red, new Vector3(5f, 0f, 0f));
-            Join("Bo", Team.Blue, new Vector3(0f, 0f, 12f));
+            var bo = Join("Bo", Team.Blue, new Vector3(0f, 0f, 12f));
             var camGo = new GameObject("Camera");
             camGo.AddComponent<UnityEngine.Camera>();
             var cam = camGo.AddComponent<SimpleFollowCamera>();
@@ -143,6 +147,8 @@ namespace JALMENIA.Presentation.Tests.Combat
             Assert.Equal(ada.transform, cam.Target);
             Assert.True(ada.GetComponentInChildren<MeshRenderer>(true).enabled);
             Assert.False(ada.GetComponent<Rigidbody>().isKinematic);
+            Assert.True(ada.transform.position.x > 8f && cy.transform.position.x > 8f);     // red's half of the arena
+            Assert.True(bo.transform.position.x < -8f);
         }
 
         [Fact]
