@@ -656,10 +656,11 @@ namespace JALMENIA.Presentation.Combat
         private void OnEnable() { _zoomed = false; ResolveCamera(); _camera?.SetZoomFov(0f); _input?.SetLookSensitivityScale(1f); _fireArmed = false; }   // clean state every (re)spawn; sensitivity full
         private void OnDisable()
         {
-            // Gun model and held throwable are not children of the player: hide them, stop the
+            // Gun model, held throwable and reticle are not children of the player: hide them, stop the
             // refill loop, reset zoom and look speed.
             if (_gunModel != null) _gunModel.SetActive(false);
             if (_held != null && _held.gameObject.activeSelf) _held.gameObject.SetActive(false);
+            if (_reticle != null) _reticle.Hide();
             _audio?.StopLoop(AudioCue.WaterRefill);
             _wasRefilling = false;
             ClearZoom();
