@@ -7,6 +7,7 @@ namespace UnityEngine
 {
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
+    [System.Serializable]
     public class AnimatorControllerParameter
     {
         public string name { get; set; }

@@ -18,6 +18,7 @@ namespace UnityEngine
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
+        [Serializable]
         private sealed class Settings
         {
             public float duration = 5f, gravityModifier;
