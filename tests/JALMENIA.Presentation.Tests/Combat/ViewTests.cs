@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using JALMENIA.Core.Characters;
 using JALMENIA.Core.Collectibles;
 using JALMENIA.Core.Quest;
 using JALMENIA.Domain.Characters;
@@ -70,6 +71,25 @@ namespace JALMENIA.Presentation.Tests.Combat
             Assert.Equal(0.4f * scale, capsule.radius, 3);
             Assert.Equal(0.8f * scale, capsule.center.y, 3);
             Assert.Equal(1f, model.GetComponentInChildren<Renderer>().bounds.min.y, 3);   // feet on the origin
+        }
+
+        [Fact]
+        public void A_variant_option_wears_the_variant_look_until_cosmetics_replace_it_and_no_glasses_draws_none()
+        {
+            var player = Body("Player", Vector3.zero);
+            var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            body.name = "Body";
+            body.transform.SetParent(player.transform.Find("Visuals"), false);
+            var look = player.AddComponent<CharacterAppearance>();
+
+            look.Apply(new CharacterOption(1, "Variant", true, 0.5f, 0.8f, 1f));
+            Assert.NotNull(player.transform.Find("Visuals/VariantLook"));
+            Assert.Equal(new Color(0.5f, 0.8f, 1f, 1f), body.GetComponent<MeshRenderer>().sharedMaterial.color);
+
+            look.ApplyCosmetics(CosmeticCatalog.DefaultHats()[1], CosmeticCatalog.DefaultGlasses()[0]);   // cap, no glasses
+            Step(1);
+            Assert.Null(player.transform.Find("Visuals/VariantLook"));
+            Assert.Equal(2, player.transform.Find("Visuals/Cosmetics").childCount);                  // the cap's two pieces only
         }
 
         [Fact]
