@@ -69,8 +69,14 @@ namespace JALMENIA.Presentation.Level
                 };
 
                 _dialogue.Show(speaker, lines, null);
-                // All lines are shown together, so the wait is one hold per line, 9.6s for three.
-                yield return new WaitForSeconds(lineHoldSeconds * lines.Length);
+                // The dialogue shows one line at a time: each is held, then the next follows,
+                // 9.6s for three.
+                for (int i = 1; i < lines.Length; i++)
+                {
+                    yield return new WaitForSeconds(lineHoldSeconds);
+                    _dialogue.Advance();
+                }
+                yield return new WaitForSeconds(lineHoldSeconds);
                 _dialogue.Dismiss();
             }
 

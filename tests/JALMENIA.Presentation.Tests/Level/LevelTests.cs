@@ -83,7 +83,9 @@ namespace JALMENIA.Presentation.Tests.Level
             EngineLoop.RunFor(1f);
             Assert.Equal("ISOT", w.Dialogue.CurrentSpeaker);
             Assert.StartsWith("Düğündeki herkes", w.Dialogue.CurrentLine);
-            EngineLoop.RunFor(9.6f);
+            EngineLoop.RunFor(3.2f);
+            Assert.StartsWith("Şu kulaklıkları", w.Dialogue.CurrentLine);
+            EngineLoop.RunFor(6.4f);
             Assert.False(w.Dialogue.IsShowing);
             Assert.True(w.Story.HasHeadphones);
             Assert.Equal(StoryPhase.Investigation, w.Story.Phase);
