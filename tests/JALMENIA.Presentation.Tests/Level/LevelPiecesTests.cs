@@ -8,7 +8,6 @@ using Xunit;
 
 namespace JALMENIA.Presentation.Tests.Level
 {
-    [Collection("Engine")]
     public class LevelPiecesTests
     {
         [Fact]

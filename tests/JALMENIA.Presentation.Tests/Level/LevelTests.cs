@@ -12,7 +12,6 @@ using Xunit;
 
 namespace JALMENIA.Presentation.Tests.Level
 {
-    [Collection("Engine")]
     public class LevelTests
     {
         [Fact]
