@@ -19,8 +19,6 @@ namespace JALMENIA.Presentation.Combat
         private readonly List<Collider> _touching = new List<Collider>();
         private Transform _visual;
 
-        public WaterGunKind Kind => kind;
-
         private void Awake()
         {
             GetComponent<Collider>().isTrigger = true;
