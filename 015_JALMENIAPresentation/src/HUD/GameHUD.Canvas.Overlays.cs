@@ -757,6 +757,17 @@ namespace JALMENIA.Presentation.HUD
                 SnowTint, UISprites.Circle(), UITheme.White,
                 "KARTOPU", out _weaponDot, out _weaponNameLabel, out _ammoText);
             _ammoText.text = "0 / 0";
+
+            // Hearts (IHealthService): a row of three under the weapon card, the first on the left.
+            for (int i = 0; i < _hearts.Length; i++)
+            {
+                var heart = MakeRect(canvasRoot, $"Heart_{i}", new Vector2(1f, 1f), new Vector2(1f, 1f), new Vector2(1f, 1f),
+                    new Vector2(-18f - (_hearts.Length - 1 - i) * 40f, -170f), new Vector2(32f, 32f)).gameObject.AddComponent<Image>();
+                heart.sprite = UISprites.Circle();
+                heart.color = HeartFull;
+                heart.raycastTarget = false;
+                _hearts[i] = heart;
+            }
         }
 
         private static RectTransform AddStatCard(Transform canvasRoot, string name, Vector2 pos, Vector2 size,

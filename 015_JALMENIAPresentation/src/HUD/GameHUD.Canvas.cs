@@ -27,9 +27,10 @@ namespace JALMENIA.Presentation.HUD
             // --- Canvas ---
             var canvasGo = new GameObject("HUD_Canvas");
             canvasGo.transform.SetParent(transform, false);
-            _canvasRoot = canvasGo.transform;
 
             var canvas = canvasGo.AddComponent<Canvas>();
+            // Taken after the Canvas is added: adding it swaps the Transform for a RectTransform.
+            _canvasRoot = canvasGo.transform;
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             // A sortingOrder of 10 draws this overlay canvas above overlay canvases with a lower
             // order.
