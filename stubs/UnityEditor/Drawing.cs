@@ -262,9 +262,8 @@ namespace UnityEditor
         public static float labelWidth { get; set; } = 150f;
         public static float currentViewWidth => 600f;
         public static bool wideMode { get; set; } = true;
-        public static Texture2D whiteTexture => Texture2D.whiteTexture;
-        public static GUIContent IconContent(string name) => new GUIContent(new Texture2D { name = name });
-        public static GUIContent IconContent(string name, string text) => new GUIContent(new Texture2D { name = name }, text);
+        public static GUIContent IconContent(string name) => new GUIContent(new Texture2D(1, 1) { name = name });
+        public static GUIContent IconContent(string name, string text) => new GUIContent(new Texture2D(1, 1) { name = name }, text);
         public static GUIContent TrTextContent(string text) => new GUIContent(text);
         public static GUIContent TrTextContent(string text, string tooltip) => new GUIContent(text, tooltip);
         public static GUIContent TrTextContent(string text, string tooltip, Texture icon) => new GUIContent(text, icon, tooltip);

@@ -1,6 +1,7 @@
 // Stand-in for the parts of the Unity engine API that the editor extensions call beyond the engine core:
-// immediate-mode GUI (GUI, GUILayout, GUIContent, GUIStyle, GUISkin, Event...) drawing to a text screen,
-// texture pixels, JSON, lazy asset references and a few engine namespaces the editor files name.
+// immediate-mode GUI (GUI, GUILayout, GUIContent, GUIStyle, GUISkin, Event...) drawing to a text screen (and to the
+// player's screen dump while it captures a game's OnGUI),
+// JSON, lazy asset references, entity ids and a few engine namespaces the editor files name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +30,7 @@ namespace UnityEngine
 
         public static void WriteLine(string text)
         {
+            UI.ScreenText.WriteGui(text); // the player's screen dump shows what a game's OnGUI draws
             Lines.Add(new string(' ', Indent * 2) + text + (GUI.enabled ? "" : " (read-only)"));
             s_Prefix = false;
         }
@@ -256,6 +258,8 @@ namespace UnityEngine
         public static bool Button(GUIContent content, params GUILayoutOption[] options) => GUIScreen.Button(content?.text ?? content?.tooltip);
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIScreen.Button(content?.text ?? content?.tooltip);
         public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) => GUIScreen.Button("");
+        public static void BeginArea(Rect screenRect) { }
+        public static void EndArea() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
@@ -263,14 +267,6 @@ namespace UnityEngine
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndVertical() { }
         public static void Space(float pixels) { }
-    }
-
-    public class Texture2D : Texture
-    {
-        public Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public void Apply() { }
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
     }
 
     /// <summary>Plain objects to and from JSON, by their fields.</summary>
