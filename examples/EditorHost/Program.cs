@@ -9,6 +9,8 @@
 //             --window <type>          open a window and draw it
 //             --answer <value>         the answer to the next dialog or file panel (true/false, a button index, a path)
 //             --tick                   run the editor's delayed calls and update once
+//             --play                   enter play mode (runs the [RuntimeInitializeOnLoadMethod] methods)
+//             --hierarchy              draw the hierarchy window's rows (the loaded scenes and their root objects)
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,6 +56,8 @@ static partial class Program
                     case "--window": i++; OpenWindow(FindType(value)); break;
                     case "--answer": i++; EditorUtility.ScriptedAnswers.Enqueue(Parse(value)); break;
                     case "--tick": EditorApplication.Tick(); break;
+                    case "--play": Play(); break;
+                    case "--hierarchy": Draw("hierarchy", DrawHierarchy); break;
                     default: Console.Error.WriteLine($"unknown argument: {arg}"); return 2;
                 }
             }
