@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEditor
 {
@@ -11,12 +12,15 @@ namespace UnityEditor
     {
         /// <summary>
         /// The project folder becomes the working folder (relative paths such as Temp/ and Assets/ resolve in it),
-        /// Temp/ exists while the editor runs, and the build scenes come from ProjectSettings/EditorBuildSettings.asset.
+        /// Temp/ exists while the editor runs, the scripting defines per build target come from
+        /// ProjectSettings/ProjectSettings.asset and the build scenes from ProjectSettings/EditorBuildSettings.asset.
         /// </summary>
         public static void Load(string projectPath)
         {
             Directory.SetCurrentDirectory(projectPath);
             Directory.CreateDirectory(Path.Combine(projectPath, "Temp"));
+            var settings = Path.Combine(projectPath, "ProjectSettings", "ProjectSettings.asset");
+            if (File.Exists(settings)) ReadDefines(File.ReadAllLines(settings));
             var file = Path.Combine(projectPath, "ProjectSettings", "EditorBuildSettings.asset");
             if (!File.Exists(file)) return;
             var scenes = new List<EditorBuildSettingsScene>();
@@ -27,6 +31,21 @@ namespace UnityEditor
                 else if (line.StartsWith("path:") && scenes.Count > 0) scenes[scenes.Count - 1].path = line.Substring(5).Trim();
             }
             EditorBuildSettings.scenes = scenes.ToArray();
+        }
+
+        /// <summary>The "scriptingDefineSymbols:" block: one "TargetName: DEFINE;DEFINE" line per build target.</summary>
+        static void ReadDefines(string[] lines)
+        {
+            var targets = typeof(Build.NamedBuildTarget).GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (Build.NamedBuildTarget)f.GetValue(null));
+            int start = Array.FindIndex(lines, l => l.Trim() == "scriptingDefineSymbols:");
+            if (start < 0) return;
+            int indent = lines[start].Length - lines[start].TrimStart().Length;
+            for (int i = start + 1; i < lines.Length && lines[i].Length - lines[i].TrimStart().Length > indent; i++)
+            {
+                int colon = lines[i].IndexOf(':');
+                string name = lines[i].Substring(0, colon).Trim(), defines = lines[i].Substring(colon + 1).Trim();
+                foreach (var target in targets.Where(t => t.TargetName == name)) PlayerSettings.SetScriptingDefineSymbols(target, defines);
+            }
         }
     }
 }

@@ -64,8 +64,8 @@ namespace FusionEditorTests
         [Fact]
         public void InstallerSetsTheVersionDefinesOnEveryTarget()
         {
-            EditorSession.OpenProject(("Packages/manifest.json", "{ \"dependencies\": { \"com.unity.nuget.mono-cecil\": \"1.10.2\" } }"));
-            PlayerSettings.SetScriptingDefineSymbols(NamedBuildTarget.Standalone, "JALMENIA_DEBUG;FUSION2;FUSION_1_9;FUSION_1_9_OR_NEWER;FUSION_LOGLEVEL_WARN");
+            EditorSession.OpenProject(("Packages/manifest.json", "{ \"dependencies\": { \"com.unity.nuget.mono-cecil\": \"1.10.2\" } }"),
+                ("ProjectSettings/ProjectSettings.asset", "PlayerSettings:\n  scriptingDefineSymbols:\n    Standalone: JALMENIA_DEBUG;FUSION2;FUSION_1_9;FUSION_1_9_OR_NEWER;FUSION_LOGLEVEL_WARN\n"));
             RuntimeHelpers.RunClassConstructor(typeof(FusionInstaller).TypeHandle); // the editor load
 
             var standalone = PlayerSettings.GetScriptingDefineSymbols(NamedBuildTarget.Standalone).Split(';');
