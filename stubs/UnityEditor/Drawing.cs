@@ -31,6 +31,7 @@ namespace UnityEditor
     public static class ScriptAttributeUtility
     {
         static List<(CustomPropertyDrawer attr, Type drawer)> s_Drawers;
+        static readonly Dictionary<(Object, string), List<PropertyDrawer>> s_Cache = new Dictionary<(Object, string), List<PropertyDrawer>>();
 
         static List<(CustomPropertyDrawer, Type)> Drawers => s_Drawers ??= TypeCache.GetTypesWithAttribute<CustomPropertyDrawer>()
             .Where(t => typeof(PropertyDrawer).IsAssignableFrom(t) && !t.IsAbstract)
@@ -65,7 +66,10 @@ namespace UnityEditor
         /// <summary>The drawers of a property in the order the editor runs them: its attributes' drawers, then its type's.</summary>
         public static List<PropertyDrawer> GetDrawers(SerializedProperty property)
         {
-            var result = new List<PropertyDrawer>();
+            // The editor keeps a property's drawers between repaints (they may hold state).
+            var key = (property.serializedObject.targetObject, property.propertyPath);
+            if (s_Cache.TryGetValue(key, out var cached)) return cached;
+            var result = s_Cache[key] = new List<PropertyDrawer>();
             var field = property.fieldInfo;
             bool isElement = property.m_Steps.Length > 0 && property.m_Steps.Last().Index >= 0;
             bool isArray = property.isArray;
