@@ -25,8 +25,9 @@ namespace UnityEngine.UI
             foreach (Canvas canvas in Canvases())
             {
                 sb.Append("== ").Append(canvas.name).Append(" (").Append(canvas.sortingOrder).AppendLine(") ==");
-                foreach (Item item in Walk(canvas.gameObject, 1f, true))
+                foreach (Item item in Walk(canvas.gameObject, 1f, true, true))
                 {
+                    if (item.Blocker) continue;
                     if (item.Button == null)
                         foreach (string line in item.Text.Split('\n'))
                         {
@@ -44,15 +45,17 @@ namespace UnityEngine.UI
 
         /// <summary>
         /// Clicks the top-most visible, clickable button whose label (all of its texts, or any one of them) or
-        /// GameObject name matches (ordinal, case ignored), invoking its onClick. False when none matches.
+        /// GameObject name matches (ordinal, case ignored), invoking its onClick. A full-screen graphic that takes
+        /// raycasts (a dim layer, an overlay) hides the buttons under it. False when none matches.
         /// </summary>
         public static bool Click(string labelOrName)
         {
             if (string.IsNullOrEmpty(labelOrName)) return false;
             string want = labelOrName.Trim();
             foreach (Canvas canvas in Canvases().Reverse())
-                foreach (Item item in Walk(canvas.gameObject, 1f, true).Reverse())
+                foreach (Item item in Walk(canvas.gameObject, 1f, true, true).Reverse())
                 {
+                    if (item.Blocker) return false;
                     if (item.Button == null || !item.Clickable) continue;
                     if (Same(item.Button.name, want) || Same(item.Text, want) || item.Parts.Any(p => Same(p, want)))
                     {
@@ -95,17 +98,19 @@ namespace UnityEngine.UI
             public List<string> Parts = new List<string>();
             public Button Button;
             public bool Clickable;
+            public bool Blocker;
         }
 
         /// <summary>Visible texts and buttons under <paramref name="go"/>, in hierarchy order.</summary>
-        private static IEnumerable<Item> Walk(GameObject go, float alpha, bool interactable)
+        private static IEnumerable<Item> Walk(GameObject go, float alpha, bool interactable, bool raycasts)
         {
             if (!go.activeInHierarchy) yield break;
             var group = go.GetComponent<CanvasGroup>();
             if (group != null && group.enabled)
             {
                 alpha = group.ignoreParentGroups ? group.alpha : alpha * group.alpha;
-                interactable = (group.ignoreParentGroups || interactable) && group.interactable && group.blocksRaycasts;
+                interactable = (group.ignoreParentGroups || interactable) && group.interactable;
+                raycasts = raycasts && group.blocksRaycasts;
             }
             if (alpha <= 0.01f) yield break;
 
@@ -118,16 +123,30 @@ namespace UnityEngine.UI
                     Text = string.Join(" ", parts.Select(p => p.Replace('\n', ' '))),
                     Parts = parts,
                     Button = button,
-                    Clickable = interactable && button.interactable,
+                    Clickable = interactable && raycasts && button.interactable,
                 };
                 yield break;
             }
 
+            var graphic = go.GetComponent<Graphic>();
+            if (raycasts && graphic != null && !(graphic is TMP_Text) && graphic.enabled && graphic.raycastTarget && FullScreen(go.transform))
+                yield return new Item { Blocker = true };
             string own = TextOf(go, alpha);
             if (own != null) yield return new Item { Text = own };
             foreach (Transform child in go.transform)
-                foreach (Item item in Walk(child.gameObject, alpha, interactable))
+                foreach (Item item in Walk(child.gameObject, alpha, interactable, raycasts))
                     yield return item;
+        }
+
+        /// <summary>True when the rect and every rect above it up to the canvas fill their parent.</summary>
+        private static bool FullScreen(Transform t)
+        {
+            for (; t != null && t.GetComponent<Canvas>() == null; t = t.parent)
+            {
+                if (!(t is RectTransform rt) || rt.anchorMin != Vector2.zero || rt.anchorMax != Vector2.one) return false;
+                if (rt.offsetMin.sqrMagnitude > 1f || rt.offsetMax.sqrMagnitude > 1f) return false;
+            }
+            return t != null;
         }
 
         private static IEnumerable<string> Texts(GameObject go, float alpha)
