@@ -1,0 +1,37 @@
+using System.Linq;
+using JALMENIA.Net.Tests.Support;
+using JALMENIA.Presentation.HUD;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace JALMENIA.Net.Tests
+{
+    public class ChatTests
+    {
+        [Fact]
+        public void ALineTypedInTheHudChatEchoesWithTheSendersNick()
+        {
+            var scene = NetScene.Build(blueBots: 0, redBots: 0);
+            new GameObject("HUD").AddComponent<GameHUD>();
+            scene.Session.HostAsync().Wait();
+            var keyboard = Keyboard.current ?? InputSystem.AddDevice<Keyboard>();
+
+            Tap(keyboard, "enter");
+            keyboard.Type("Su savaşı başlasın, hazır mısınız?!");
+            Tap(keyboard, "enter");
+
+            var lines = Object.FindObjectsByType<TextMeshProUGUI>(FindObjectsSortMode.None).Select(t => t.text);
+            Assert.Contains(lines, t => t.Contains("P1:") && t.Contains("Su savaşı başlasın, hazır mısınız"));
+        }
+
+        private static void Tap(Keyboard keyboard, string key)
+        {
+            keyboard.SetButton(key, true);
+            EngineLoop.Step();
+            keyboard.SetButton(key, false);
+            EngineLoop.Step();
+        }
+    }
+}
