@@ -92,9 +92,12 @@ namespace Fusion
             if (_session.Runners.Count == 0) s_Sessions.Remove(_session.Name);
         }
 
+        /// <summary>A runner destroyed while running ends its session quietly: its objects are despawned.</summary>
         private void OnDestroy()
         {
-            if (IsRunning) LeaveSession();
+            if (!IsRunning) return;
+            foreach (var obj in _objects.ToArray()) DespawnInternal(obj, false);
+            LeaveSession();
         }
 
         /// <summary>Instantiates the prefab with the given input authority and this peer as state authority,

@@ -49,7 +49,6 @@ namespace JALMENIA.Net.Tests.Support
         public static NetScene Build(int blueBots, int redBots, int maxPlayers = 4)
         {
             EngineLoop.Reset();
-            NetworkedPlayerAvatar.All.Clear();
             PlayerPrefs.DeleteAll();
             PlayerPrefs.SetInt("sa_bot_count_blue", blueBots);
             PlayerPrefs.SetInt("sa_bot_count_red", redBots);
