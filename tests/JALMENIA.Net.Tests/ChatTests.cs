@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using JALMENIA.Net.Tests.Support;
 using JALMENIA.Presentation.HUD;
 using TMPro;
@@ -11,11 +12,11 @@ namespace JALMENIA.Net.Tests
     public class ChatTests
     {
         [Fact]
-        public void ALineTypedInTheHudChatEchoesWithTheSendersNick()
+        public async Task ALineTypedInTheHudChatEchoesWithTheSendersNick()
         {
             var scene = NetScene.Build(blueBots: 0, redBots: 0);
             new GameObject("HUD").AddComponent<GameHUD>();
-            scene.Session.HostAsync().Wait();
+            await scene.Session.HostAsync();
             var keyboard = Keyboard.current ?? InputSystem.AddDevice<Keyboard>();
 
             Tap(keyboard, "enter");

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using JALMENIA.Core.Match;
 using JALMENIA.Net.Fusion;
 using JALMENIA.Net.Tests.Support;
@@ -10,10 +11,10 @@ namespace JALMENIA.Net.Tests
     public class MatchFlowTests
     {
         [Fact]
-        public void TheHostStartsARoundThatEndsWhenATeamIsOutThenTooFewPlayersGoBackToLobby()
+        public async Task TheHostStartsARoundThatEndsWhenATeamIsOutThenTooFewPlayersGoBackToLobby()
         {
             var scene = NetScene.Build(blueBots: 1, redBots: 0);
-            scene.Session.HostAsync().Wait();
+            await scene.Session.HostAsync();
             var match = NetworkMatchController.Instance;
             var local = NetworkedPlayerAvatar.All.Single(a => a.IsLocalPlayer);
             var bot = NetworkedPlayerAvatar.All.Single(a => !a.IsLocalPlayer);

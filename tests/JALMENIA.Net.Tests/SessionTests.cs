@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using JALMENIA.Core.Match;
 using JALMENIA.Core.Net;
 using JALMENIA.Net.Fusion;
@@ -12,13 +13,13 @@ namespace JALMENIA.Net.Tests
     public class SessionTests
     {
         [Fact]
-        public void HostingGivesACodeSpawnsAvatarMatchAndBotsAndGoesInGame()
+        public async Task HostingGivesACodeSpawnsAvatarMatchAndBotsAndGoesInGame()
         {
             var scene = NetScene.Build(blueBots: 2, redBots: 1);
             var states = new List<NetworkSessionState>();
             scene.Session.StateChanged += states.Add;
 
-            PartyCode code = scene.Session.HostAsync().Result;
+            PartyCode code = await scene.Session.HostAsync();
 
             Assert.Matches("^[0-9]{6}$", code.Value);
             Assert.Equal(code, scene.Session.CurrentCode);
@@ -36,12 +37,12 @@ namespace JALMENIA.Net.Tests
         }
 
         [Fact]
-        public void LeavingShutsTheSessionDownAndReturnsToOffline()
+        public async Task LeavingShutsTheSessionDownAndReturnsToOffline()
         {
             var scene = NetScene.Build(blueBots: 1, redBots: 0);
-            scene.Session.HostAsync().Wait();
+            await scene.Session.HostAsync();
 
-            scene.Session.LeaveAsync().Wait();
+            await scene.Session.LeaveAsync();
             EngineLoop.Step();
 
             Assert.Equal(NetworkSessionState.Offline, scene.Session.State);
@@ -52,20 +53,20 @@ namespace JALMENIA.Net.Tests
         }
 
         [Fact]
-        public void AWrongCodeAndAFailedStartReportTheirErrors()
+        public async Task AWrongCodeAndAFailedStartReportTheirErrors()
         {
             var scene = NetScene.Build(blueBots: 0, redBots: 0, maxPlayers: 1);
             var errors = new List<string>();
             scene.Session.ErrorRaised += errors.Add;
 
             PartyCode.TryParse("12a45", out var wrong);
-            Assert.False(scene.Session.JoinAsync(wrong).Result);
+            Assert.False(await scene.Session.JoinAsync(wrong));
 
-            var code = scene.Session.HostAsync().Result;
+            var code = await scene.Session.HostAsync();
             var guest = new GameObject("GuestRoot").AddComponent<FusionNetworkSessionService>();
             NetScene.Set(guest, "playerPrefab", NetScene.Get(scene.Session, "playerPrefab"));
             guest.ErrorRaised += errors.Add;
-            Assert.False(guest.JoinAsync(code).Result);
+            Assert.False(await guest.JoinAsync(code));
 
             Assert.Equal(new[] { "Invalid party code.", $"Connection failed: GameIsFull — Session '{code.Value}' is full." }, errors);
             Assert.Equal(NetworkSessionState.Failed, guest.State);
