@@ -62,7 +62,7 @@ namespace Fusion
                 return Task.FromResult(new StartGameResult { ShutdownReason = ShutdownReason.GameIsFull, ErrorMessage = $"Session '{name}' is full." });
 
             _session = session;
-            LocalPlayer = new PlayerRef(session.NextPlayerId++);
+            LocalPlayer = PlayerRef.FromIndex(session.NextPlayerId++);
             session.Runners.Add(this);
             session.Info.PlayerCount = session.Runners.Count;
             IsRunning = true;

@@ -9,9 +9,10 @@ namespace Fusion
     {
         public int PlayerId { get; }
 
-        internal PlayerRef(int playerId) { PlayerId = playerId; }
+        private PlayerRef(int playerId) { PlayerId = playerId; }
 
         public static PlayerRef None => default;
+        public static PlayerRef FromIndex(int index) => new PlayerRef(index);
 
         public bool Equals(PlayerRef other) => PlayerId == other.PlayerId;
         public override bool Equals(object obj) => obj is PlayerRef p && Equals(p);
