@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 #pragma warning disable SYSLIB0050 // FieldAttributes.NotSerialized: how [NonSerialized] shows on a field
 using UnityEngine.SceneManagement;
 
@@ -18,8 +19,12 @@ namespace UnityEngine
 
         /// <summary>Each frame after time advanced, before FixedUpdate/Update (input devices latch their state here).</summary>
         public static event Action BeforeUpdate;
+        /// <summary>Each fixed step before the MonoBehaviours' FixedUpdate.</summary>
+        public static event Action BeforeFixedUpdate;
         /// <summary>Each fixed step after FixedUpdate and the physics step.</summary>
         public static event Action AfterFixedUpdate;
+        /// <summary>Each frame right after the MonoBehaviours' Update, before Invoke and coroutines (per-frame ticks).</summary>
+        public static event Action AfterScriptUpdate;
         /// <summary>Each frame after Update, Invoke and coroutines, before LateUpdate (entry points' late ticks may use it).</summary>
         public static event Action BeforeLateUpdate;
         /// <summary>Each frame after LateUpdate (UI layout, screen text, entry points' post-late ticks).</summary>
@@ -43,8 +48,29 @@ namespace UnityEngine
 
         // ---- frames ----
 
+        private static readonly MainThreadContext s_Context = new MainThreadContext();
+
+        /// <summary>
+        /// Makes the loop's SynchronizationContext current on the calling thread for good (a host's main thread).
+        /// Without it, the context is current only while Step runs.
+        /// </summary>
+        public static void InstallSynchronizationContext()
+        {
+            s_Context.m_ThreadId = Environment.CurrentManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(s_Context);
+        }
+
         /// <summary>Runs one frame.</summary>
         public static void Step()
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            s_Context.m_ThreadId = Environment.CurrentManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(s_Context);
+            try { RunFrame(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
+
+        private static void RunFrame()
         {
             float dt = Time.captureDeltaTime > 0f ? Time.captureDeltaTime : FrameDeltaTime;
             Time.frameCount++;
@@ -64,6 +90,7 @@ namespace UnityEngine
                 try
                 {
                     RunStarts();
+                    Raise(BeforeFixedUpdate);
                     CallAll("FixedUpdate");
                     Physics.Simulate(fdt);
                     ResumeCoroutines(Phase.Fixed);
@@ -73,6 +100,8 @@ namespace UnityEngine
             }
             RunStarts();
             CallAll("Update");
+            Raise(AfterScriptUpdate);
+            s_Context.Pump();
             RunInvokes();
             ResumeCoroutines(Phase.Update);
             Raise(BeforeLateUpdate);
@@ -109,10 +138,38 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Invokes.Clear();
             s_PendingDestroy.Clear();
+            s_DeferredAwake.Clear();
+            s_Context.Clear();
             Time.ResetAll();
+            Random.InitState(Random.DefaultSeed);
             Physics.ResetWorld();
             SceneManager.ResetState();
             Application.ResetState();
+        }
+
+        private static int s_SceneBuildDepth;
+        private static readonly List<MonoBehaviour> s_DeferredAwake = new List<MonoBehaviour>();
+
+        /// <summary>
+        /// Builds a scene as Unity loads one: the objects <paramref name="build"/> creates get no Awake/OnEnable
+        /// until it returns; then every active one is woken, in [DefaultExecutionOrder] order (creation order
+        /// among equals). SceneManager's reloads run the host's loader inside this too.
+        /// </summary>
+        public static void BuildScene(Action build)
+        {
+            s_SceneBuildDepth++;
+            try { build(); }
+            finally { s_SceneBuildDepth--; }
+            if (s_SceneBuildDepth > 0) return;
+            MonoBehaviour[] batch = s_DeferredAwake.OrderBy(mb => OrderOf(mb.GetType())).ToArray();
+            s_DeferredAwake.Clear();
+            foreach (MonoBehaviour mb in batch)
+                if (!mb.destroyed && !mb.m_Awakened && mb.gameObject.activeInHierarchy) Awaken(mb);
+        }
+
+        private static void Defer(MonoBehaviour mb)
+        {
+            if (!s_DeferredAwake.Contains(mb)) s_DeferredAwake.Add(mb);
         }
 
         /// <summary>Calls a message (OnGUI, OnApplicationPause, OnApplicationQuit...) on every active, enabled MonoBehaviour.</summary>
@@ -120,6 +177,18 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
                 if (mb.isActiveAndEnabled && FindMethod(mb.GetType(), methodName) != null) CallMessage(mb, methodName, arg);
+        }
+
+        /// <summary>
+        /// Takes a GameObject hierarchy out of the scene to serve as a prefab: it never runs (no Awake, Update...)
+        /// and Find calls do not see it; Instantiate makes live copies of it. Call it right after building the
+        /// prefab's objects (components already awake get OnDisable).
+        /// </summary>
+        public static void MarkAsPrefab(GameObject root)
+        {
+            bool was = root.activeInHierarchy;
+            root.m_IsPrefab = true;
+            if (was) HierarchyActiveChanged(root, false);
         }
 
         /// <summary>The live GameObjects, in creation order.</summary>
@@ -137,7 +206,7 @@ namespace UnityEngine
         // ---- registry ----
 
         internal static void Register(GameObject go) => s_GameObjects.Add(go);
-        internal static GameObject[] AllGameObjects() => s_GameObjects.Where(g => !g.destroyed).ToArray();
+        internal static GameObject[] AllGameObjects() => s_GameObjects.Where(g => !g.destroyed && !g.transform.root.gameObject.m_IsPrefab).ToArray();
         internal static int RootIndex(Transform t) => s_GameObjects.Where(g => !g.destroyed && g.transform.m_Parent == null).ToList().IndexOf(t.gameObject);
 
         // ---- lifecycle ----
@@ -145,7 +214,9 @@ namespace UnityEngine
         internal static void ComponentAdded(Component c)
         {
             c.OnAddedInternal();
-            if (c is MonoBehaviour mb && c.gameObject.activeInHierarchy) Awaken(mb);
+            if (!(c is MonoBehaviour mb)) return;
+            if (s_SceneBuildDepth > 0) Defer(mb);
+            else if (c.gameObject.activeInHierarchy) Awaken(mb);
         }
 
         private static void Awaken(MonoBehaviour mb)
@@ -194,7 +265,8 @@ namespace UnityEngine
                 if (active)
                 {
                     if (!go.activeInHierarchy) return;
-                    if (!mb.m_Awakened) Awaken(mb);
+                    if (!mb.m_Awakened && s_SceneBuildDepth > 0) Defer(mb);
+                    else if (!mb.m_Awakened) Awaken(mb);
                     else if (mb.enabled) Enable(mb);
                 }
                 else
