@@ -23,13 +23,13 @@ namespace Fusion
 
     public partial class SimulationBehaviour
     {
+        public NetworkObject Object { get; internal set; }
         public virtual void FixedUpdateNetwork() { }
         public virtual void Render() { }
     }
 
     public partial class NetworkBehaviour
     {
-        public NetworkObject Object { get; internal set; }
         public bool HasStateAuthority => Object != null && Object.HasStateAuthority;
         public bool HasInputAuthority => Object != null && Object.HasInputAuthority;
 
