@@ -44,6 +44,7 @@ namespace JALMENIA.Services.Movement {
         private float _arenaSpeedScale = 1f;
         private Vector3 _arenaPush;
         private Vector3 _appliedPush;
+        private MovementEvents _waterEvents;
 
         public MovementState CurrentState { get; private set; } = MovementState.Airborne;
         public bool IsGrounded { get; private set; }
@@ -71,13 +72,13 @@ namespace JALMENIA.Services.Movement {
         public void AddArenaPush(Vector3 velocity) => _arenaPush += velocity;
 
         public void EnterWater() {
-            if (_waterCount++ == 0) LastEvents |= MovementEvents.EnteredWater;
+            if (_waterCount++ == 0) _waterEvents |= MovementEvents.EnteredWater;
         }
 
         public void ExitWater() {
             if (_waterCount == 0) return;
             if (--_waterCount == 0) {
-                LastEvents |= MovementEvents.ExitedWater;
+                _waterEvents |= MovementEvents.ExitedWater;
                 if (CurrentState == MovementState.Swimming) CurrentState = MovementState.Airborne;
             }
         }
@@ -104,15 +105,22 @@ namespace JALMENIA.Services.Movement {
             if (_collider == null) _collider = GetComponent<Collider>();
         }
 
+        // A push from before the pause must not be taken back out of the velocity later.
+        private void OnDisable() => _appliedPush = Vector3.zero;
+
         private void FixedUpdate() {
             float scale = _arenaSpeedScale;
             Vector3 push = _arenaPush;
             _arenaSpeedScale = 1f;
             _arenaPush = Vector3.zero;
-            if (_rb == null || _rb.isKinematic) return;
+            if (_rb == null || _rb.isKinematic) {
+                _appliedPush = Vector3.zero;
+                return;
+            }
 
             float dt = Time.fixedDeltaTime, now = Time.time;
-            MovementEvents events = LastEvents & (MovementEvents.EnteredWater | MovementEvents.ExitedWater);
+            MovementEvents events = _waterEvents;
+            _waterEvents = MovementEvents.None;
             InputSnapshot inp = _input != null ? _input.Current : default;
             ReadPresses(inp, now);
 
