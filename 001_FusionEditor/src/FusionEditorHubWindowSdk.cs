@@ -1,9 +1,8 @@
 namespace Fusion.Editor {
-  using Fusion.Photon.Realtime;
   using UnityEditor;
 
   /// <summary>
-  /// The hub window of the SDK, with its App Id settings.
+  /// The hub window of the SDK.
   /// </summary>
   class FusionEditorHubWindowSdk : FusionEditorHubWindow {
 
@@ -12,7 +11,5 @@ namespace Fusion.Editor {
       var window = GetWindow<FusionEditorHubWindowSdk>(true, "Photon Fusion Hub", true);
       window.Show();
     }
-
-    public override UnityEngine.Object SdkAppSettingsAsset => PhotonAppSettings.TryGetGlobal(out var settings) ? settings : null;
   }
 }

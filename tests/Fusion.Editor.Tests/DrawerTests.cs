@@ -30,7 +30,7 @@ namespace FusionEditorTests
             var other = Guid.NewGuid();
             Inspector.Draw(c, ("Ready", false), ("Nick", "Kat 😀"), ("Level#1", 5L), ("Prefab", other.ToString()));
             Assert.False((bool)c.Ready);
-            Assert.Equal("Kat 😀", c.Nick.Value);
+            Assert.Equal("Kat 😀", c.Nick.ToString());
             Assert.Equal(5, c.Level.AsIndex);
             Assert.Equal(other, (Guid)c.Prefab);
 

@@ -74,13 +74,7 @@ namespace Fusion
         public NetworkBehaviour[] NetworkedBehaviours = Array.Empty<NetworkBehaviour>();
         public uint SortKey;
 
-        public NetworkRunner Runner { get; internal set; }
         public NetworkId Id { get; internal set; }
-        public PlayerRef InputAuthority { get; internal set; }
-        public PlayerRef StateAuthority { get; internal set; }
-        public bool HasInputAuthority => Runner && InputAuthority == Runner.LocalPlayer;
-        public bool HasStateAuthority => Runner && StateAuthority == Runner.LocalPlayer;
-        public bool IsValid => Runner && Runner.IsRunning;
         public bool IsInSimulation => IsValid;
         public NetworkObjectRuntimeFlags RuntimeFlags { get; internal set; }
         public Tick LastReceiveTick { get; internal set; }
@@ -89,7 +83,6 @@ namespace Fusion
         internal NetworkObjectInterestModes ObjectInterest => Flags.GetInterestMode();
 
         public void AssignInputAuthority(PlayerRef player) => InputAuthority = player;
-        public void RequestStateAuthority() { if (Runner) StateAuthority = Runner.LocalPlayer; }
         public static int GetWordCount(NetworkObject obj)
         {
             int words = 0;
@@ -100,11 +93,6 @@ namespace Fusion
 
     /// <summary>The base of the Fusion components.</summary>
     public abstract class Behaviour : MonoBehaviour { }
-
-    public partial class SimulationBehaviour
-    {
-        public NetworkObject Object { get; internal set; }
-    }
 
     /// <summary>The editor-facing members of a network behaviour: its state words and their copies in the backing fields.</summary>
     public partial class NetworkBehaviour
@@ -126,31 +114,32 @@ namespace Fusion
         }
     }
 
-    public partial class NetworkRunner : MonoBehaviour
+    public partial class NetworkRunner
     {
         public enum BuildTypes { Debug, Release }
         public static BuildTypes BuildType => BuildTypes.Release;
 
-        static readonly List<NetworkRunner> s_Instances = new List<NetworkRunner>();
-        public static IReadOnlyList<NetworkRunner> Instances => s_Instances;
-        public static List<NetworkRunner>.Enumerator GetInstancesEnumerator() => s_Instances.GetEnumerator();
+        /// <summary>The runners in the loaded scenes.</summary>
+        public static IReadOnlyList<NetworkRunner> Instances => FindObjectsByType<NetworkRunner>(FindObjectsSortMode.None);
+        public static IEnumerator<NetworkRunner> GetInstancesEnumerator() => Instances.GetEnumerator();
 
-        public SimulationModes Mode { get; internal set; }
-        public GameMode GameMode { get; internal set; }
-        public PlayerRef LocalPlayer { get; internal set; }
-        public bool IsRunning { get; internal set; }
+        /// <summary>The local runner is one peer of a shared-mode session: a client.</summary>
+        public GameMode GameMode => GameMode.Shared;
+        public SimulationModes Mode => SimulationModes.Client;
         public bool IsClient => Mode == SimulationModes.Client;
-        public Scene SimulationUnityScene => gameObject ? gameObject.scene : default;
+        public Scene SimulationUnityScene => gameObject.scene;
         public IEnumerable<PlayerRef> ActivePlayers => new[] { LocalPlayer };
         public NetworkObject GetPlayerObject(PlayerRef player) => null;
-        public void Despawn(NetworkObject obj) { if (obj) UnityEngine.Object.Destroy(obj.gameObject); }
-        public void Shutdown(bool destroyGameObject) => IsRunning = false;
+
+        public void Shutdown(bool destroyGameObject)
+        {
+            Shutdown(ShutdownReason.Ok);
+            if (destroyGameObject) Destroy(gameObject);
+        }
     }
 
     [Flags]
     public enum SimulationModes { Server = 1, Host = 2, Client = 4 }
-
-    public enum GameMode { Single = 1, Shared, Server, Host, Client, AutoHostOrClient }
 
     /// <summary>The project's network settings.</summary>
     [Serializable]
@@ -290,16 +279,6 @@ namespace Fusion.Internal
         T DataProperty { get; set; }
         void Read(int* data, int capacity);
         void Write(int* data, int capacity);
-    }
-}
-
-namespace Fusion.Photon.Realtime
-{
-    public class PhotonAppSettings : UnityEngine.ScriptableObject
-    {
-        static PhotonAppSettings s_Global;
-        public static PhotonAppSettings Global { get => s_Global; set => s_Global = value; }
-        public static bool TryGetGlobal(out PhotonAppSettings global) { global = s_Global; return global != null; }
     }
 }
 

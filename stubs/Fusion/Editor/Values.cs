@@ -1,6 +1,6 @@
 // Stand-in for the Fusion runtime's value types that the editor draws, with the serialized layout its
-// drawers read (NetworkBool, NetworkString, SceneRef, NetworkObjectGuid, NetworkPrefabRef, TickRate,
-// InterestManagementConfig, SerializableDictionary, Mask256, PlayerRef).
+// drawers read (SceneRef, NetworkObjectGuid, NetworkPrefabRef, TickRate, InterestManagementConfig,
+// SerializableDictionary, Mask256), and the UTF-32 conversion NetworkString uses.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -11,61 +11,6 @@ using UnityEngine;
 
 namespace Fusion
 {
-    /// <summary>A bool stored as an int word.</summary>
-    [Serializable]
-    public struct NetworkBool : IEquatable<NetworkBool>
-    {
-        [SerializeField] internal int _value;
-        public NetworkBool(bool value) { _value = value ? 1 : 0; }
-        public static implicit operator bool(NetworkBool b) => b._value > 0;
-        public static implicit operator NetworkBool(bool b) => new NetworkBool(b);
-        public bool Equals(NetworkBool o) => (bool)this == (bool)o;
-        public override bool Equals(object o) => o is NetworkBool b && Equals(b);
-        public override int GetHashCode() => ((bool)this).GetHashCode();
-        public override string ToString() => ((bool)this).ToString();
-    }
-
-    /// <summary>A string size: the capacity of a NetworkString in characters.</summary>
-    public interface IFixedStorage { }
-
-    [Serializable]
-    public unsafe struct _16 : IFixedStorage { public fixed uint Data[16]; }
-    [Serializable]
-    public unsafe struct _32 : IFixedStorage { public fixed uint Data[32]; }
-
-    /// <summary>A string of at most the size's characters, kept as UTF-32 code points.</summary>
-    [Serializable]
-    public unsafe struct NetworkString<TSize> where TSize : unmanaged, IFixedStorage
-    {
-        [SerializeField] internal int _length;
-        [SerializeField] internal TSize _data;
-
-        public int Capacity => sizeof(TSize) / 4;
-
-        public NetworkString(string value) { _length = 0; _data = default; Value = value; }
-
-        public string Value
-        {
-            get
-            {
-                var sb = new System.Text.StringBuilder();
-                fixed (TSize* d = &_data)
-                {
-                    uint* p = (uint*)d;
-                    for (int i = 0; i < _length; i++) sb.Append(char.ConvertFromUtf32((int)p[i]));
-                }
-                return sb.ToString();
-            }
-            set
-            {
-                fixed (TSize* d = &_data) _length = UTF32Tools.Convert(value ?? "", (uint*)d, Capacity).CharacterCount;
-            }
-        }
-
-        public static implicit operator NetworkString<TSize>(string s) => new NetworkString<TSize>(s);
-        public override string ToString() => Value;
-    }
-
     public static unsafe class UTF32Tools
     {
         public struct ConversionResult
@@ -249,22 +194,6 @@ namespace Fusion
         public bool Equals(Mask256 o) => _a == o._a && _b == o._b && _c == o._c && _d == o._d;
         public override bool Equals(object o) => o is Mask256 m && Equals(m);
         public override int GetHashCode() => HashCode.Combine(_a, _b, _c, _d);
-    }
-
-    /// <summary>A player in a session; index 0 is none.</summary>
-    [Serializable]
-    public struct PlayerRef : IEquatable<PlayerRef>
-    {
-        [SerializeField] int _index;
-        public static PlayerRef FromIndex(int index) => new PlayerRef { _index = index };
-        public int PlayerId => _index;
-        public bool IsRealPlayer => _index > 0;
-        public bool Equals(PlayerRef o) => _index == o._index;
-        public override bool Equals(object o) => o is PlayerRef p && Equals(p);
-        public override int GetHashCode() => _index;
-        public static bool operator ==(PlayerRef a, PlayerRef b) => a._index == b._index;
-        public static bool operator !=(PlayerRef a, PlayerRef b) => a._index != b._index;
-        public override string ToString() => IsRealPlayer ? $"[Player:{_index}]" : "[Player:None]";
     }
 
     public struct Tick

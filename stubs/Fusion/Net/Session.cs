@@ -93,6 +93,7 @@ namespace Fusion.Photon.Realtime
     public class PhotonAppSettings
     {
         public static PhotonAppSettings Global { get; } = new PhotonAppSettings();
+        public static bool TryGetGlobal(out PhotonAppSettings global) { global = Global; return global != null; }
         public AppSettings AppSettings = new AppSettings();
     }
 
