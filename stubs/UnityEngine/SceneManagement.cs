@@ -37,9 +37,10 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         private static readonly List<string> s_BuildScenes = new List<string> { "Main" };
-        private static Scene s_Active = new Scene { m_Handle = 1, name = "Main", buildIndex = 0 };
+        // Scene handles count down from -2, apart from the objects' instance ids (the editor's hierarchy rows carry both).
+        private static Scene s_Active = new Scene { m_Handle = -2, name = "Main", buildIndex = 0 };
         private static Scene? s_Pending;
-        private static int s_NextHandle = 2;
+        private static int s_NextHandle = -3;
 
         /// <summary>
         /// Registered by the host: builds the objects of the scene being loaded (called at the end of the frame
@@ -56,7 +57,7 @@ namespace UnityEngine.SceneManagement
         {
             s_BuildScenes.Clear();
             s_BuildScenes.AddRange(names);
-            s_Active = new Scene { m_Handle = s_NextHandle++, name = names.Length > 0 ? names[0] : "Main", buildIndex = 0 };
+            s_Active = new Scene { m_Handle = s_NextHandle--, name = names.Length > 0 ? names[0] : "Main", buildIndex = 0 };
         }
 
         public static int sceneCount => 1;
@@ -86,7 +87,7 @@ namespace UnityEngine.SceneManagement
         private static void Request(string name, int index)
         {
             LastLoadRequested = name;
-            s_Pending = new Scene { m_Handle = s_NextHandle++, name = name, buildIndex = index };
+            s_Pending = new Scene { m_Handle = s_NextHandle--, name = name, buildIndex = index };
         }
 
         internal static Scene? TakePendingLoad() { Scene? p = s_Pending; s_Pending = null; return p; }
