@@ -124,5 +124,21 @@ namespace FusionEditorTests
             Assert.Equal(new NetworkBehaviour[] { network }, obj.NetworkedBehaviours);
             Assert.Equal(NetworkObjectFlags.V1, obj.Flags.GetVersion());
         }
+
+        [Fact]
+        public void HierarchyShowsTheRunnerOnTheRowOfTheSceneItSimulates()
+        {
+            FusionHierarchyWindowOverlay.Initialize(); // [RuntimeInitializeOnLoadMethod], on entering play mode
+            var runner = new GameObject("Runner").AddComponent<NetworkRunner>();
+            runner.StartGame(new StartGameArgs { GameMode = GameMode.Shared, SessionName = "hierarchy" });
+            var row = new Rect(0f, 0f, 300f, 16f);
+
+            GUIScreen.Clear();
+            FusionEditorUtility.DrawHierarchyItem(runner.gameObject.GetInstanceID(), row);
+            Assert.Equal("", GUIScreen.Text.Trim());
+            FusionEditorUtility.DrawHierarchyItem(runner.SimulationUnityScene.GetHashCode(), row);
+            Assert.Equal("[Client P1]", GUIScreen.Text.Trim());
+            runner.Shutdown(true);
+        }
     }
 }
