@@ -1,6 +1,9 @@
 namespace Fusion.Editor {
   using System;
   using System.Collections.Generic;
+  using System.IO;
+  using UnityEditor;
+  using UnityEditor.SceneManagement;
   using UnityEngine;
 
   /// <summary>
@@ -26,18 +29,68 @@ namespace Fusion.Editor {
     }
 
     /// <summary>
-    /// Draws each widget whose condition holds.
+    /// Draws each widget whose condition holds: the built-in kinds through the window's helpers, any other
+    /// kind through drawWidget.
     /// </summary>
     public void Draw(FusionEditorHubWindow window, Action<FusionEditorHubPage, FusionEditorHubWidget> drawWidget, Func<FusionEditorHubCondition, bool> conditionCheck) {
       foreach (var widget in Elements) {
-        if (!string.IsNullOrEmpty(widget.Condition.Value) && !conditionCheck(widget.Condition)) {
+        if (!string.IsNullOrEmpty(widget.Condition.Value) && !CheckCondition(widget, conditionCheck)) {
           continue;
         }
-        if (!string.IsNullOrEmpty(widget.Text)) {
-          GUILayout.Label(widget.Text);
+        var icon = widget.Icon as Texture2D;
+        var asset = widget.Asset.isSet ? widget.Asset.asset : null;
+        switch (widget.WidgetType.Value) {
+          case nameof(FusionEditorHubWidgetTypeEnum.Text):
+            GUILayout.Label(string.IsNullOrEmpty(widget.Subtext) ? widget.Text : $"<b>{widget.Text}</b>\n{widget.Subtext}", window.Styles.TextLabel);
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.Image):
+            GUILayout.Label(widget.Icon);
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.LinkButton):
+            window.DrawButtonAction(icon, widget.Text, widget.Subtext, callback: FusionEditorHubWindow.HubUtils.OpenURL(widget.Url));
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.SceneButton):
+            window.DrawButtonAction(icon, widget.Text, widget.Subtext, asset, () => EditorSceneManager.OpenScene(AssetDatabase.GetAssetPath(asset)));
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.PingAsset):
+            window.DrawButtonAction(icon, widget.Text, widget.Subtext, asset, () => EditorGUIUtility.PingObject(asset));
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.Textfile):
+          case nameof(FusionEditorHubWidgetTypeEnum.Changelog):
+          case nameof(FusionEditorHubWidgetTypeEnum.BuildInfoFile):
+            var file = asset ? FileUtil.GetPhysicalPath(AssetDatabase.GetAssetPath(asset)) : null;
+            GUILayout.Label(File.Exists(file) ? File.ReadAllText(file) : widget.Text, window.Styles.TextFile);
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.AppIdBox):
+            window.DrawSetupAppId(window.AppId, appId => window.AppId = appId);
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.AppIdBoxVoice):
+            window.DrawSetupAppId(window.AppIdVoice, appId => window.AppIdVoice = appId);
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.LogLevel):
+            window.DrawLogLevel(icon, widget.Text);
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.ClearPlayerPrefs):
+            window.DrawButtonAction(icon, widget.Text, widget.Subtext, callback: PlayerPrefs.DeleteAll);
+            break;
+          case nameof(FusionEditorHubWidgetTypeEnum.DocumentationDownload):
+            FusionEditorHubWidgetDocDownload.DrawWidget(window, widget);
+            break;
+          default:
+            drawWidget(this, widget);
+            break;
         }
-        drawWidget(this, widget);
       }
+    }
+
+    /// <summary>
+    /// AssetMissing is checked here; every other condition by conditionCheck.
+    /// </summary>
+    static bool CheckCondition(FusionEditorHubWidget widget, Func<FusionEditorHubCondition, bool> conditionCheck) {
+      if (widget.Condition.Value == nameof(FusionEditorHubConditionEnum.AssetMissing)) {
+        return !(widget.Asset.isSet && widget.Asset.asset);
+      }
+      return conditionCheck(widget.Condition);
     }
   }
 

@@ -64,7 +64,7 @@ static class Program
         return 0;
     }
 
-    /// <summary>[InitializeOnLoad] static constructors, then [InitializeOnLoadMethod] methods, as the editor runs them after a load.</summary>
+    /// <summary>[InitializeOnLoad] static constructors, then [InitializeOnLoadMethod] and [DidReloadScripts] methods, as the editor runs them after a load.</summary>
     static void RunLoadHooks()
     {
         foreach (var type in EditorTypes().Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
@@ -72,7 +72,7 @@ static class Program
             try { RuntimeHelpers.RunClassConstructor(type.TypeHandle); }
             catch (TypeInitializationException e) { Console.WriteLine($"[InitializeOnLoad] {type.Name}: {e.InnerException?.Message}"); }
         }
-        foreach (var method in TypeCache.GetMethodsWithAttribute<InitializeOnLoadMethodAttribute>())
+        foreach (var method in TypeCache.GetMethodsWithAttribute<InitializeOnLoadMethodAttribute>().Concat(TypeCache.GetMethodsWithAttribute<UnityEditor.Callbacks.DidReloadScripts>()))
         {
             try { method.Invoke(null, null); }
             catch (TargetInvocationException e) { Console.WriteLine($"[InitializeOnLoadMethod] {method.DeclaringType.Name}.{method.Name}: {e.InnerException?.Message}"); }

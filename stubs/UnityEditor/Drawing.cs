@@ -175,6 +175,7 @@ namespace UnityEditor
             {
                 w = (EditorWindow)CreateInstance(t);
                 if (title != null) w.titleContent = new GUIContent(title);
+                AssetDatabase.ApplyDefaultReferences(w);
                 s_Open.Add(w);
                 Editor.Message(w, "Awake");
                 Editor.Message(w, "OnEnable");

@@ -104,9 +104,11 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
-        public static Object Load(string path) => null;
-        public static Object Load(string path, Type type) => null;
+        /// <summary>Finds an asset under a Resources folder by its path there (set by the editor's asset database).</summary>
+        public static Func<string, Type, Object> Provider;
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static Object Load(string path, Type type) => Provider?.Invoke(path, type);
         public static T[] LoadAll<T>(string path) where T : Object => Array.Empty<T>();
         public static T GetBuiltinResource<T>(string path) where T : Object => (T)Activator.CreateInstance(typeof(T), true);
         public static void UnloadUnusedAssets() { }

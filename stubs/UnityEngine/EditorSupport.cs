@@ -261,8 +261,8 @@ namespace UnityEngine
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Label(default, text);
         public static void Label(GUIContent content, params GUILayoutOption[] options) => GUI.Label(default, content);
         public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUI.Label(default, content);
-        public static void Label(Texture image, params GUILayoutOption[] options) { }
-        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { }
+        public static void Label(Texture image, params GUILayoutOption[] options) { if (image) GUIScreen.WriteLine("<" + image.name + ">"); }
+        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) => Label(image, options);
         public static bool Button(string text, params GUILayoutOption[] options) => GUIScreen.Button(text);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUIScreen.Button(text);
         public static bool Button(GUIContent content, params GUILayoutOption[] options) => GUIScreen.Button(content?.text ?? content?.tooltip);

@@ -174,10 +174,10 @@ namespace Fusion
         static NetworkProjectConfigAsset s_Global;
         public static NetworkProjectConfigAsset Global
         {
-            get => s_Global ?? throw new InvalidOperationException("No global NetworkProjectConfigAsset");
+            get => TryGetGlobal(out var global) ? global : throw new InvalidOperationException("No global NetworkProjectConfigAsset");
             set => s_Global = value;
         }
-        public static bool TryGetGlobal(out NetworkProjectConfigAsset global) { global = s_Global; return global != null; }
+        public static bool TryGetGlobal(out NetworkProjectConfigAsset global) { global = s_Global ??= Resources.Load<NetworkProjectConfigAsset>("NetworkProjectConfig"); return global != null; }
     }
 
     /// <summary>Where a network prefab is loaded from.</summary>
@@ -299,9 +299,10 @@ namespace Fusion.Photon.Realtime
 {
     public class PhotonAppSettings : UnityEngine.ScriptableObject
     {
+        public string AppIdFusion = "", AppIdVoice = "";
         static PhotonAppSettings s_Global;
-        public static PhotonAppSettings Global { get => s_Global; set => s_Global = value; }
-        public static bool TryGetGlobal(out PhotonAppSettings global) { global = s_Global; return global != null; }
+        public static PhotonAppSettings Global { get => TryGetGlobal(out var global) ? global : null; set => s_Global = value; }
+        public static bool TryGetGlobal(out PhotonAppSettings global) { global = s_Global ??= UnityEngine.Resources.Load<PhotonAppSettings>("PhotonAppSettings"); return global != null; }
     }
 }
 

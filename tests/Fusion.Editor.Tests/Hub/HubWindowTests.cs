@@ -1,0 +1,57 @@
+using Fusion.Editor;
+using Fusion.Photon.Realtime;
+using System.Linq;
+using Xunit;
+
+namespace FusionEditorTests
+{
+    public class HubWindowTests
+    {
+        [Fact]
+        public void WindowDrawsItsFirstPageAndRemembersThePageChosen()
+        {
+            Hub.Open(Hub.NewProject());
+            var screen = Hub.Draw();
+            Assert.Contains("[  Fusion Setup]\n[  Settings]\n[  Documentation]\nSet up Fusion in this project", screen);
+            Assert.Contains("<b>Welcome to Fusion</b>", screen);
+            Assert.Contains("<b>Switch hub mode</b>", screen);
+
+            Assert.Contains("Networked property icons in inspectors: [ ]", Hub.Draw(("  Settings", true)));
+            Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("Fusion.Hub.CurrentPage"));
+        }
+
+        [Fact]
+        public void PageListDropsHiddenAndEmptyPagesAndLetsAPageTakeAnothersSlot()
+        {
+            var cloud = Hub.Page("Cloud", Hub.Widget("Text", "Cloud text"));
+            cloud.Condition = new FusionEditorHubCondition { Value = "AppIdCreated" };
+            var mySetup = Hub.Page("My Setup", Hub.Widget("Text", "My setup text"));
+            mySetup.OverwritePage = "Fusion Setup";
+            Hub.Open(Hub.NewProject(), ("Assets/Cloud.asset", cloud), ("Assets/MySetup.asset", mySetup),
+                ("Assets/Empty.asset", Hub.Page("Empty")), ("Assets/Extras.asset", Hub.Page("Extras", Hub.Widget("Text", "Extra text"))));
+            Assert.Contains("<ProductLogo>\n[  Extras]\n[  My Setup]\n[  Settings]\n[  Documentation]\nExtra text", Hub.Draw());
+
+            PhotonAppSettings.Global.AppIdFusion = "0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0";
+            FusionEditorHubWindow.ClearPagesCache();
+            Assert.Contains("<ProductLogo>\n[  Cloud]\n[  Extras]\n[  My Setup]", Hub.Draw());
+        }
+
+        [Fact]
+        public void AppIdFieldShowsWhetherTheIdIsValid()
+        {
+            Hub.Open(Hub.NewProject());
+            PhotonAppSettings.Global.AppIdFusion = "not-an-id";
+            var screen = Hub.Draw(("  Fusion Setup", true));
+            Assert.Contains("\"not-an-id\"\n<MissingIcon>", screen);
+            Assert.DoesNotContain("App Id set", screen);
+
+            PhotonAppSettings.Global.AppIdFusion = "0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0";
+            screen = Hub.Draw();
+            Assert.Contains("\"0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0\"\n<CorrectIcon>", screen);
+            Assert.Contains("<b>App Id set</b>", screen);
+
+            PhotonAppSettings.Global = null;
+            Assert.Contains("\"\" (read-only)\n<MissingIcon>", Hub.Draw());
+        }
+    }
+}
