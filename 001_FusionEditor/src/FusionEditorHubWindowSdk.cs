@@ -17,13 +17,13 @@ namespace Fusion.Editor {
     public override UnityEngine.Object SdkAppSettingsAsset => PhotonAppSettings.TryGetGlobal(out var settings) ? settings : null;
 
     public override string AppId {
-      get => PhotonAppSettings.TryGetGlobal(out var settings) ? settings.AppIdFusion : string.Empty;
-      set => SaveAppSettings(settings => settings.AppIdFusion = value);
+      get => PhotonAppSettings.TryGetGlobal(out var settings) ? settings.AppSettings.AppIdFusion : string.Empty;
+      set => SaveAppSettings(settings => settings.AppSettings.AppIdFusion = value);
     }
 
     public override string AppIdVoice {
-      get => PhotonAppSettings.TryGetGlobal(out var settings) ? settings.AppIdVoice : string.Empty;
-      set => SaveAppSettings(settings => settings.AppIdVoice = value);
+      get => PhotonAppSettings.TryGetGlobal(out var settings) ? settings.AppSettings.AppIdVoice : string.Empty;
+      set => SaveAppSettings(settings => settings.AppSettings.AppIdVoice = value);
     }
 
     static void SaveAppSettings(System.Action<PhotonAppSettings> change) {

@@ -10,7 +10,7 @@ using JALMENIA.Core.Input;
 using JALMENIA.Core.Match;
 using JALMENIA.Core.Round;
 using JALMENIA.Domain.Characters;
-using SA.Services.Characters;
+using JALMENIA.Services.Characters;
 using JALMENIA.Infrastructure.Characters;
 using JALMENIA.Presentation.Character;
 using JALMENIA.Presentation.HUD;

@@ -31,7 +31,7 @@ namespace FusionEditorTests
             PlayerPrefs.DeleteAll();
             PhotonAppSettings.Global = ScriptableObject.CreateInstance<PhotonAppSettings>();
             NetworkProjectConfigAsset.Global = ScriptableObject.CreateInstance<NetworkProjectConfigAsset>();
-            foreach (var w in EditorWindow.OpenWindows.ToList()) w.Close();
+            FusionEditorHubWindow.CloseOpenInstance();
             FusionEditorHubWindow.ClearPagesCache();
             typeof(FusionEditorHubWindow).GetField("_currentPage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); // a domain reload
             FusionEditorHubWindowSdk.Open();

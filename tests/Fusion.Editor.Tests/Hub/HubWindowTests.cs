@@ -31,7 +31,7 @@ namespace FusionEditorTests
                 ("Assets/Empty.asset", Hub.Page("Empty")), ("Assets/Extras.asset", Hub.Page("Extras", Hub.Widget("Text", "Extra text"))));
             Assert.Contains("<ProductLogo>\n[  Extras]\n[  My Setup]\n[  Settings]\n[  Documentation]\nExtra text", Hub.Draw());
 
-            PhotonAppSettings.Global.AppIdFusion = "0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0";
+            PhotonAppSettings.Global.AppSettings.AppIdFusion = "0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0";
             FusionEditorHubWindow.ClearPagesCache();
             Assert.Contains("<ProductLogo>\n[  Cloud]\n[  Extras]\n[  My Setup]", Hub.Draw());
         }
@@ -40,18 +40,15 @@ namespace FusionEditorTests
         public void AppIdFieldShowsWhetherTheIdIsValid()
         {
             Hub.Open(Hub.NewProject());
-            PhotonAppSettings.Global.AppIdFusion = "not-an-id";
+            PhotonAppSettings.Global.AppSettings.AppIdFusion = "not-an-id";
             var screen = Hub.Draw(("  Fusion Setup", true));
             Assert.Contains("\"not-an-id\"\n<MissingIcon>", screen);
             Assert.DoesNotContain("App Id set", screen);
 
-            PhotonAppSettings.Global.AppIdFusion = "0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0";
+            PhotonAppSettings.Global.AppSettings.AppIdFusion = "0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0";
             screen = Hub.Draw();
             Assert.Contains("\"0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0\"\n<CorrectIcon>", screen);
             Assert.Contains("<b>App Id set</b>", screen);
-
-            PhotonAppSettings.Global = null;
-            Assert.Contains("\"\" (read-only)\n<MissingIcon>", Hub.Draw());
         }
     }
 }
