@@ -21,6 +21,7 @@ namespace FusionEditorTests
 
         public static void Open(string project, params (string path, FusionEditorHubPage page)[] pages)
         {
+            Application.isPlaying = false; // the editor, not play mode
             AssetDatabase.OpenProject(project);
             foreach (var (path, page) in pages)
             {

@@ -21,6 +21,21 @@ namespace FusionEditorTests
         }
 
         [Fact]
+        public void AfterAReloadTheFirstPopupRequiredPageOpens()
+        {
+            var popup = Hub.Page("Popup", Hub.Widget("Text", "Popup text"));
+            popup.IsPopupRequired = true;
+            Hub.Open(Hub.NewProject(), ("Assets/Popup.asset", popup));
+            FusionEditorHubWindow.CloseOpenInstance();
+            UnityEngine.PlayerPrefs.SetInt("Fusion.Hub.CurrentPage", 2);
+
+            FusionEditorHubWindow.CheckPopupCondition(); // what [DidReloadScripts] runs on the next editor tick
+            UnityEditor.EditorApplication.Tick();
+            Assert.Contains("[  Documentation]\nPopup text", Hub.Draw());
+            Assert.Equal("{\"x\":0,\"y\":0}", UnityEngine.PlayerPrefs.GetString("Fusion.Hub.ScrollRect"));
+        }
+
+        [Fact]
         public void PageListDropsHiddenAndEmptyPagesAndLetsAPageTakeAnothersSlot()
         {
             var cloud = Hub.Page("Cloud", Hub.Widget("Text", "Cloud text"));
@@ -45,7 +60,8 @@ namespace FusionEditorTests
             Assert.Contains("\"not-an-id\"\n<MissingIcon>", screen);
             Assert.DoesNotContain("App Id set", screen);
 
-            PhotonAppSettings.Global.AppSettings.AppIdFusion = "0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0";
+            Hub.Draw(("", " 0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0 ")); // typed into the field
+            Assert.Equal("0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0", PhotonAppSettings.Global.AppSettings.AppIdFusion);
             screen = Hub.Draw();
             Assert.Contains("\"0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0\"\n<CorrectIcon>", screen);
             Assert.Contains("<b>App Id set</b>", screen);
