@@ -1,0 +1,110 @@
+// The Unity player's part: loads the game's scene, runs the frame loop, feeds the keyboard and mouse from
+// commands read on standard input, and prints what the screen shows.
+//
+// Commands (one a line; '#' starts a comment):
+//   hold KEY | release KEY | tap KEY   a key or mouse button: w a s d space leftShift escape e q tab ...,
+//                                      mouse.left, mouse.right; tap holds it one frame, then lets go
+//   mouse DX DY                        moves the mouse by DX, DY pixels over the next frame
+//   click LABEL                        clicks the shown button whose label (or object name) is LABEL
+//   type FIELD TEXT                    types TEXT into the input field named FIELD (NickInput, CodeInput)
+//   wait N                             runs N frames (60 a second)
+//   screen                             prints the screen
+// Every command but wait and screen runs one frame; the screen is printed after each command.
+// Options: --offline (no network root: the local loopback session), --prefs FILE (PlayerPrefs kept in FILE).
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace JALMENIA.Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            bool withNetwork = !args.Contains("--offline");
+            int prefs = Array.IndexOf(args, "--prefs");
+            if (prefs >= 0 && prefs + 1 < args.Length) PlayerPrefs.FilePath = args[prefs + 1];
+
+            // Input devices take the frame's state first, then the scope's entry points and the behaviours run.
+            EngineLoop.BeforeUpdate += InputSystem.Update;
+            SceneManager.Loader = _ => GameScene.Build(withNetwork);
+            GameScene.Build(withNetwork);
+            EngineLoop.Step();
+            Console.WriteLine(ScreenText.Dump());
+
+            string line;
+            while (!Application.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                Console.WriteLine("> " + line);
+                try { Run(line); }
+                catch (Exception e) when (e is FormatException || e is ArgumentException)
+                {
+                    Console.WriteLine("? " + e.Message);
+                    continue;
+                }
+                Console.WriteLine(ScreenText.Dump());
+            }
+            return Application.QuitExitCode;
+        }
+
+        private static void Run(string line)
+        {
+            string[] parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string arg = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "hold": Button(arg).SetButton(Control(arg), true); EngineLoop.Step(); break;
+                case "release": Button(arg).SetButton(Control(arg), false); EngineLoop.Step(); break;
+                case "tap":
+                    Button(arg).SetButton(Control(arg), true);
+                    EngineLoop.Step();
+                    Button(arg).SetButton(Control(arg), false);
+                    EngineLoop.Step();
+                    break;
+                case "mouse":
+                    string[] d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (d.Length != 2) throw new FormatException("mouse DX DY");
+                    Mouse.current.delta.Set(new Vector2(Number(d[0]), Number(d[1])));
+                    EngineLoop.Step();
+                    break;
+                case "click":
+                    if (!ScreenText.Click(arg)) throw new ArgumentException($"no button '{arg}' on screen");
+                    EngineLoop.Step();
+                    break;
+                case "type":
+                    string[] f = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+                    var field = UnityEngine.Object.FindObjectsByType<InputField>(FindObjectsSortMode.None)
+                        .FirstOrDefault(x => x.name == f[0]);
+                    if (field == null) throw new ArgumentException($"no input field '{f[0]}' on screen");
+                    field.text = f.Length > 1 ? f[1] : "";
+                    EngineLoop.Step();
+                    break;
+                case "wait":
+                    EngineLoop.Step(arg.Length == 0 ? 1 : (int)Number(arg));
+                    break;
+                case "screen":
+                    break;
+                default:
+                    throw new FormatException($"unknown command '{parts[0]}'");
+            }
+        }
+
+        private static InputDevice Button(string key) =>
+            key.StartsWith("mouse.", StringComparison.OrdinalIgnoreCase) ? Mouse.current : Keyboard.current;
+
+        private static string Control(string key)
+        {
+            if (key.Length == 0) throw new FormatException("which key?");
+            if (!key.StartsWith("mouse.", StringComparison.OrdinalIgnoreCase)) return key;
+            return key.Substring(6).ToLowerInvariant() == "right" ? "rightButton" : "leftButton";
+        }
+
+        private static float Number(string s) => float.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture);
+    }
+}
