@@ -29,8 +29,6 @@ namespace JALMENIA.Player
             int prefs = Array.IndexOf(args, "--prefs");
             if (prefs >= 0 && prefs + 1 < args.Length) PlayerPrefs.FilePath = args[prefs + 1];
 
-            // Input devices take the frame's state first, then the scope's entry points and the behaviours run.
-            EngineLoop.BeforeUpdate += InputSystem.Update;
             SceneManager.Loader = _ => GameScene.Build(withNetwork);
             GameScene.Build(withNetwork);
             EngineLoop.Step();
