@@ -1,0 +1,152 @@
+using System;
+using System.Linq;
+using JALMENIA.Bootstrap;
+using JALMENIA.Core.Audio;
+using JALMENIA.Core.Bots;
+using JALMENIA.Core.Characters;
+using JALMENIA.Core.Collectibles;
+using JALMENIA.Core.Combat;
+using JALMENIA.Core.Dialogue;
+using JALMENIA.Core.HUD;
+using JALMENIA.Core.Input;
+using JALMENIA.Core.Localization;
+using JALMENIA.Core.Logging;
+using JALMENIA.Core.Match;
+using JALMENIA.Core.Net;
+using JALMENIA.Core.Quest;
+using JALMENIA.Core.Story;
+using JALMENIA.Core.Time;
+using JALMENIA.Domain.Characters;
+using JALMENIA.Infrastructure.Net;
+using JALMENIA.Player;
+using JALMENIA.Presentation.Bots;
+using JALMENIA.Presentation.Collectibles;
+using JALMENIA.Presentation.Combat;
+using JALMENIA.Presentation.Level;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using VContainer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JALMENIA.Bootstrap.Tests
+{
+    /// <summary>The game's scene started as the player starts it, driven through its screen.</summary>
+    public sealed class GameStartTests : IDisposable
+    {
+        public GameStartTests()
+        {
+            EngineLoop.Reset();
+            PlayerPrefs.DeleteAll();
+        }
+
+        public void Dispose() => EngineLoop.Reset();
+
+        private static GameLifetimeScope Start(bool withNetwork)
+        {
+            GameLifetimeScope scope = GameScene.Build(withNetwork);
+            EngineLoop.Step();
+            return scope;
+        }
+
+        private static void Click(string label)
+        {
+            Assert.True(ScreenText.Click(label), $"no button '{label}' on screen:\n{ScreenText.Dump()}");
+            EngineLoop.Step();
+        }
+
+        [Fact]
+        public void The_scope_composes_its_services_and_the_wirer_inits_the_scene()
+        {
+            var coin = new GameObject("Coin");
+            coin.transform.position = new Vector3(60f, 60f, 60f);
+            coin.AddComponent<SphereCollider>();
+            coin.AddComponent<CollectiblePickup>();
+            IObjectResolver c = Start(withNetwork: false).Container;
+
+            Type[] services =
+            {
+                typeof(IGameClock), typeof(ILoggingService), typeof(IInputService), typeof(IAudioService),
+                typeof(ILocalizationService), typeof(ICharacterSelectionService), typeof(ICosmeticService),
+                typeof(ICollectibleService), typeof(IQuestService), typeof(IDialogueService), typeof(ITossService),
+                typeof(ThrowableCatalog), typeof(IThrowableService), typeof(IProjectileNetSync), typeof(IMatchService),
+                typeof(IHealthService), typeof(IHUDService), typeof(IBossService), typeof(ICarryService),
+                typeof(IStoryService), typeof(IKeyService),
+            };
+            foreach (Type t in services) Assert.NotNull(c.Resolve(t));
+            Assert.Same(c.Resolve<IMatchService>(), c.Resolve<IMatchService>());
+            Assert.IsType<LocalLoopbackSessionService>(c.Resolve<INetworkSessionService>());
+            // No roster in this scene: its callers catch the failed resolve.
+            Assert.Throws<VContainerException>(() => c.Resolve<CharacterRoster>());
+
+            Click("PLAY");
+            Click("PLAY");
+            coin.transform.position = GameObject.FindWithTag("Player").transform.position + Vector3.up;
+            EngineLoop.Step(5);
+            Assert.Equal(1, c.Resolve<ICollectibleService>().GetCount(CollectibleType.StarToken));
+        }
+
+        [Fact]
+        public void Single_player_confirm_stores_the_settings_and_starts_a_match_with_the_chosen_bots()
+        {
+            IObjectResolver c = Start(withNetwork: false).Container;
+            Click("PLAY");
+            Click("30 min");
+            Click("PENTAGON PLAYGROUND");
+            Click("EASY");
+            foreach (string b in new[] { "Minus_KIRMIZI", "Minus_KIRMIZI", "Minus_KIRMIZI", "Minus_MAVI", "Minus_MAVI", "Minus_MAVI", "Plus_KIRMIZI", "Plus_MAVI", "Plus_MAVI" })
+                Click(b);
+            Click("PLAY");
+
+            Assert.Equal(ArenaId.PentagonPlayground, ArenaRoot.SelectedId);
+            Assert.Equal(BotDifficulty.Easy, BotSettings.Difficulty);
+            Assert.Equal((1, 2), (BotSettings.RedCount, BotSettings.BlueCount));
+            var match = c.Resolve<IMatchService>();
+            Assert.Equal(1800f, match.SetDuration);
+            Assert.Equal(1f, Time.timeScale);
+
+            EngineLoop.Step(120);
+            var bots = UnityEngine.Object.FindObjectsByType<BotBrain>(FindObjectsSortMode.None);
+            Assert.Equal(3, bots.Length);
+            Assert.Equal(2, bots.Count(b => b.GetComponent<MatchParticipant>().Team == Team.Blue));
+            Assert.Equal(MatchState.Active, match.State);
+            Assert.Equal(4, match.PlayerCount);
+        }
+
+        [Fact]
+        public void Hosting_from_the_menu_shows_the_party_code_and_the_lobby()
+        {
+            IObjectResolver c = Start(withNetwork: true).Container;
+            Click("PLAY");
+            Click("Card_Online");
+            Click("PLAY");
+            Click("Host a Party");
+            EngineLoop.Step(30);
+
+            var net = c.Resolve<INetworkSessionService>();
+            Assert.Equal(NetworkRole.Host, net.Role);
+            Assert.True(net.CurrentCode.IsValid);
+            string screen = ScreenText.Dump();
+            Assert.Contains($"PARTY CODE:  {net.CurrentCode.Value}", screen);
+            Assert.NotNull(UnityEngine.Object.FindAnyObjectByType<JALMENIA.Presentation.HUD.TeamLobbyOverlay>());
+        }
+
+        [Fact]
+        public void The_pause_menu_pauses_and_resume_restores_time()
+        {
+            Start(withNetwork: false);
+            Click("PLAY");
+            Click("PLAY");
+            Keyboard.current.SetButton("escape", true);
+            EngineLoop.Step();
+            Keyboard.current.SetButton("escape", false);
+            EngineLoop.Step();
+            Assert.Equal(0f, Time.timeScale);
+
+            Click("Devam Et");
+            Assert.Equal(1f, Time.timeScale);
+        }
+    }
+}
