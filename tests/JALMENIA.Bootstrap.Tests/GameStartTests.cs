@@ -44,6 +44,9 @@ namespace JALMENIA.Bootstrap.Tests
 
         public void Dispose() => EngineLoop.Reset();
 
+        private const float MatchServiceStart = JALMENIA.Services.Match.MatchService.LobbyAutoStartSeconds
+                                                + JALMENIA.Services.Match.MatchService.CountdownSeconds + 0.5f;
+
         private static GameLifetimeScope Start(bool withNetwork)
         {
             GameLifetimeScope scope = GameScene.Build(withNetwork);
@@ -107,7 +110,8 @@ namespace JALMENIA.Bootstrap.Tests
             Assert.Equal(1800f, match.SetDuration);
             Assert.Equal(1f, Time.timeScale);
 
-            EngineLoop.Step(120);
+            // Both teams have players: the lobby's auto-start, then the countdown.
+            EngineLoop.RunFor(MatchServiceStart);
             var bots = UnityEngine.Object.FindObjectsByType<BotBrain>(FindObjectsSortMode.None);
             Assert.Equal(3, bots.Length);
             Assert.Equal(2, bots.Count(b => b.GetComponent<MatchParticipant>().Team == Team.Blue));
