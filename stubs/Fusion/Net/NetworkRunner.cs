@@ -62,7 +62,7 @@ namespace Fusion
                 return Task.FromResult(new StartGameResult { ShutdownReason = ShutdownReason.GameIsFull, ErrorMessage = $"Session '{name}' is full." });
 
             _session = session;
-            LocalPlayer = new PlayerRef(session.NextPlayerId++);
+            LocalPlayer = PlayerRef.FromIndex(session.NextPlayerId++);
             session.Runners.Add(this);
             session.Info.PlayerCount = session.Runners.Count;
             IsRunning = true;
@@ -92,9 +92,12 @@ namespace Fusion
             if (_session.Runners.Count == 0) s_Sessions.Remove(_session.Name);
         }
 
+        /// <summary>A runner destroyed while running ends its session quietly: its objects are despawned.</summary>
         private void OnDestroy()
         {
-            if (IsRunning) LeaveSession();
+            if (!IsRunning) return;
+            foreach (var obj in _objects.ToArray()) DespawnInternal(obj, false);
+            LeaveSession();
         }
 
         /// <summary>Instantiates the prefab with the given input authority and this peer as state authority,
