@@ -17,6 +17,7 @@ using JALMENIA.Core.Quest;
 using JALMENIA.Core.Story;
 using JALMENIA.Core.Time;
 using JALMENIA.Domain.Characters;
+using JALMENIA.Domain.Combat;
 using JALMENIA.Infrastructure.Net;
 using JALMENIA.Player;
 using JALMENIA.Presentation.Bots;
