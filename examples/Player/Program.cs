@@ -6,6 +6,7 @@
 //                                      mouse.left, mouse.right; tap holds it one frame, then lets go
 //   mouse DX DY                        moves the mouse by DX, DY pixels over the next frame
 //   click LABEL                        clicks the shown button whose label (or object name) is LABEL
+//   drag NAME DX DY                    drags the mouse by DX, DY pixels over the shown object NAME (PreviewImage)
 //   type FIELD TEXT                    types TEXT into the input field named FIELD (NickInput, CodeInput)
 //   wait N                             runs N frames (60 a second)
 //   screen                             prints the screen
@@ -15,6 +16,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -73,6 +75,15 @@ namespace JALMENIA.Player
                     break;
                 case "click":
                     if (!ScreenText.Click(arg)) throw new ArgumentException($"no button '{arg}' on screen");
+                    EngineLoop.Step();
+                    break;
+                case "drag":
+                    string[] g = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (g.Length != 3) throw new FormatException("drag NAME DX DY");
+                    GameObject target = GameObject.Find(g[0]);
+                    if (target == null) throw new ArgumentException($"no object '{g[0]}' on screen");
+                    var drag = new PointerEventData(EventSystem.current) { delta = new Vector2(Number(g[1]), Number(g[2])) };
+                    foreach (IDragHandler h in target.GetComponents<IDragHandler>()) h.OnDrag(drag);
                     EngineLoop.Step();
                     break;
                 case "type":
