@@ -39,7 +39,7 @@ namespace JALMENIA.Player
             }
 
             // The arenas: one root per ArenaId, each with a floor, two team halves and a spawn point.
-            BuildArena(Root, ArenaId.PoolDay, new Vector3(0f, 0f, 0f), 30f, 20f);
+            GameObject poolDay = BuildArena(Root, ArenaId.PoolDay, new Vector3(0f, 0f, 0f), 30f, 20f);
             BuildArena(Root, ArenaId.PentagonPlayground, new Vector3(200f, 0f, 0f), 36f, 24f);
 
             GameObject player = BuildCharacter(Root("Player"));
@@ -64,8 +64,10 @@ namespace JALMENIA.Player
                 BuildProjectile(ThrowableDefinition.WaterBalloon(), i);
             }
 
-            var gun = Root("WaterGunPickup");
-            gun.transform.position = new Vector3(3f, 0.5f, -6f);
+            // A water gun a few steps in front of the pool day spawn.
+            var gun = new GameObject("WaterGunPickup");
+            gun.transform.SetParent(poolDay.transform, false);
+            gun.transform.localPosition = new Vector3(8.5f, 0.5f, 0f);
             gun.AddComponent<BoxCollider>().isTrigger = true;
             gun.AddComponent<WaterGunPickup>();
 
@@ -124,7 +126,7 @@ namespace JALMENIA.Player
             return go;
         }
 
-        private static void BuildArena(Func<string, GameObject> newRoot, ArenaId id, Vector3 centre, float length, float width)
+        private static GameObject BuildArena(Func<string, GameObject> newRoot, ArenaId id, Vector3 centre, float length, float width)
         {
             var root = newRoot($"Arena_{id}");
             root.transform.position = centre;
@@ -148,6 +150,7 @@ namespace JALMENIA.Player
             spawn.transform.SetParent(root.transform, false);
             spawn.transform.localPosition = new Vector3(length / 2f - 3f, 0.1f, 0f);
             Set(arena, "spawnPoint", spawn.transform);
+            return root;
         }
 
         private static void BuildProjectile(ThrowableDefinition definition, int index)
