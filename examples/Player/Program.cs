@@ -88,6 +88,7 @@ namespace JALMENIA.Player
                     break;
                 case "type":
                     string[] f = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+                    if (f.Length == 0) throw new FormatException("type FIELD TEXT");
                     var field = UnityEngine.Object.FindObjectsByType<InputField>(FindObjectsSortMode.None)
                         .FirstOrDefault(x => x.name == f[0]);
                     if (field == null) throw new ArgumentException($"no input field '{f[0]}' on screen");
