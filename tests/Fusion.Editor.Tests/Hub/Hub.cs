@@ -2,7 +2,6 @@ using Fusion;
 using Fusion.Editor;
 using Fusion.Photon.Realtime;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using UnityEditor;
 using UnityEngine;
