@@ -251,8 +251,8 @@ namespace UnityEngine
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Label(default, text);
         public static void Label(GUIContent content, params GUILayoutOption[] options) => GUI.Label(default, content);
         public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUI.Label(default, content);
-        public static void Label(Texture image, params GUILayoutOption[] options) { }
-        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { }
+        public static void Label(Texture image, params GUILayoutOption[] options) { if (image) GUIScreen.WriteLine("<" + image.name + ">"); }
+        public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) => Label(image, options);
         public static bool Button(string text, params GUILayoutOption[] options) => GUIScreen.Button(text);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUIScreen.Button(text);
         public static bool Button(GUIContent content, params GUILayoutOption[] options) => GUIScreen.Button(content?.text ?? content?.tooltip);
@@ -272,7 +272,15 @@ namespace UnityEngine
     /// <summary>Plain objects to and from JSON, by their fields.</summary>
     public static class JsonUtility
     {
-        static readonly System.Text.Json.JsonSerializerOptions s_Options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+        static readonly System.Text.Json.JsonSerializerOptions s_Options = new System.Text.Json.JsonSerializerOptions
+        {
+            IncludeFields = true,
+            // fields only, as Unity serializes them (a Vector2's normalized property would recurse)
+            TypeInfoResolver = new System.Text.Json.Serialization.Metadata.DefaultJsonTypeInfoResolver
+            {
+                Modifiers = { info => { for (int i = info.Properties.Count - 1; i >= 0; i--) if (info.Properties[i].AttributeProvider is System.Reflection.PropertyInfo) info.Properties.RemoveAt(i); } }
+            },
+        };
         public static string ToJson(object obj) => System.Text.Json.JsonSerializer.Serialize(obj, obj.GetType(), s_Options);
         public static T FromJson<T>(string json) => System.Text.Json.JsonSerializer.Deserialize<T>(json, s_Options);
     }

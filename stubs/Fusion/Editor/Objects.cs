@@ -161,10 +161,10 @@ namespace Fusion
         static NetworkProjectConfigAsset s_Global;
         public static NetworkProjectConfigAsset Global
         {
-            get => s_Global ?? throw new InvalidOperationException("No global NetworkProjectConfigAsset");
+            get => TryGetGlobal(out var global) ? global : throw new InvalidOperationException("No global NetworkProjectConfigAsset");
             set => s_Global = value;
         }
-        public static bool TryGetGlobal(out NetworkProjectConfigAsset global) { global = s_Global; return global != null; }
+        public static bool TryGetGlobal(out NetworkProjectConfigAsset global) { global = s_Global ??= Resources.Load<NetworkProjectConfigAsset>("NetworkProjectConfig"); return global != null; }
     }
 
     /// <summary>Where a network prefab is loaded from.</summary>

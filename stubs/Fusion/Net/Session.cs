@@ -89,16 +89,23 @@ namespace Fusion.Sockets
 
 namespace Fusion.Photon.Realtime
 {
-    /// <summary>The project's Photon settings; the local runner needs no real App Id.</summary>
-    public class PhotonAppSettings
+    /// <summary>The project's Photon settings (the asset under Resources, else a default); the local runner needs no real App Id.</summary>
+    public class PhotonAppSettings : UnityEngine.ScriptableObject
     {
-        public static PhotonAppSettings Global { get; } = new PhotonAppSettings();
+        static PhotonAppSettings s_Global;
+        public static PhotonAppSettings Global
+        {
+            get => s_Global ??= UnityEngine.Resources.Load<PhotonAppSettings>("PhotonAppSettings") ?? new PhotonAppSettings();
+            set => s_Global = value;
+        }
         public static bool TryGetGlobal(out PhotonAppSettings global) { global = Global; return global != null; }
         public AppSettings AppSettings = new AppSettings();
     }
 
+    [Serializable]
     public class AppSettings
     {
         public string AppIdFusion = "local";
+        public string AppIdVoice = "";
     }
 }
