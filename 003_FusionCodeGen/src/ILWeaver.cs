@@ -189,7 +189,7 @@ namespace Fusion.CodeGen {
 
         foreach (var item in typeDef.Fields) {
           if (item.IsStatic) continue;
-          var s = CalculateStructWordCount(item.FieldType);
+          var s = CalculateStructWordCount(item.FieldType is GenericParameter p && typeRef is GenericInstanceType g ? g.GenericArguments[p.Position] : item.FieldType);
           if (s == int.MaxValue) {
             return int.MaxValue;
           }

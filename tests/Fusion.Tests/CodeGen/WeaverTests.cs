@@ -22,7 +22,8 @@ namespace FusionTests.CodeGen
                 using Fusion;
                 public struct Pos : INetworkStruct { public int A; public float B; public UnityEngine.Vector3 V; public static int Shared; }
                 [WordCount(8)] public struct Sized : INetworkStruct { public int A; }
-                public struct NotNetworked { public int A; }"));
+                public struct NotNetworked { public int A; }
+                public class Named : NetworkBehaviour { [Networked] public NetworkString<_16> Nick { get; set; } }"));
 
             Assert.DoesNotContain(result.Diagnostics, d => d.DiagnosticType == DiagnosticType.Error);
             Assert.Equal(new[] { 5, 0 }, StructWeaved(result.InMemoryAssembly.PeData, "Pos"));
