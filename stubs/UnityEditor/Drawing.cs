@@ -199,9 +199,7 @@ namespace UnityEditor
 
     public abstract class PopupWindowContent
     {
-        public EditorWindow editorWindow { get; internal set; }
         public abstract void OnGUI(Rect rect);
-        public virtual void OnOpen() { }
     }
 
     public class PopupWindow : EditorWindow
@@ -211,21 +209,15 @@ namespace UnityEditor
         public static void Show(Rect activatorRect, PopupWindowContent windowContent)
         {
             Current = windowContent;
-            windowContent.OnOpen();
         }
     }
 
     public sealed class GenericMenu
     {
         public delegate void MenuFunction();
-        public delegate void MenuFunction2(object userData);
         readonly List<(string, Action)> m_Items = new List<(string, Action)>();
         public void AddItem(GUIContent content, bool on, MenuFunction func) => m_Items.Add((content.text, () => func()));
-        public void AddItem(GUIContent content, bool on, MenuFunction2 func, object userData) => m_Items.Add((content.text, () => func(userData)));
-        public void AddDisabledItem(GUIContent content) => m_Items.Add((content.text, null));
-        public void AddDisabledItem(GUIContent content, bool on) => m_Items.Add((content.text, null));
         public void ShowAsContext() => Show();
-        public void DropDown(Rect position) => Show();
         void Show()
         {
             foreach (var (text, _) in m_Items) GUIScreen.WriteLine("- " + text);
@@ -238,26 +230,15 @@ namespace UnityEditor
         public static GUIStyle label { get; } = new GUIStyle("label");
         public static GUIStyle boldLabel { get; } = new GUIStyle("boldLabel") { fontStyle = FontStyle.Bold };
         public static GUIStyle miniLabel { get; } = new GUIStyle("miniLabel");
-        public static GUIStyle miniBoldLabel { get; } = new GUIStyle("miniBoldLabel");
-        public static GUIStyle largeLabel { get; } = new GUIStyle("largeLabel");
-        public static GUIStyle wordWrappedLabel { get; } = new GUIStyle("wordWrappedLabel") { wordWrap = true };
         public static GUIStyle miniButton { get; } = new GUIStyle("miniButton");
-        public static GUIStyle miniButtonLeft { get; } = new GUIStyle("miniButtonLeft");
-        public static GUIStyle miniButtonMid { get; } = new GUIStyle("miniButtonMid");
-        public static GUIStyle miniButtonRight { get; } = new GUIStyle("miniButtonRight");
         public static GUIStyle foldout { get; } = new GUIStyle("foldout");
-        public static GUIStyle foldoutHeader { get; } = new GUIStyle("foldoutHeader");
         public static GUIStyle helpBox { get; } = new GUIStyle("helpBox");
         public static GUIStyle miniTextField { get; } = new GUIStyle("miniTextField");
         public static GUIStyle textField { get; } = new GUIStyle("textField");
         public static GUIStyle textArea { get; } = new GUIStyle("textArea");
         public static GUIStyle popup { get; } = new GUIStyle("popup");
-        public static GUIStyle toolbar { get; } = new GUIStyle("toolbar");
-        public static GUIStyle toolbarButton { get; } = new GUIStyle("toolbarButton");
         public static GUIStyle iconButton { get; } = new GUIStyle("iconButton");
         public static GUIStyle toggle { get; } = new GUIStyle("toggle");
-        public static GUIStyle objectField { get; } = new GUIStyle("objectField");
-        public static GUIStyle inspectorDefaultMargins { get; } = new GUIStyle("inspectorDefaultMargins");
     }
 
     public static class EditorGUIUtility
@@ -480,8 +461,6 @@ namespace UnityEditor
         public static string TextField(Rect position, string label, string text) => GUIScreen.Control(label, text, v => Mixed("\"" + v + "\""));
         public static string TextField(Rect position, GUIContent label, string text) => GUIScreen.Control(label?.text, text, v => Mixed("\"" + v + "\""));
         public static string TextField(Rect position, string text, GUIStyle style) => TextField(position, text);
-        public static string DelayedTextField(Rect position, string text) => TextField(position, text);
-        public static string DelayedTextField(Rect position, GUIContent label, string text) => TextField(position, label, text);
         public static int IntField(Rect position, int value) => GUIScreen.Control(null, value, v => Mixed(v.ToString()));
         public static int IntField(Rect position, string label, int value) => GUIScreen.Control(label, value, v => Mixed(v.ToString()));
         public static int IntField(Rect position, GUIContent label, int value) => GUIScreen.Control(label?.text, value, v => Mixed(v.ToString()));
@@ -502,11 +481,6 @@ namespace UnityEditor
         public static int Popup(Rect position, GUIContent label, int selectedIndex, GUIContent[] displayedOptions) =>
             GUIScreen.Control(label?.text, selectedIndex, v => Mixed(Options(v, displayedOptions.Select(o => o.text))));
         public static int Popup(Rect position, int selectedIndex, string[] displayedOptions, GUIStyle style) => Popup(position, selectedIndex, displayedOptions);
-        public static int IntPopup(Rect position, int selectedValue, GUIContent[] displayedOptions, int[] optionValues)
-        {
-            int i = Popup(position, Array.IndexOf(optionValues, selectedValue), displayedOptions);
-            return i >= 0 && i < optionValues.Length ? optionValues[i] : selectedValue;
-        }
         public static Enum EnumPopup(Rect position, Enum selected) => GUIScreen.Control(null, selected, v => Mixed(v?.ToString()));
         public static Enum EnumPopup(Rect position, string label, Enum selected) => GUIScreen.Control(label, selected, v => Mixed(v?.ToString()));
         public static Enum EnumPopup(Rect position, GUIContent label, Enum selected) => GUIScreen.Control(label?.text, selected, v => Mixed(v?.ToString()));
@@ -587,9 +561,6 @@ namespace UnityEditor
         public static Rect BeginHorizontal(params GUILayoutOption[] options) => R;
         public static Rect BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) => R;
         public static void EndHorizontal() { }
-        public static Rect BeginVertical(params GUILayoutOption[] options) => R;
-        public static Rect BeginVertical(GUIStyle style, params GUILayoutOption[] options) => R;
-        public static void EndVertical() { }
 
         public class HorizontalScope : IDisposable
         {
@@ -604,13 +575,6 @@ namespace UnityEditor
             public Rect rect => R;
             public VerticalScope(params GUILayoutOption[] options) { }
             public VerticalScope(GUIStyle style, params GUILayoutOption[] options) { }
-            public void Dispose() { }
-        }
-
-        public class ScrollViewScope : IDisposable
-        {
-            public Vector2 scrollPosition { get; }
-            public ScrollViewScope(Vector2 scrollPosition, params GUILayoutOption[] options) { this.scrollPosition = scrollPosition; }
             public void Dispose() { }
         }
     }

@@ -183,8 +183,6 @@ namespace UnityEditor
             return cur;
         }
 
-        internal object boxedRaw { get => Value; set => SetValue(value); }
-
         void SetValue(object value)
         {
             if (m_Steps.Length > 0 && m_Steps.Last().IsSize) { arraySize = Convert.ToInt32(value); return; }
@@ -228,12 +226,6 @@ namespace UnityEditor
         public Rect rectValue { get => (Rect)Value; set => SetValue(value); }
         public object managedReferenceValue { get => Value; set => SetValue(value); }
         public object boxedValue { get => Value; set => SetValue(value); }
-        public int enumValueIndex
-        {
-            get => Array.IndexOf(Enum.GetValues(m_Type), Value);
-            set => SetValue(Enum.GetValues(m_Type).GetValue(value));
-        }
-        public string[] enumNames => m_Type.IsEnum ? Enum.GetNames(m_Type) : new string[0];
 
         public bool hasMultipleDifferentValues
         {
@@ -383,13 +375,6 @@ namespace UnityEditor
         static IEnumerable<SerializedProperty> Visible(IEnumerable<SerializedProperty> props, bool visibleOnly) =>
             visibleOnly ? props.Where(p => p.fieldInfo == null || p.m_Steps.Last().Field == null || !p.fieldInfo.IsDefined(typeof(HideInInspector))) : props;
 
-        public void DeleteArrayElementAtIndex(int index)
-        {
-            var list = ((IList)Value).Cast<object>().ToList();
-            list.RemoveAt(index);
-            arraySize = list.Count;
-            for (int i = 0; i < list.Count; i++) GetArrayElementAtIndex(i).SetValue(list[i]);
-        }
         public bool EqualContents(SerializedProperty other) => Equals(ValueKey(Value), ValueKey(other.Value));
         public static bool DataEquals(SerializedProperty a, SerializedProperty b) => a.EqualContents(b);
         public void Dispose() { }

@@ -7,15 +7,13 @@ namespace Fusion
     /// <summary>Marks an attribute that decorates the field's normal drawer.</summary>
     public abstract class DecoratingPropertyAttribute : PropertyAttribute
     {
-        public bool IsEditorOnly { get; }
-        protected DecoratingPropertyAttribute(bool isEditorOnly) { IsEditorOnly = isEditorOnly; }
+        protected DecoratingPropertyAttribute(bool isEditorOnly) { }
     }
 
     /// <summary>Marks an attribute that replaces the field's drawer.</summary>
     public abstract class DrawerPropertyAttribute : PropertyAttribute
     {
-        public bool IsEditorOnly { get; }
-        protected DrawerPropertyAttribute(bool isEditorOnly) { IsEditorOnly = isEditorOnly; }
+        protected DrawerPropertyAttribute(bool isEditorOnly) { }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]

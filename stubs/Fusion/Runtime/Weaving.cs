@@ -25,8 +25,7 @@ namespace Fusion
     public sealed class NetworkStructWeavedAttribute : Attribute
     {
         public int WordCount { get; }
-        public int Alignment { get; }
-        public NetworkStructWeavedAttribute(int wordCount, int alignment) { WordCount = wordCount; Alignment = alignment; }
+        public NetworkStructWeavedAttribute(int wordCount, int alignment) { WordCount = wordCount; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
