@@ -38,10 +38,7 @@ namespace Fusion.CodeGen {
   [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Field | AttributeTargets.Property)]
   public sealed class CustomTypeReaderWriter : Attribute {
     public CustomTypeReaderWriter(Type readerWriter) {
-      ReaderWriter = readerWriter;
     }
-
-    public Type ReaderWriter { get; }
   }
 
   public static class AssemblyResolver {
