@@ -33,10 +33,10 @@ static partial class Program
         }
 
         Application.isPlaying = false; // edit mode
-        AssetDatabase.OpenProject(args[0]);
         Assembly.Load("Fusion.Editor");
         for (int i = 1; i + 1 < args.Length; i++)
             if (args[i] == "--assembly") Assembly.LoadFrom(args[++i]);
+        AssetDatabase.OpenProject(args[0]); // the project folder becomes the working folder
 
         RunLoadHooks();
         Report();
