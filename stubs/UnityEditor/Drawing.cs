@@ -108,7 +108,6 @@ namespace UnityEditor
         public SerializedObject serializedObject => m_SerializedObject ??= new SerializedObject(m_Targets);
 
         public virtual void OnInspectorGUI() => DrawDefaultInspector();
-        public void Repaint() { }
 
         public bool DrawDefaultInspector()
         {
@@ -121,8 +120,6 @@ namespace UnityEditor
         }
 
         public static Editor CreateEditor(Object targetObject) => CreateEditor(new[] { targetObject }, null);
-        public static Editor CreateEditor(Object targetObject, Type editorType) => CreateEditor(new[] { targetObject }, editorType);
-        public static Editor CreateEditor(Object[] targetObjects) => CreateEditor(targetObjects, null);
 
         /// <summary>The [CustomEditor] for the objects' type (the closest one), else the default inspector.</summary>
         public static Editor CreateEditor(Object[] targetObjects, Type editorType)
@@ -165,7 +162,6 @@ namespace UnityEditor
         public GUIContent titleContent { get; set; } = new GUIContent("");
 
         public static T GetWindow<T>() where T : EditorWindow => GetWindow<T>(false, null, true);
-        public static T GetWindow<T>(bool utility, string title) where T : EditorWindow => GetWindow<T>(utility, title, true);
         public static T GetWindow<T>(bool utility, string title, bool focus) where T : EditorWindow => (T)GetWindow(typeof(T), utility, title, focus);
         public static EditorWindow GetWindow(Type t) => GetWindow(t, false, null, true);
         public static EditorWindow GetWindow(Type t, bool utility, string title, bool focus)
@@ -185,7 +181,6 @@ namespace UnityEditor
         public static bool HasOpenInstances<T>() where T : EditorWindow => s_Open.Any(w => w is T);
 
         public void Show() { if (!s_Open.Contains(this)) s_Open.Add(this); }
-        public void Focus() { }
         public void Repaint() { }
         public void Close() { s_Open.Remove(this); Editor.Message(this, "OnDisable"); Editor.Message(this, "OnDestroy"); }
 
@@ -234,11 +229,9 @@ namespace UnityEditor
         public static GUIStyle foldout { get; } = new GUIStyle("foldout");
         public static GUIStyle helpBox { get; } = new GUIStyle("helpBox");
         public static GUIStyle miniTextField { get; } = new GUIStyle("miniTextField");
-        public static GUIStyle textField { get; } = new GUIStyle("textField");
         public static GUIStyle textArea { get; } = new GUIStyle("textArea");
         public static GUIStyle popup { get; } = new GUIStyle("popup");
         public static GUIStyle iconButton { get; } = new GUIStyle("iconButton");
-        public static GUIStyle toggle { get; } = new GUIStyle("toggle");
     }
 
     public static class EditorGUIUtility
@@ -251,12 +244,8 @@ namespace UnityEditor
         public static GUIContent IconContent(string name) => new GUIContent(new Texture2D(1, 1) { name = name });
         public static GUIContent IconContent(string name, string text) => new GUIContent(new Texture2D(1, 1) { name = name }, text);
         public static GUIContent TrTextContent(string text) => new GUIContent(text);
-        public static GUIContent TrTextContent(string text, string tooltip) => new GUIContent(text, tooltip);
-        public static GUIContent TrTextContent(string text, string tooltip, Texture icon) => new GUIContent(text, icon, tooltip);
         public static void PingObject(Object obj) { if (obj) Debug.Log($"Ping: {obj.name}"); }
-        public static void PingObject(int instanceID) => PingObject(ObjectIds.Find(instanceID));
         public static void AddCursorRect(Rect position, MouseCursor mouse) { }
-        public static void AddCursorRect(Rect position, MouseCursor mouse, int controlID) { }
     }
 
     public static class EditorGUI
@@ -307,17 +296,9 @@ namespace UnityEditor
             public void Dispose() => indentLevel -= m_Increment;
         }
 
-        public class PropertyScope : IDisposable
-        {
-            public GUIContent content { get; }
-            public PropertyScope(Rect totalPosition, GUIContent label, SerializedProperty property) { content = BeginProperty(totalPosition, label, property); }
-            public void Dispose() => EndProperty();
-        }
-
         // ---- property fields ----
 
         public static bool PropertyField(Rect position, SerializedProperty property) => PropertyField(position, property, null, false);
-        public static bool PropertyField(Rect position, SerializedProperty property, bool includeChildren) => PropertyField(position, property, null, includeChildren);
         public static bool PropertyField(Rect position, SerializedProperty property, GUIContent label) => PropertyField(position, property, label, false);
 
         public static bool PropertyField(Rect position, SerializedProperty property, GUIContent label, bool includeChildren)
@@ -403,7 +384,6 @@ namespace UnityEditor
 
         public static float GetPropertyHeight(SerializedProperty property) => GetPropertyHeight(property, null, true);
         public static float GetPropertyHeight(SerializedProperty property, bool includeChildren) => GetPropertyHeight(property, null, includeChildren);
-        public static float GetPropertyHeight(SerializedProperty property, GUIContent label) => GetPropertyHeight(property, label, true);
         public static float GetPropertyHeight(SerializedProperty property, GUIContent label, bool includeChildren)
         {
             var drawer = NextDrawer(property, null);
@@ -421,31 +401,21 @@ namespace UnityEditor
         // ---- labels and messages ----
 
         public static void LabelField(Rect position, string label) => GUIScreen.WriteLine(label);
-        public static void LabelField(Rect position, string label, GUIStyle style) => GUIScreen.WriteLine(label);
         public static void LabelField(Rect position, GUIContent label) { if (!string.IsNullOrEmpty(label?.text)) GUIScreen.WriteLine(label.text); }
         public static void LabelField(Rect position, GUIContent label, GUIStyle style) => LabelField(position, label);
         public static void LabelField(Rect position, string label, string label2) => GUIScreen.WriteLine(label + ": " + label2);
-        public static void LabelField(Rect position, string label, string label2, GUIStyle style) => LabelField(position, label, label2);
         public static void LabelField(Rect position, GUIContent label, GUIContent label2)
         {
             if (string.IsNullOrEmpty(label?.text)) LabelField(position, label2);
             else GUIScreen.WriteLine(label.text + (string.IsNullOrEmpty(label2?.text) ? ":" : ": " + label2.text));
         }
-        public static void LabelField(Rect position, GUIContent label, GUIContent label2, GUIStyle style) => LabelField(position, label, label2);
         public static Rect PrefixLabel(Rect totalPosition, GUIContent label) { GUIScreen.Prefix(label?.text); return totalPosition; }
-        public static Rect PrefixLabel(Rect totalPosition, GUIContent label, GUIStyle style) => PrefixLabel(totalPosition, label);
         public static Rect PrefixLabel(Rect totalPosition, int id, GUIContent label) => PrefixLabel(totalPosition, label);
         public static void SelectableLabel(Rect position, string text) => GUIScreen.WriteLine(text);
-        public static void SelectableLabel(Rect position, string text, GUIStyle style) => GUIScreen.WriteLine(text);
         public static void HelpBox(Rect position, string message, MessageType type) => GUIScreen.WriteLine($"[{type}] {message}");
-        public static void HelpBox(Rect position, GUIContent content) => GUIScreen.WriteLine($"[Info] {content.text}");
         public static void DrawRect(Rect rect, Color color) { }
-        public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType) => GUIScreen.Button(content?.text);
         public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType, GUIStyle style) => GUIScreen.Button(content?.text);
         public static bool Foldout(Rect position, bool foldout, string content) => GUIScreen.Control(content, foldout, v => v ? "v" : ">");
-        public static bool Foldout(Rect position, bool foldout, GUIContent content) => Foldout(position, foldout, content?.text);
-        public static bool Foldout(Rect position, bool foldout, GUIContent content, bool toggleOnLabelClick) => Foldout(position, foldout, content?.text);
-        public static bool Foldout(Rect position, bool foldout, GUIContent content, bool toggleOnLabelClick, GUIStyle style) => Foldout(position, foldout, content?.text);
 
         // ---- value controls ----
 
@@ -454,45 +424,28 @@ namespace UnityEditor
         public static bool Toggle(Rect position, bool value, GUIStyle style) => Toggle(position, value);
         public static bool Toggle(Rect position, string label, bool value) => GUIScreen.Control(label, value, v => Mixed(GUIScreen.Check(v)));
         public static bool Toggle(Rect position, GUIContent label, bool value) => GUIScreen.Control(label?.text, value, v => Mixed(GUIScreen.Check(v)));
-        public static bool Toggle(Rect position, GUIContent label, bool value, GUIStyle style) => Toggle(position, label, value);
         public static bool ToggleLeft(Rect position, string label, bool value) => GUIScreen.Control(label, value, v => Mixed(GUIScreen.Check(v)));
-        public static bool ToggleLeft(Rect position, GUIContent label, bool value) => GUIScreen.Control(label?.text, value, v => Mixed(GUIScreen.Check(v)));
         public static string TextField(Rect position, string text) => GUIScreen.Control(null, text, v => Mixed("\"" + v + "\""));
         public static string TextField(Rect position, string label, string text) => GUIScreen.Control(label, text, v => Mixed("\"" + v + "\""));
         public static string TextField(Rect position, GUIContent label, string text) => GUIScreen.Control(label?.text, text, v => Mixed("\"" + v + "\""));
-        public static string TextField(Rect position, string text, GUIStyle style) => TextField(position, text);
-        public static int IntField(Rect position, int value) => GUIScreen.Control(null, value, v => Mixed(v.ToString()));
         public static int IntField(Rect position, string label, int value) => GUIScreen.Control(label, value, v => Mixed(v.ToString()));
-        public static int IntField(Rect position, GUIContent label, int value) => GUIScreen.Control(label?.text, value, v => Mixed(v.ToString()));
         public static long LongField(Rect position, long value) => GUIScreen.Control(null, value, v => Mixed(v.ToString()));
-        public static long LongField(Rect position, GUIContent label, long value) => GUIScreen.Control(label?.text, value, v => Mixed(v.ToString()));
         static string F(float v) => v.ToString(System.Globalization.CultureInfo.InvariantCulture);
         public static float FloatField(Rect position, float value) => GUIScreen.Control(null, value, v => Mixed(F(v)));
-        public static float FloatField(Rect position, string label, float value) => GUIScreen.Control(label, value, v => Mixed(F(v)));
         public static float FloatField(Rect position, GUIContent label, float value) => GUIScreen.Control(label?.text, value, v => Mixed(F(v)));
-        public static float DelayedFloatField(Rect position, float value) => FloatField(position, value);
         public static float DelayedFloatField(Rect position, float value, GUIStyle style) => FloatField(position, value);
-        public static float DelayedFloatField(Rect position, GUIContent label, float value) => FloatField(position, label, value);
 
         static string Options(int selected, IEnumerable<string> names) => string.Join(" | ", names.Select((n, i) => i == selected ? "(" + n + ")" : n));
         public static int Popup(Rect position, int selectedIndex, string[] displayedOptions) => GUIScreen.Control(null, selectedIndex, v => Mixed(Options(v, displayedOptions)));
-        public static int Popup(Rect position, string label, int selectedIndex, string[] displayedOptions) => GUIScreen.Control(label, selectedIndex, v => Mixed(Options(v, displayedOptions)));
-        public static int Popup(Rect position, int selectedIndex, GUIContent[] displayedOptions) => Popup(position, selectedIndex, displayedOptions.Select(o => o.text).ToArray());
         public static int Popup(Rect position, GUIContent label, int selectedIndex, GUIContent[] displayedOptions) =>
             GUIScreen.Control(label?.text, selectedIndex, v => Mixed(Options(v, displayedOptions.Select(o => o.text))));
-        public static int Popup(Rect position, int selectedIndex, string[] displayedOptions, GUIStyle style) => Popup(position, selectedIndex, displayedOptions);
         public static Enum EnumPopup(Rect position, Enum selected) => GUIScreen.Control(null, selected, v => Mixed(v?.ToString()));
         public static Enum EnumPopup(Rect position, string label, Enum selected) => GUIScreen.Control(label, selected, v => Mixed(v?.ToString()));
-        public static Enum EnumPopup(Rect position, GUIContent label, Enum selected) => GUIScreen.Control(label?.text, selected, v => Mixed(v?.ToString()));
-        public static Enum EnumPopup(Rect position, Enum selected, GUIStyle style) => EnumPopup(position, selected);
         public static Enum EnumFlagsField(Rect position, Enum enumValue) => GUIScreen.Control(null, enumValue, v => Mixed(v?.ToString()));
         public static Enum EnumFlagsField(Rect position, string label, Enum enumValue) => GUIScreen.Control(label, enumValue, v => Mixed(v?.ToString()));
-        public static Enum EnumFlagsField(Rect position, GUIContent label, Enum enumValue) => GUIScreen.Control(label?.text, enumValue, v => Mixed(v?.ToString()));
         static string ObjText(Object o, Type t) => o ? $"{o.name} ({o.GetType().Name})" : $"None ({t.Name})";
         public static Object ObjectField(Rect position, Object obj, Type objType, bool allowSceneObjects) => GUIScreen.Control(null, obj, v => Mixed(ObjText(v, objType)));
-        public static Object ObjectField(Rect position, string label, Object obj, Type objType, bool allowSceneObjects) => GUIScreen.Control(label, obj, v => Mixed(ObjText(v, objType)));
         public static Object ObjectField(Rect position, GUIContent label, Object obj, Type objType, bool allowSceneObjects) => GUIScreen.Control(label?.text, obj, v => Mixed(ObjText(v, objType)));
-        public static void ObjectField(Rect position, SerializedProperty property, Type objType, GUIContent label) => PropertyField(position, property, label);
     }
 
     public static class EditorGUILayout
@@ -507,60 +460,24 @@ namespace UnityEditor
         public static bool PropertyField(SerializedProperty property, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, null, false);
         public static bool PropertyField(SerializedProperty property, bool includeChildren, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, null, includeChildren);
         public static bool PropertyField(SerializedProperty property, GUIContent label, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, label, false);
-        public static bool PropertyField(SerializedProperty property, GUIContent label, bool includeChildren, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, label, includeChildren);
 
-        public static void LabelField(string label, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
         public static void LabelField(string label, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
-        public static void LabelField(GUIContent label, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
-        public static void LabelField(GUIContent label, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
         public static void LabelField(string label, string label2, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label, label2);
-        public static void LabelField(string label, string label2, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label, label2);
         public static void LabelField(GUIContent label, GUIContent label2, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label, label2);
-        public static void SelectableLabel(string text, params GUILayoutOption[] options) => EditorGUI.SelectableLabel(R, text);
         public static void SelectableLabel(string text, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.SelectableLabel(R, text);
         public static void PrefixLabel(string label) => EditorGUI.PrefixLabel(R, new GUIContent(label));
-        public static void PrefixLabel(GUIContent label) => EditorGUI.PrefixLabel(R, label);
-        public static void PrefixLabel(GUIContent label, GUIStyle followingStyle) => EditorGUI.PrefixLabel(R, label);
         public static void HelpBox(string message, MessageType type) => EditorGUI.HelpBox(R, message, type);
-        public static void HelpBox(string message, MessageType type, bool wide) => EditorGUI.HelpBox(R, message, type);
         public static void Space() { }
-        public static void Space(float width) { }
-        public static void Space(float width, bool expand) { }
 
-        public static bool Toggle(bool value, params GUILayoutOption[] options) => EditorGUI.Toggle(R, value);
         public static bool Toggle(string label, bool value, params GUILayoutOption[] options) => EditorGUI.Toggle(R, label, value);
-        public static bool Toggle(GUIContent label, bool value, params GUILayoutOption[] options) => EditorGUI.Toggle(R, label, value);
-        public static bool Toggle(GUIContent label, bool value, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.Toggle(R, label, value);
-        public static bool ToggleLeft(string label, bool value, params GUILayoutOption[] options) => EditorGUI.ToggleLeft(R, label, value);
-        public static int IntField(int value, params GUILayoutOption[] options) => EditorGUI.IntField(R, value);
         public static int IntField(string label, int value, params GUILayoutOption[] options) => EditorGUI.IntField(R, label, value);
-        public static int IntField(GUIContent label, int value, params GUILayoutOption[] options) => EditorGUI.IntField(R, label, value);
-        public static float FloatField(string label, float value, params GUILayoutOption[] options) => EditorGUI.FloatField(R, label, value);
-        public static string TextField(string text, params GUILayoutOption[] options) => EditorGUI.TextField(R, text);
-        public static string TextField(string label, string text, params GUILayoutOption[] options) => EditorGUI.TextField(R, label, text);
         public static string TextField(string label, string text, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.TextField(R, label, text);
-        public static string TextField(GUIContent label, string text, params GUILayoutOption[] options) => EditorGUI.TextField(R, label, text);
-        public static int Popup(int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options) => EditorGUI.Popup(R, selectedIndex, displayedOptions);
-        public static int Popup(string label, int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options) => EditorGUI.Popup(R, label, selectedIndex, displayedOptions);
         public static int Popup(GUIContent label, int selectedIndex, GUIContent[] displayedOptions, params GUILayoutOption[] options) => EditorGUI.Popup(R, label, selectedIndex, displayedOptions);
         public static Enum EnumPopup(Enum selected, params GUILayoutOption[] options) => EditorGUI.EnumPopup(R, selected);
-        public static Enum EnumPopup(string label, Enum selected, params GUILayoutOption[] options) => EditorGUI.EnumPopup(R, label, selected);
-        public static Enum EnumPopup(GUIContent label, Enum selected, params GUILayoutOption[] options) => EditorGUI.EnumPopup(R, label, selected);
-        public static Object ObjectField(string label, Object obj, Type objType, bool allowSceneObjects, params GUILayoutOption[] options) => EditorGUI.ObjectField(R, label, obj, objType, allowSceneObjects);
         public static bool Foldout(bool foldout, string content) => EditorGUI.Foldout(R, foldout, content);
-        public static bool Foldout(bool foldout, string content, bool toggleOnLabelClick) => EditorGUI.Foldout(R, foldout, content);
-        public static bool Foldout(bool foldout, GUIContent content) => EditorGUI.Foldout(R, foldout, content);
-        public static bool Foldout(bool foldout, GUIContent content, bool toggleOnLabelClick) => EditorGUI.Foldout(R, foldout, content);
-        public static bool Foldout(bool foldout, string content, GUIStyle style) => EditorGUI.Foldout(R, foldout, content);
-        public static bool Foldout(bool foldout, GUIContent content, bool toggleOnLabelClick, GUIStyle style) => EditorGUI.Foldout(R, foldout, content);
 
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) => scrollPosition;
         public static void EndScrollView() { }
-        public static Rect BeginHorizontal(params GUILayoutOption[] options) => R;
-        public static Rect BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) => R;
-        public static void EndHorizontal() { }
 
         public class HorizontalScope : IDisposable
         {
