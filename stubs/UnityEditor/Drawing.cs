@@ -199,12 +199,7 @@ namespace UnityEditor
 
     public class PopupWindow : EditorWindow
     {
-        /// <summary>The last popup shown.</summary>
-        public static PopupWindowContent Current { get; private set; }
-        public static void Show(Rect activatorRect, PopupWindowContent windowContent)
-        {
-            Current = windowContent;
-        }
+        public static void Show(Rect activatorRect, PopupWindowContent windowContent) { }
     }
 
     public sealed class GenericMenu

@@ -130,7 +130,6 @@ namespace UnityEditor
             }
         }
         public string displayName => m_Steps.LastOrDefault()?.Index >= 0 ? $"Element {m_Steps.Last().Index}" : Nicify(name);
-        public string tooltip => "";
         public string type => m_Type == null ? "" : propertyType == SerializedPropertyType.Generic ? m_Type.Name : m_Type.Name.ToLowerInvariant();
         public string arrayElementType => isArray ? ElementType(m_Type).Name : "";
         public bool isExpanded

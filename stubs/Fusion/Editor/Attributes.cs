@@ -48,12 +48,8 @@ namespace Fusion
     {
         public string Message;
         public bool AsBox;
-        public ErrorIfAttribute(string conditionMember, double compareToValue, string message, CompareOperator compare = CompareOperator.Equal)
-            : base(conditionMember, compareToValue, compare) { Message = message; }
         public ErrorIfAttribute(string conditionMember, long compareToValue, string message, CompareOperator compare = CompareOperator.Equal)
             : base(conditionMember, compareToValue, compare) { Message = message; }
-        public ErrorIfAttribute(string conditionMember, bool compareToValue, string message, CompareOperator compare = CompareOperator.Equal)
-            : base(conditionMember, compareToValue ? 1L : 0L, compare) { Message = message; }
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
@@ -61,12 +57,8 @@ namespace Fusion
     {
         public string Message;
         public bool AsBox;
-        public WarnIfAttribute(string conditionMember, double compareToValue, string message, CompareOperator compare = CompareOperator.Equal)
-            : base(conditionMember, compareToValue, compare) { Message = message; }
         public WarnIfAttribute(string conditionMember, long compareToValue, string message, CompareOperator compare = CompareOperator.Equal)
             : base(conditionMember, compareToValue, compare) { Message = message; }
-        public WarnIfAttribute(string conditionMember, bool compareToValue, string message, CompareOperator compare = CompareOperator.Equal)
-            : base(conditionMember, compareToValue ? 1L : 0L, compare) { Message = message; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
