@@ -25,10 +25,6 @@ namespace Fusion {
       return type.GetField(fieldName, flags) ?? throw new ArgumentOutOfRangeException(nameof(fieldName), $"Field not found: {type}.{fieldName}");
     }
 
-    public static MethodInfo GetMethodOrThrow(Type type, string methodName, BindingFlags flags) {
-      return type.GetMethod(methodName, flags) ?? throw new ArgumentOutOfRangeException(nameof(methodName), $"Method not found: {type}.{methodName}");
-    }
-
     /// <summary>
     /// A getter of a field or property by name; a static member ignores the object it is given.
     /// </summary>
