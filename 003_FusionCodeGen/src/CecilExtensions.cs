@@ -53,7 +53,7 @@ namespace Fusion.CodeGen {
     public static bool IsSimulationBehaviour(this TypeReference type) => type.GetBaseTypes().Any(b => b.DeclarationEquals(typeof(SimulationBehaviour)));
 
     /// <summary>
-    /// A network struct: a value type that implements INetworkStruct (inputs included).
+    /// A network struct: a value type that implements INetworkStruct.
     /// </summary>
     public static bool IsStruct(this TypeReference type) =>
       type.TryResolve() is TypeDefinition def && def.IsValueType && !def.IsEnum && def.Interfaces.Any(i => i.InterfaceType.DeclarationEquals(typeof(INetworkStruct)));

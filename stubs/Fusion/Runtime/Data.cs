@@ -3,10 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace Fusion
 {
-    public struct NetworkPrefabId
-    {
-        public uint RawValue;
-    }
+    public struct NetworkPrefabId { }
 
     /// <summary>The header in front of a networked object's state words: 20 words.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 80)]
@@ -16,17 +13,10 @@ namespace Fusion
         public int NestingKey;
     }
 
-    public struct NetworkSceneInfo
-    {
-        public int SceneCount;
-    }
+    public struct NetworkSceneInfo { }
 
     /// <summary>What loading a global scriptable object gave.</summary>
-    public readonly struct FusionGlobalScriptableObjectLoadResult
-    {
-        public readonly object Object;
-        public FusionGlobalScriptableObjectLoadResult(object obj) { Object = obj; }
-    }
+    public readonly struct FusionGlobalScriptableObjectLoadResult { }
 }
 
 namespace Fusion.Sockets

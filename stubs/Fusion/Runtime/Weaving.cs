@@ -7,8 +7,6 @@ namespace Fusion
     /// <summary>A struct that is sent over the network as whole words.</summary>
     public interface INetworkStruct { }
 
-    public interface INetworkInput : INetworkStruct { }
-
     [AttributeUsage(AttributeTargets.Property)]
     public class NetworkedAttribute : Attribute { }
 
@@ -16,23 +14,19 @@ namespace Fusion
     [AttributeUsage(AttributeTargets.Struct)]
     public sealed class WordCountAttribute : Attribute
     {
-        public int WordCount { get; }
-        public WordCountAttribute(int wordCount) { WordCount = wordCount; }
+        public WordCountAttribute(int wordCount) { }
     }
 
     /// <summary>Written by the weaver on each network struct.</summary>
     [AttributeUsage(AttributeTargets.Struct)]
     public sealed class NetworkStructWeavedAttribute : Attribute
     {
-        public int WordCount { get; }
-        public NetworkStructWeavedAttribute(int wordCount, int alignment) { WordCount = wordCount; }
+        public NetworkStructWeavedAttribute(int wordCount, int alignment) { }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class NetworkedWeavedAttribute : Attribute
     {
-        public int WordOffset { get; set; }
-        public int WordCount { get; set; }
         public int Capacity { get; set; }
     }
 
