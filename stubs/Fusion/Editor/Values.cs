@@ -92,8 +92,6 @@ namespace Fusion
     {
         public NetworkObjectGuid RawGuidValue;
         public bool IsValid => RawGuidValue.IsValid;
-        public static implicit operator NetworkObjectGuid(NetworkPrefabRef r) => r.RawGuidValue;
-        public static implicit operator NetworkPrefabRef(NetworkObjectGuid g) => new NetworkPrefabRef { RawGuidValue = g };
         public bool Equals(NetworkPrefabRef o) => RawGuidValue.Equals(o.RawGuidValue);
         public override bool Equals(object o) => o is NetworkPrefabRef r && Equals(r);
         public override int GetHashCode() => RawGuidValue.GetHashCode();
