@@ -29,10 +29,8 @@ namespace UnityEditor
     {
         public readonly string menuItem;
         public readonly bool validate;
-        public readonly int priority;
-        public MenuItem(string itemName) : this(itemName, false) { }
-        public MenuItem(string itemName, bool isValidateFunction) : this(itemName, isValidateFunction, 1000) { }
-        public MenuItem(string itemName, bool isValidateFunction, int priority) { menuItem = itemName; validate = isValidateFunction; this.priority = priority; }
+        public MenuItem(string itemName) : this(itemName, false, 1000) { }
+        public MenuItem(string itemName, bool isValidateFunction, int priority) { menuItem = itemName; validate = isValidateFunction; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -45,11 +43,7 @@ namespace UnityEditor
 namespace UnityEditor.Callbacks
 {
     [AttributeUsage(AttributeTargets.Method)]
-    public sealed class DidReloadScripts : Attribute
-    {
-        public DidReloadScripts() { }
-        public DidReloadScripts(int callbackOrder) { }
-    }
+    public sealed class DidReloadScripts : Attribute { }
 }
 
 namespace UnityEditorInternal
