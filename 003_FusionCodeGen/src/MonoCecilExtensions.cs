@@ -398,8 +398,8 @@ namespace Fusion.CodeGen {
     }
 
     /// <summary>
-    /// Missing positions are filled by appending, so asking beyond Count + 1 produces a parameter
-    /// whose position does not match its index.
+    /// Missing positions are filled by appending one parameter, so asking beyond Count gives a
+    /// parameter at position Count, not at the position asked for.
     /// </summary>
     public static TypeReference GetGenericParameter(this TypeReference provider, int position) {
       if (position < provider.GenericParameters.Count)
