@@ -6,7 +6,6 @@ namespace JALMENIA.Core.Match {
         public readonly int PlayerId;
         public readonly string Name;
         public readonly int Score;
-        public readonly int SetPoints;
         public readonly bool IsOut;
         public readonly Team Team;
 
@@ -14,7 +13,6 @@ namespace JALMENIA.Core.Match {
             PlayerId = playerId;
             Name = name;
             Score = score;
-            SetPoints = setPoints;
             IsOut = isOut;
             Team = team;
         }

@@ -5,7 +5,7 @@ namespace JALMENIA.Core.Net {
     /// Six-digit code that names a hosted party; it is the session name friends type to join.
     /// default(PartyCode) is invalid.
     /// </summary>
-    public readonly struct PartyCode : IEquatable<PartyCode> {
+    public readonly struct PartyCode {
         public const int Length = 6;
 
         public string Value { get; }
@@ -41,10 +41,5 @@ namespace JALMENIA.Core.Net {
             }
             return true;
         }
-
-        public bool Equals(PartyCode other) => Value == other.Value;
-        public override bool Equals(object obj) => obj is PartyCode other && Equals(other);
-        public override int GetHashCode() => Value?.GetHashCode() ?? 0;
-        public override string ToString() => Value ?? string.Empty;
     }
 }

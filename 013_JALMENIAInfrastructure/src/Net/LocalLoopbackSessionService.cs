@@ -8,8 +8,9 @@ namespace JALMENIA.Infrastructure.Net
 {
     /// <summary>
     /// The offline session used when the scene has no network root. Hosting makes a party of one
-    /// on this machine and goes Connecting, Lobby, then InGame as the local player is in; joining
-    /// fails, since nothing can be reached offline; leaving returns to Offline.
+    /// on this machine and goes Connecting, then Lobby, where it waits: no one can join and no
+    /// networked avatar spawns offline; joining fails, since nothing can be reached offline;
+    /// leaving returns to Offline.
     /// </summary>
     public sealed class LocalLoopbackSessionService : INetworkSessionService
     {
@@ -36,7 +37,6 @@ namespace JALMENIA.Infrastructure.Net
             SetState(NetworkSessionState.Lobby);
             PlayerCount = 1;
             PlayerCountChanged?.Invoke(PlayerCount);
-            SetState(NetworkSessionState.InGame);
             return Task.FromResult(CurrentCode);
         }
 

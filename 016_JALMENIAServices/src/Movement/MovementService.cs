@@ -44,7 +44,6 @@ namespace JALMENIA.Services.Movement {
         private float _arenaSpeedScale = 1f;
         private Vector3 _arenaPush;
         private Vector3 _appliedPush;
-        private MovementEvents _waterEvents;
 
         public MovementState CurrentState { get; private set; } = MovementState.Airborne;
         public bool IsGrounded { get; private set; }
@@ -52,9 +51,7 @@ namespace JALMENIA.Services.Movement {
         public int JumpsUsedSinceGrounded { get; private set; }
         /// <summary>0..1 share of the charge-jump hold while charging on the ground.</summary>
         public float JumpCharge01 => _profile.ChargeJumpMaxHoldTime > 0f ? Mathf.Clamp01(_chargeTime / _profile.ChargeJumpMaxHoldTime) : 0f;
-        /// <summary>What happened in the last physics step.</summary>
-        public MovementEvents LastEvents { get; private set; }
-        public bool InWater => _waterCount > 0;
+        private bool InWater => _waterCount > 0;
 
         [Inject]
         public void Construct(IInputService input, IAudioService audio) {
@@ -71,16 +68,11 @@ namespace JALMENIA.Services.Movement {
         /// <summary>Adds a carrying velocity for the next physics step only (water currents re-apply it every step).</summary>
         public void AddArenaPush(Vector3 velocity) => _arenaPush += velocity;
 
-        public void EnterWater() {
-            if (_waterCount++ == 0) _waterEvents |= MovementEvents.EnteredWater;
-        }
+        public void EnterWater() => _waterCount++;
 
         public void ExitWater() {
             if (_waterCount == 0) return;
-            if (--_waterCount == 0) {
-                _waterEvents |= MovementEvents.ExitedWater;
-                if (CurrentState == MovementState.Swimming) CurrentState = MovementState.Airborne;
-            }
+            if (--_waterCount == 0 && CurrentState == MovementState.Swimming) CurrentState = MovementState.Airborne;
         }
 
         /// <summary>Drops jumps, charge, dash, ground pound and buffered presses, e.g. after a teleport.</summary>
@@ -93,7 +85,6 @@ namespace JALMENIA.Services.Movement {
             _arenaSpeedScale = 1f;
             _arenaPush = _appliedPush = Vector3.zero;
             JumpsUsedSinceGrounded = 0;
-            LastEvents = MovementEvents.None;
             IsGrounded = _rb != null && ProbeGround();
             _lastGroundedTime = IsGrounded ? Time.time : float.NegativeInfinity;
             CurrentState = InWater ? MovementState.Swimming : IsGrounded ? MovementState.Grounded : MovementState.Airborne;
@@ -119,8 +110,6 @@ namespace JALMENIA.Services.Movement {
             }
 
             float dt = Time.fixedDeltaTime, now = Time.time;
-            MovementEvents events = _waterEvents;
-            _waterEvents = MovementEvents.None;
             InputSnapshot inp = _input != null ? _input.Current : default;
             ReadPresses(inp, now);
 
@@ -129,11 +118,7 @@ namespace JALMENIA.Services.Movement {
             IsGrounded = v.y <= 0.01f && ProbeGround();
             if (IsGrounded) {
                 _lastGroundedTime = now;
-                if (!wasGrounded) {
-                    events |= MovementEvents.Landed;
-                    if (CurrentState == MovementState.GroundPounding) events |= MovementEvents.GroundPoundLanded;
-                    _audio?.Play(AudioCue.Land);
-                }
+                if (!wasGrounded) _audio?.Play(AudioCue.Land);
                 JumpsUsedSinceGrounded = 0;
                 _airDashUsed = false;
                 if (CurrentState != MovementState.Dashing) CurrentState = MovementState.Grounded;
@@ -143,16 +128,16 @@ namespace JALMENIA.Services.Movement {
 
             Vector3 move = MoveDirection(inp);
             if (InWater) {
-                Swim(ref v, move, inp, scale, now, dt, ref events);
-            } else if (CurrentState == MovementState.Dashing || StartDash(move, now, ref events)) {
+                Swim(ref v, move, inp, scale, now, dt);
+            } else if (CurrentState == MovementState.Dashing || StartDash(move, now)) {
                 Dash(ref v, move, inp, scale, now, dt);
-            } else if (CurrentState == MovementState.GroundPounding || StartGroundPound(ref events)) {
+            } else if (CurrentState == MovementState.GroundPounding || StartGroundPound()) {
                 v = new Vector3(0f, -_profile.GroundPoundDownVelocity, 0f);
                 v.y += WorldGravity() * dt;
             } else {
                 if (!IsGrounded) CurrentState = MovementState.Airborne;
                 Run(ref v, move, scale, dt);
-                Jump(ref v, inp, now, ref events);
+                Jump(ref v, inp, now);
                 float g = v.y < 0f ? _profile.Gravity * _profile.FallGravityMultiplier : _profile.Gravity;
                 v.y -= (g - WorldGravity()) * dt;
             }
@@ -160,7 +145,6 @@ namespace JALMENIA.Services.Movement {
             Face(move, dt);
             _appliedPush = push;
             _rb.linearVelocity = v + push;
-            LastEvents = events;
         }
 
         private void ReadPresses(InputSnapshot inp, float now) {
@@ -188,7 +172,7 @@ namespace JALMENIA.Services.Movement {
             v = new Vector3(flat.x, v.y, flat.z);
         }
 
-        private void Jump(ref Vector3 v, InputSnapshot inp, float now, ref MovementEvents events) {
+        private void Jump(ref Vector3 v, InputSnapshot inp, float now) {
             bool buffered = now <= _jumpBufferedUntil;
             bool canGroundJump = IsGrounded || (JumpsUsedSinceGrounded == 0 && now - _lastGroundedTime <= _profile.CoyoteTime);
 
@@ -211,7 +195,7 @@ namespace JALMENIA.Services.Movement {
                         float height = _profile.JumpHeight + JumpCharge01 * _profile.ChargeJumpBonusHeight;
                         _charging = false;
                         _chargeTime = 0f;
-                        Launch(ref v, Mathf.Sqrt(2f * _profile.Gravity * height), 1, now, ref events);
+                        Launch(ref v, Mathf.Sqrt(2f * _profile.Gravity * height), 1, now);
                         return;
                     }
                 }
@@ -219,13 +203,13 @@ namespace JALMENIA.Services.Movement {
 
             if (!buffered) return;
             if (canGroundJump) {
-                Launch(ref v, _profile.JumpInitialVelocity, 1, now, ref events);
+                Launch(ref v, _profile.JumpInitialVelocity, 1, now);
             } else if (JumpsUsedSinceGrounded < MaxJumps && now - _lastJumpTime >= _profile.DoubleJumpLockout) {
-                Launch(ref v, _profile.DoubleJumpKickVelocity, 2, now, ref events);
+                Launch(ref v, _profile.DoubleJumpKickVelocity, 2, now);
             }
         }
 
-        private void Launch(ref Vector3 v, float upSpeed, int jumpsUsed, float now, ref MovementEvents events) {
+        private void Launch(ref Vector3 v, float upSpeed, int jumpsUsed, float now) {
             bool doubleJump = jumpsUsed == 2;
             v.y = upSpeed;
             JumpsUsedSinceGrounded = jumpsUsed;
@@ -233,11 +217,10 @@ namespace JALMENIA.Services.Movement {
             CurrentState = MovementState.Airborne;
             _jumpBufferedUntil = float.NegativeInfinity;
             _lastJumpTime = now;
-            events |= doubleJump ? MovementEvents.DoubleJumped : MovementEvents.Jumped;
             _audio?.Play(doubleJump ? AudioCue.DoubleJump : AudioCue.Jump);
         }
 
-        private bool StartDash(Vector3 move, float now, ref MovementEvents events) {
+        private bool StartDash(Vector3 move, float now) {
             if (!_dashRequested) return false;
             _dashRequested = false;
             if (!IsGrounded && _airDashUsed) return false;
@@ -246,7 +229,6 @@ namespace JALMENIA.Services.Movement {
             _dashDir = move.sqrMagnitude > 1e-4f ? move.normalized : new Vector3(fwd.x, 0f, fwd.z).normalized;
             _dashEndTime = now + _profile.DashDuration;
             CurrentState = MovementState.Dashing;
-            events |= MovementEvents.DashStarted;
             _audio?.Play(AudioCue.Dash);
             return true;
         }
@@ -268,16 +250,15 @@ namespace JALMENIA.Services.Movement {
             v.y = WorldGravity() * dt;
         }
 
-        private bool StartGroundPound(ref MovementEvents events) {
+        private bool StartGroundPound() {
             if (!_poundRequested) return false;
             _poundRequested = false;
             if (IsGrounded) return false;
             CurrentState = MovementState.GroundPounding;
-            events |= MovementEvents.GroundPoundStarted;
             return true;
         }
 
-        private void Swim(ref Vector3 v, Vector3 move, InputSnapshot inp, float scale, float now, float dt, ref MovementEvents events) {
+        private void Swim(ref Vector3 v, Vector3 move, InputSnapshot inp, float scale, float now, float dt) {
             CurrentState = MovementState.Swimming;
             _dashRequested = _poundRequested = false;
             var flat = Vector3.MoveTowards(new Vector3(v.x, 0f, v.z), move * (_profile.SwimMaxSpeed * scale), _profile.SwimAccel * dt);
@@ -285,7 +266,6 @@ namespace JALMENIA.Services.Movement {
             if (now <= _jumpBufferedUntil) {
                 vy = _profile.SwimSurfaceJumpBoost;
                 _jumpBufferedUntil = float.NegativeInfinity;
-                events |= MovementEvents.Jumped;
             } else if (inp.JumpHeld) {
                 vy = Mathf.MoveTowards(vy, _profile.SwimAscendSpeed, _profile.SwimAccel * dt);
             } else if (inp.GroundPoundHeld || inp.DiveHeld) {

@@ -77,7 +77,7 @@ namespace JALMENIA.Tests.Infrastructure
             Assert.True(code.IsValid);
             Assert.Equal(code, session.CurrentCode);
             Assert.Equal(NetworkRole.Host, session.Role);
-            Assert.Equal(new[] { NetworkSessionState.Connecting, NetworkSessionState.Lobby, NetworkSessionState.InGame }, states);
+            Assert.Equal(new[] { NetworkSessionState.Connecting, NetworkSessionState.Lobby }, states);
             session.SetLocalTeam(Team.Blue);
             session.RequestStartMatch();
             Assert.Equal(Team.Blue, session.LocalTeam);

@@ -65,7 +65,6 @@ namespace JALMENIA.Tests.Services
             Run(match, clock, 60f + MatchService.MaxOvertimeSeconds);
             Assert.Equal(MatchState.SetOver, match.State);
             Assert.Equal("KIRMIZI", roundOver);
-            Assert.Equal(1, match.Standings[0].SetPoints);
 
             match.StartRound();                                  // a new set
             Assert.Equal(MatchState.Lobby, match.State);
