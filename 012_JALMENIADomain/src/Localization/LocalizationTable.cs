@@ -22,11 +22,7 @@ namespace JALMENIA.Domain.Localization
         [SerializeField] private LocaleCode locale = LocaleCode.TR;
         [SerializeField] private List<Entry> entries = new List<Entry>();
 
-        public LocaleCode Locale
-        {
-            get => locale;
-            set => locale = value;
-        }
+        public LocaleCode Locale => locale;
 
         /// <summary>The first entry with the key; false when the table has none.</summary>
         public bool TryGet(string key, out string value)

@@ -42,7 +42,6 @@ namespace JALMENIA.Presentation.Tests.Level
             EngineLoop.Reset();
             Input = new UnityInputService();
             var table = ScriptableObject.CreateInstance<LocalizationTable>();
-            table.Locale = LocaleCode.TR;
             var entries = new List<LocalizationTable.Entry>();
             foreach (var (key, value) in texts) entries.Add(new LocalizationTable.Entry { key = key, value = value });
             Set(table, "entries", entries);

@@ -19,7 +19,7 @@ namespace JALMENIA.Tests.Infrastructure
         private static LocalizationTable Table(LocaleCode locale, string key, string value)
         {
             var table = ScriptableObject.CreateInstance<LocalizationTable>();
-            table.Locale = locale;
+            Serialized.Set(table, "locale", locale);
             var entries = new List<LocalizationTable.Entry> { new LocalizationTable.Entry { key = key, value = value } };
             return Serialized.Set(table, "entries", entries);
         }
