@@ -19,7 +19,7 @@ namespace JALMENIA.Tests.Infrastructure
         private static LocalizationTable Table(LocaleCode locale, string key, string value)
         {
             var table = ScriptableObject.CreateInstance<LocalizationTable>();
-            table.Locale = locale;
+            Serialized.Set(table, "locale", locale);
             var entries = new List<LocalizationTable.Entry> { new LocalizationTable.Entry { key = key, value = value } };
             return Serialized.Set(table, "entries", entries);
         }
@@ -77,7 +77,7 @@ namespace JALMENIA.Tests.Infrastructure
             Assert.True(code.IsValid);
             Assert.Equal(code, session.CurrentCode);
             Assert.Equal(NetworkRole.Host, session.Role);
-            Assert.Equal(new[] { NetworkSessionState.Connecting, NetworkSessionState.Lobby, NetworkSessionState.InGame }, states);
+            Assert.Equal(new[] { NetworkSessionState.Connecting, NetworkSessionState.Lobby }, states);
             session.SetLocalTeam(Team.Blue);
             session.RequestStartMatch();
             Assert.Equal(Team.Blue, session.LocalTeam);
