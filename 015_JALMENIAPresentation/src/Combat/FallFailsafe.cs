@@ -1,5 +1,4 @@
 using JALMENIA.Presentation.Level;
-using JALMENIA.Services.Movement;
 using UnityEngine;
 
 namespace JALMENIA.Presentation.Combat
@@ -35,19 +34,7 @@ namespace JALMENIA.Presentation.Combat
                 pos = _startPos;
                 rot = _startRot;
             }
-            var rb = GetComponent<Rigidbody>();
-            if (rb != null)
-            {
-                rb.position = pos;
-                rb.rotation = rot;
-                if (!rb.isKinematic)
-                {
-                    rb.linearVelocity = Vector3.zero;
-                    rb.angularVelocity = Vector3.zero;
-                }
-            }
-            transform.SetPositionAndRotation(pos, rot);
-            GetComponentInChildren<MovementService>(true)?.ResetLocomotionState();
+            SafeReseat.Reseat(transform, pos, rot);
         }
     }
 }

@@ -1,5 +1,5 @@
 using JALMENIA.Core.Combat;
-using JALMENIA.Services.Movement;
+using JALMENIA.Presentation.Level;
 using UnityEngine;
 using VContainer;
 
@@ -45,19 +45,7 @@ namespace JALMENIA.Presentation.Combat
 
         private void Respawn()
         {
-            var rb = GetComponent<Rigidbody>();
-            if (rb != null)
-            {
-                rb.position = _spawnPos;
-                rb.rotation = _spawnRot;
-                if (!rb.isKinematic)
-                {
-                    rb.linearVelocity = Vector3.zero;
-                    rb.angularVelocity = Vector3.zero;
-                }
-            }
-            transform.SetPositionAndRotation(_spawnPos, _spawnRot);
-            GetComponentInChildren<MovementService>(true)?.ResetLocomotionState();
+            SafeReseat.Reseat(transform, _spawnPos, _spawnRot);
             _health.Respawn();
         }
 
