@@ -176,7 +176,7 @@ namespace UnityEngine
         public static void Broadcast(string methodName, object arg = null)
         {
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-                if (mb.isActiveAndEnabled && FindMethod(mb.GetType(), methodName) != null) CallMessage(mb, methodName, arg);
+                if (mb.isActiveAndEnabled) CallMessage(mb, methodName, arg);
         }
 
         /// <summary>
@@ -297,8 +297,7 @@ namespace UnityEngine
         private static void CallAll(string message)
         {
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-                if (mb.m_Started && mb.isActiveAndEnabled && FindMethod(mb.GetType(), message) != null)
-                    CallMessage(mb, message);
+                if (mb.m_Started && mb.isActiveAndEnabled) CallMessage(mb, message);
         }
 
         /// <summary>Finds a message method the way Unity does: any visibility, declared on the type or a base.</summary>

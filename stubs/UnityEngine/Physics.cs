@@ -259,8 +259,7 @@ namespace UnityEngine
         {
             foreach (Component c in go.m_Components.ToArray())
                 // As in Unity, disabled behaviours get physics messages too (so they can turn themselves on).
-                if (c is MonoBehaviour mb && !mb.destroyed && mb.m_Awakened && EngineLoop.FindMethod(mb.GetType(), message) != null)
-                    EngineLoop.CallMessage(mb, message, arg);
+                if (c is MonoBehaviour mb && !mb.destroyed && mb.m_Awakened) EngineLoop.CallMessage(mb, message, arg);
         }
 
         // ---- queries ----

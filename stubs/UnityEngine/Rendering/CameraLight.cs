@@ -44,7 +44,7 @@ namespace UnityEngine
         {
             if (cam.destroyed) return;
             foreach (MonoBehaviour mb in cam.GetComponents<MonoBehaviour>())
-                if (mb.isActiveAndEnabled && EngineLoop.FindMethod(mb.GetType(), message) != null) EngineLoop.CallMessage(mb, message);
+                if (mb.isActiveAndEnabled) EngineLoop.CallMessage(mb, message);
         }
     }
 
