@@ -19,18 +19,8 @@ namespace UnityEngine
 
         /// <summary>Each frame after time advanced, before FixedUpdate/Update (input devices latch their state here).</summary>
         public static event Action BeforeUpdate;
-        /// <summary>Each fixed step before the MonoBehaviours' FixedUpdate.</summary>
-        public static event Action BeforeFixedUpdate;
-        /// <summary>Each fixed step after FixedUpdate and the physics step.</summary>
-        public static event Action AfterFixedUpdate;
-        /// <summary>Each frame right after the MonoBehaviours' Update, before Invoke and coroutines (per-frame ticks).</summary>
-        public static event Action AfterScriptUpdate;
-        /// <summary>Each frame after Update, Invoke and coroutines, before LateUpdate (entry points' late ticks may use it).</summary>
-        public static event Action BeforeLateUpdate;
-        /// <summary>Each frame after LateUpdate (UI layout, screen text, entry points' post-late ticks).</summary>
+        /// <summary>Each frame after LateUpdate (cameras render here).</summary>
         public static event Action AfterUpdate;
-        /// <summary>At the very end of the frame, after end-of-frame coroutines, deferred destroys and a scene load.</summary>
-        public static event Action EndOfFrame;
         /// <summary>Raised by <see cref="Reset"/> before it clears everything, so other stand-in parts drop their state.</summary>
         public static event Action Resetting;
 
@@ -90,27 +80,22 @@ namespace UnityEngine
                 try
                 {
                     RunStarts();
-                    Raise(BeforeFixedUpdate);
                     CallAll("FixedUpdate");
                     Physics.Simulate(fdt);
                     ResumeCoroutines(Phase.Fixed);
-                    Raise(AfterFixedUpdate);
                 }
                 finally { Time.s_InFixedStep = false; }
             }
             RunStarts();
             CallAll("Update");
-            Raise(AfterScriptUpdate);
             s_Context.Pump();
             RunInvokes();
             ResumeCoroutines(Phase.Update);
-            Raise(BeforeLateUpdate);
             CallAll("LateUpdate");
             Raise(AfterUpdate);
             ResumeCoroutines(Phase.EndOfFrame);
             ProcessDestroys();
             ProcessSceneLoad();
-            Raise(EndOfFrame);
         }
 
         /// <summary>Runs <paramref name="frames"/> frames.</summary>
