@@ -87,9 +87,7 @@ namespace UnityEngine.UI
             EngineLoop.GameObjects
                 .Select(g => g.GetComponent<Canvas>())
                 .Where(c => c != null && c.isActiveAndEnabled && c.renderMode != RenderMode.WorldSpace && c.isRootCanvas)
-                .Select((c, i) => (c, i))
-                .OrderBy(p => p.c.sortingOrder).ThenBy(p => p.i)
-                .Select(p => p.c)
+                .OrderBy(c => c.sortingOrder) // a stable sort: equal orders stay in creation order
                 .ToList();
 
         private sealed class Item
