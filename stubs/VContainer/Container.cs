@@ -41,7 +41,6 @@ namespace VContainer
         internal bool HasInstance;
         internal bool OwnedByContainer;
         internal bool IsEntryPoint;
-        internal bool InjectAtBuild;
     }
 
     public sealed class Container : IObjectResolver

@@ -33,7 +33,7 @@ namespace VContainer
     public sealed class ContainerBuilder : IContainerBuilder
     {
         private readonly List<Registration> _registrations = new List<Registration>();
-        private readonly List<(Type type, Registration registration)> _hierarchy = new List<(Type, Registration)>();
+        private readonly List<Registration> _hierarchy = new List<Registration>();
 
         private RegistrationBuilder Add(Registration r)
         {
@@ -71,9 +71,9 @@ namespace VContainer
 
         public RegistrationBuilder RegisterComponentInHierarchy<T>() where T : Component
         {
-            var r = new Registration { ImplementationType = typeof(T), InjectAtBuild = true };
+            var r = new Registration { ImplementationType = typeof(T) };
             r.ServiceTypes.Add(typeof(T));
-            _hierarchy.Add((typeof(T), r));
+            _hierarchy.Add(r);
             return Add(r);
         }
 
@@ -83,8 +83,9 @@ namespace VContainer
         /// </summary>
         public Container Build()
         {
-            foreach (var (type, r) in _hierarchy)
+            foreach (Registration r in _hierarchy)
             {
+                Type type = r.ImplementationType;
                 Component found = (Component)UnityEngine.Object.FindAnyObjectByType(type, FindObjectsInactive.Include);
                 if (found == null)
                     throw new VContainerException(type, $"Component {type.Name} is not in this scene's hierarchy");
@@ -92,7 +93,7 @@ namespace VContainer
                 r.HasInstance = true;
             }
             var container = new Container(_registrations);
-            foreach (var (_, r) in _hierarchy)
+            foreach (Registration r in _hierarchy)
                 container.Inject(r.Instance);
             foreach (Registration r in _registrations)
                 if (r.IsEntryPoint) container.Get(r);
