@@ -278,7 +278,7 @@ namespace UnityEngine
             if (d.sqrMagnitude < 1e-12f) return hits;
             foreach (Collider c in s_Colliders.ToArray())
             {
-                if (!Accept(c, mask, q) || !c.RaycastShape(origin, d, maxDistance, radius, out float t, out Vector3 n) || t > maxDistance) continue;
+                if (!Accept(c, mask, q) || !c.RaycastShape(origin, d, maxDistance, radius, out float t, out Vector3 n)) continue;
                 hits.Add(new RaycastHit { distance = t, normal = n, point = origin + d * t - n * radius, collider = c });
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
