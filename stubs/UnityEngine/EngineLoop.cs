@@ -75,7 +75,6 @@ namespace UnityEngine
             while (Time.s_FixedTime + fdt <= Time.s_Time + 1e-5f)
             {
                 Time.s_FixedTime += fdt;
-                Time.s_FixedUnscaledTime += fdt;
                 Time.s_InFixedStep = true;
                 try
                 {
@@ -467,7 +466,6 @@ namespace UnityEngine
             foreach (GameObject go in s_GameObjects.ToArray())
                 if (!go.destroyed && go.transform.m_Parent == null && !go.m_DontDestroyOnLoad) DestroyNow(go);
             s_PendingDestroy.RemoveAll(p => p.obj.destroyed);
-            Time.s_LevelLoadTime = Time.s_Time;
             SceneManager.CompleteLoad(target.Value);
         }
     }
