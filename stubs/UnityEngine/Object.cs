@@ -102,8 +102,8 @@ namespace UnityEngine
             }
             else if (parent != null)
             {
-                if (worldSpace) { ct.SetParent(parent, false); ct.SetPositionAndRotation(st.position, st.rotation); }
-                else ct.SetParent(parent, false);
+                ct.SetParent(parent, false);
+                if (worldSpace) ct.SetPositionAndRotation(st.position, st.rotation);
             }
             else
             {
