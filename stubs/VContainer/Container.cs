@@ -39,7 +39,6 @@ namespace VContainer
         internal Func<IObjectResolver, object> Factory;
         internal object Instance;
         internal bool HasInstance;
-        internal bool OwnedByContainer;
         internal bool IsEntryPoint;
     }
 
@@ -80,7 +79,7 @@ namespace VContainer
                 object made = r.Factory != null ? r.Factory(this) : Construct(r.ImplementationType);
                 r.Instance = made;
                 r.HasInstance = true;
-                if (r.OwnedByContainer && made is IDisposable && !(made is UnityEngine.Object)) _owned.Add(made);
+                if (made is IDisposable && !(made is UnityEngine.Object)) _owned.Add(made);
                 return made;
             }
             finally { _resolving.Remove(r); }

@@ -43,14 +43,14 @@ namespace VContainer
 
         public RegistrationBuilder Register<TInterface, TImplementation>(Lifetime lifetime) where TImplementation : TInterface
         {
-            var r = new Registration { ImplementationType = typeof(TImplementation), OwnedByContainer = true };
+            var r = new Registration { ImplementationType = typeof(TImplementation) };
             r.ServiceTypes.Add(typeof(TInterface));
             return Add(r);
         }
 
         public RegistrationBuilder Register<T>(Func<IObjectResolver, T> factory, Lifetime lifetime)
         {
-            var r = new Registration { ImplementationType = typeof(T), Factory = c => factory(c), OwnedByContainer = true };
+            var r = new Registration { ImplementationType = typeof(T), Factory = c => factory(c) };
             r.ServiceTypes.Add(typeof(T));
             return Add(r);
         }
@@ -64,7 +64,7 @@ namespace VContainer
 
         public RegistrationBuilder RegisterEntryPoint<T>(Lifetime lifetime)
         {
-            var r = new Registration { ImplementationType = typeof(T), OwnedByContainer = true, IsEntryPoint = true };
+            var r = new Registration { ImplementationType = typeof(T), IsEntryPoint = true };
             r.ServiceTypes.Add(typeof(T));
             return Add(r);
         }
