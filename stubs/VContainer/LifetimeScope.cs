@@ -10,7 +10,6 @@ namespace VContainer.Unity
     public class LifetimeScope : MonoBehaviour
     {
         private readonly List<ITickable> _tickables = new List<ITickable>();
-        private bool _hooked;
 
         public IObjectResolver Container { get; private set; }
 
@@ -29,12 +28,8 @@ namespace VContainer.Unity
             Container = container;
             foreach (Registration r in container.Registrations)
                 if (r.IsEntryPoint && r.Instance is ITickable tickable) _tickables.Add(tickable);
-            if (_tickables.Count > 0 && !_hooked)
-            {
-                // Ticks run each frame before the behaviours' Update, after the input devices took the frame's state.
-                EngineLoop.BeforeUpdate += TickEntryPoints;
-                _hooked = true;
-            }
+            // Ticks run each frame before the behaviours' Update, after the input devices took the frame's state.
+            if (_tickables.Count > 0) EngineLoop.BeforeUpdate += TickEntryPoints;
         }
 
         private void TickEntryPoints()
@@ -48,8 +43,7 @@ namespace VContainer.Unity
 
         protected virtual void OnDestroy()
         {
-            if (_hooked) EngineLoop.BeforeUpdate -= TickEntryPoints;
-            _hooked = false;
+            EngineLoop.BeforeUpdate -= TickEntryPoints; // nothing happens when it was never added
             _tickables.Clear();
             Container?.Dispose();
         }
