@@ -175,9 +175,6 @@ namespace UnityEngine
             if (was) HierarchyActiveChanged(root, false);
         }
 
-        /// <summary>The live GameObjects, in creation order.</summary>
-        public static IReadOnlyList<GameObject> GameObjects => AllGameObjects();
-
         private static void Raise(Action a)
         {
             if (a == null) return;

@@ -84,9 +84,8 @@ namespace UnityEngine.UI
         private static bool Same(string a, string b) => string.Equals(a?.Trim(), b, StringComparison.OrdinalIgnoreCase);
 
         private static IEnumerable<Canvas> Canvases() =>
-            EngineLoop.GameObjects
-                .Select(g => g.GetComponent<Canvas>())
-                .Where(c => c != null && c.isActiveAndEnabled && c.renderMode != RenderMode.WorldSpace && c.isRootCanvas)
+            Object.FindObjectsByType<Canvas>(FindObjectsSortMode.None)
+                .Where(c => c.isActiveAndEnabled && c.renderMode != RenderMode.WorldSpace && c.isRootCanvas)
                 .OrderBy(c => c.sortingOrder) // a stable sort: equal orders stay in creation order
                 .ToList();
 
