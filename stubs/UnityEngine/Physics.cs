@@ -15,8 +15,6 @@ namespace UnityEngine
 
         internal static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
         internal static readonly List<Collider> s_Colliders = new List<Collider>();
-        private static readonly bool[,] s_IgnoreLayers = new bool[32, 32];
-        private static readonly HashSet<(Collider, Collider)> s_IgnorePairs = new HashSet<(Collider, Collider)>();
         private static Dictionary<(Collider, Collider), Contact> s_Contacts = new Dictionary<(Collider, Collider), Contact>();
         private static HashSet<(Collider, Collider)> s_Triggers = new HashSet<(Collider, Collider)>();
 
@@ -46,17 +44,10 @@ namespace UnityEngine
         public static int defaultSolverIterations { get; set; } = 6;
 
         public static void SyncTransforms() { }
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { s_IgnoreLayers[a, b] = ignore; s_IgnoreLayers[b, a] = ignore; }
-        public static bool GetIgnoreLayerCollision(int a, int b) => s_IgnoreLayers[a, b];
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
-        {
-            if (ignore) { s_IgnorePairs.Add(Key(a, b)); } else s_IgnorePairs.Remove(Key(a, b));
-        }
-        public static bool GetIgnoreCollision(Collider a, Collider b) => s_IgnorePairs.Contains(Key(a, b));
 
         internal static void ResetWorld()
         {
-            s_Bodies.Clear(); s_Colliders.Clear(); s_IgnorePairs.Clear();
+            s_Bodies.Clear(); s_Colliders.Clear();
             s_Contacts.Clear(); s_Triggers.Clear();
             gravity = new Vector3(0f, -9.81f, 0f);
             queriesHitTriggers = true;
@@ -102,9 +93,6 @@ namespace UnityEngine
             SendTriggerMessages(triggers);
         }
 
-        private static bool Collides(Collider a, Collider b) =>
-            !s_IgnoreLayers[a.gameObject.layer & 31, b.gameObject.layer & 31] && !s_IgnorePairs.Contains(Key(a, b));
-
         private static void Resolve(Entry[] world, Dictionary<(Collider, Collider), Contact> contacts)
         {
             const float skin = 0.002f;
@@ -122,7 +110,7 @@ namespace UnityEngine
                     if (eb.dynamic && a.GetInstanceID() > b.GetInstanceID()) continue;
                     Bounds ba = a.bounds, bb = eb.dynamic ? b.bounds : eb.bounds;
                     if (!Penetration(ba, bb, out Vector3 n, out float depth) || depth < -skin) continue;
-                    if (!Collides(a, b) || !ShapesTouch(a, b, ba, bb, skin)) continue;
+                    if (!ShapesTouch(a, b, ba, bb, skin)) continue;
                     Vector3 rel = ra.linearVelocity - (rbb != null ? rbb.linearVelocity : Vector3.zero);
                     if (depth > 0f)
                     {
@@ -200,7 +188,7 @@ namespace UnityEngine
                     Collider a = ea.collider, b = eb.collider;
                     if (!a.isTrigger && !b.isTrigger) continue;
                     if ((ea.body == null && eb.body == null) || (ea.body != null && ReferenceEquals(ea.body, eb.body))) continue;
-                    if (!ea.bounds.Intersects(eb.bounds) || !Collides(a, b) || !ShapesTouch(a, b, ea.bounds, eb.bounds, 0f)) continue;
+                    if (!ea.bounds.Intersects(eb.bounds) || !ShapesTouch(a, b, ea.bounds, eb.bounds, 0f)) continue;
                     set.Add(Key(a, b));
                 }
             return set;
