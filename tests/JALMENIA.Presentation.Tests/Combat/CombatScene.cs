@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using JALMENIA.Core.Combat;
 using JALMENIA.Core.Input;
 using JALMENIA.Core.Time;
@@ -13,15 +12,6 @@ namespace JALMENIA.Presentation.Tests.Combat
     /// <summary>Builds the scene pieces the combat tests share, as a scene file would hold them.</summary>
     internal static class CombatScene
     {
-        public static T Set<T>(T target, string field, object value)
-        {
-            FieldInfo f = null;
-            for (Type t = target.GetType(); f == null && t != null; t = t.BaseType)
-                f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            f.SetValue(target, value);
-            return target;
-        }
-
         public static GameObject Floor()
         {
             var floor = new GameObject("Floor");

@@ -13,6 +13,7 @@ using UnityEngine;
 using VContainer;
 using Xunit;
 using static JALMENIA.Presentation.Tests.Combat.CombatScene;
+using static JALMENIA.Tests.Support.Serialized;
 
 namespace JALMENIA.Presentation.Tests.Combat
 {

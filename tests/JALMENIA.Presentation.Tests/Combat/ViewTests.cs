@@ -12,6 +12,7 @@ using JALMENIA.Services.Quest;
 using UnityEngine;
 using Xunit;
 using static JALMENIA.Presentation.Tests.Combat.CombatScene;
+using static JALMENIA.Tests.Support.Serialized;
 
 namespace JALMENIA.Presentation.Tests.Combat
 {

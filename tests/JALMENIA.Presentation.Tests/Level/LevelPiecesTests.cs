@@ -3,6 +3,7 @@ using JALMENIA.Core.Quest;
 using JALMENIA.Core.Story;
 using JALMENIA.Presentation.Level;
 using JALMENIA.Presentation.NPC;
+using JALMENIA.Tests.Support;
 using UnityEngine;
 using Xunit;
 
@@ -17,10 +18,10 @@ namespace JALMENIA.Presentation.Tests.Level
                 ("npc.aunt.1", "Kolyemi kaybettim."), ("npc.aunt.2", "Bulur musun?"));
             var player = w.Player(new Vector3(0f, 0f, -20f));
             var aunt = w.Zone<NpcDialogueTrigger>(Vector3.zero);
-            LevelWorld.Set(aunt, "nameKey", "npc.aunt");
-            LevelWorld.Set(aunt, "lineKeys", new[] { "npc.aunt.1", "npc.aunt.2" });
-            LevelWorld.Set(aunt, "startsQuestOnComplete", true);
-            LevelWorld.Set(aunt, "questId", "quest_necklace");
+            Serialized.Set(aunt, "nameKey", "npc.aunt");
+            Serialized.Set(aunt, "lineKeys", new[] { "npc.aunt.1", "npc.aunt.2" });
+            Serialized.Set(aunt, "startsQuestOnComplete", true);
+            Serialized.Set(aunt, "questId", "quest_necklace");
             aunt.Init(w.Quests, w.Dialogue, w.Input, w.Hud, w.Loc);
 
             w.Walk(player, Vector3.zero);
@@ -60,10 +61,10 @@ namespace JALMENIA.Presentation.Tests.Level
             using var w = new LevelWorld();
             var player = w.Player(new Vector3(0f, 0f, -20f));
             var teleporter = w.Zone<ArcadeTeleporter>(new Vector3(10f, 0f, 0f));
-            LevelWorld.Set(teleporter, "destination", LevelWorld.Point(new Vector3(50f, 0f, 50f)));
+            Serialized.Set(teleporter, "destination", LevelWorld.Point(new Vector3(50f, 0f, 50f)));
             teleporter.Init(w.Input, w.Hud, w.Loc);
             var dispenser = w.Zone<ArcadeTokenDispenser>(new Vector3(20f, 0f, 0f));
-            LevelWorld.Set(dispenser, "teleporter", teleporter);
+            Serialized.Set(dispenser, "teleporter", teleporter);
             dispenser.Init(w.Input, w.Hud, w.Loc);
 
             w.Walk(player, new Vector3(10f, 0f, 0f));
@@ -87,7 +88,7 @@ namespace JALMENIA.Presentation.Tests.Level
         {
             using var w = new LevelWorld();
             var door = new GameObject("Door").AddComponent<QuestDoor>();
-            LevelWorld.Set(door, "questId", "quest_table7");
+            Serialized.Set(door, "questId", "quest_table7");
             door.Init(w.Quests);
 
             w.Quests.StartQuest("quest_table7");
@@ -184,7 +185,7 @@ namespace JALMENIA.Presentation.Tests.Level
         private static ArenaRoot Arena(ArenaId id, float width)
         {
             var root = new GameObject(id.ToString()).AddComponent<ArenaRoot>();
-            LevelWorld.Set(root, "id", id);
+            Serialized.Set(root, "id", id);
             var floor = new GameObject("Floor");
             floor.transform.SetParent(root.transform, false);
             floor.AddComponent<BoxCollider>().size = new Vector3(width, 1f, width);

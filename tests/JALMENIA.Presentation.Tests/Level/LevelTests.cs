@@ -7,6 +7,7 @@ using JALMENIA.Presentation.Combat;
 using JALMENIA.Presentation.Level;
 using JALMENIA.Presentation.NPC;
 using JALMENIA.Services.Movement;
+using JALMENIA.Tests.Support;
 using UnityEngine;
 using Xunit;
 
@@ -47,13 +48,13 @@ namespace JALMENIA.Presentation.Tests.Level
                 ("npc.photo.greet", "Çayı götür."), ("npc.uncle", "Amca"), ("npc.uncle.thanks", "Sağ ol!"));
             var player = w.Player(new Vector3(0f, 0f, -20f));
             var photographer = w.Zone<PhotographerNpc>(new Vector3(10f, 0f, 0f));
-            LevelWorld.Set(photographer, "nameKey", "npc.photo");
-            LevelWorld.Set(photographer, "greetLineKey", "npc.photo.greet");
+            Serialized.Set(photographer, "nameKey", "npc.photo");
+            Serialized.Set(photographer, "greetLineKey", "npc.photo.greet");
             photographer.Init(w.Quests, w.Dialogue, w.Input, w.Hud, w.Loc, w.Carry);
             var uncle = w.Zone<TeaDeliveryTarget>(new Vector3(20f, 0f, 0f));
-            LevelWorld.Set(uncle, "nameKey", "npc.uncle");
-            LevelWorld.Set(uncle, "thankLineKey", "npc.uncle.thanks");
-            LevelWorld.Set(uncle, "starTokenId", "star_tea");
+            Serialized.Set(uncle, "nameKey", "npc.uncle");
+            Serialized.Set(uncle, "thankLineKey", "npc.uncle.thanks");
+            Serialized.Set(uncle, "starTokenId", "star_tea");
             uncle.Init(w.Quests, w.Collectibles, w.Dialogue, w.Input, w.Hud, w.Loc, w.Carry);
 
             w.Walk(player, new Vector3(10f, 0f, 0f));
@@ -128,7 +129,7 @@ namespace JALMENIA.Presentation.Tests.Level
             var rider = player.AddComponent<PlayerRideController>();
             var body = player.GetComponent<Rigidbody>();
             var pipe = w.Zone<ArcadePassage>(Vector3.zero);
-            LevelWorld.Set(pipe, "drainWaypoints", new[] { LevelWorld.Point(new Vector3(0f, 0f, 10f)), LevelWorld.Point(new Vector3(10f, 0f, 10f)) });
+            Serialized.Set(pipe, "drainWaypoints", new[] { LevelWorld.Point(new Vector3(0f, 0f, 10f)), LevelWorld.Point(new Vector3(10f, 0f, 10f)) });
             pipe.Init(w.Input, w.Hud, w.Loc);
 
             w.Walk(player, Vector3.zero);
@@ -153,7 +154,7 @@ namespace JALMENIA.Presentation.Tests.Level
             using var w = new LevelWorld();
             var player = w.Player(new Vector3(0f, 0f, 0f));
             var plane = w.Zone<DeathPlaneZone>(new Vector3(0f, -20f, 0f), 10f);
-            LevelWorld.Set(plane, "respawnPoint", LevelWorld.Point(new Vector3(0f, 1f, 0f)));
+            Serialized.Set(plane, "respawnPoint", LevelWorld.Point(new Vector3(0f, 1f, 0f)));
             plane.Init(w.Health);
 
             player.GetComponent<Rigidbody>().useGravity = true;

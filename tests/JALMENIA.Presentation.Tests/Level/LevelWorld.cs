@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using JALMENIA.Core.Localization;
 using JALMENIA.Domain.Localization;
 using JALMENIA.Infrastructure.Input;
@@ -12,6 +11,7 @@ using JALMENIA.Services.Dialogue;
 using JALMENIA.Services.HUD;
 using JALMENIA.Services.Quest;
 using JALMENIA.Services.Story;
+using JALMENIA.Tests.Support;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -44,7 +44,7 @@ namespace JALMENIA.Presentation.Tests.Level
             var table = ScriptableObject.CreateInstance<LocalizationTable>();
             var entries = new List<LocalizationTable.Entry>();
             foreach (var (key, value) in texts) entries.Add(new LocalizationTable.Entry { key = key, value = value });
-            Set(table, "entries", entries);
+            Serialized.Set(table, "entries", entries);
             Loc = new UnityLocalizationService(new[] { table }, LocaleCode.TR);
             Hud.OnShowPrompt += t => Prompt = t;
             Hud.OnHidePrompt += () => Prompt = null;
@@ -92,15 +92,6 @@ namespace JALMENIA.Presentation.Tests.Level
             EngineLoop.Step();
             Keyboard.current.SetButton("e", false);
             EngineLoop.Step();
-        }
-
-        public static T Set<T>(T target, string field, object value)
-        {
-            FieldInfo f = null;
-            for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
-                f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            f.SetValue(target, value);
-            return target;
         }
 
         public void Dispose()
