@@ -1,7 +1,6 @@
 using System;
 using JALMENIA.Core.Combat;
 using JALMENIA.Core.Input;
-using JALMENIA.Core.Time;
 using JALMENIA.Presentation.Combat;
 using UnityEngine;
 using VContainer;
@@ -44,14 +43,6 @@ namespace JALMENIA.Presentation.Tests.Combat
     {
         public static Action<IContainerBuilder> Setup;
         protected override void Configure(IContainerBuilder builder) => Setup?.Invoke(builder);
-    }
-
-    internal sealed class EngineClock : IGameClock
-    {
-        public float DeltaTime => Time.deltaTime;
-        public float FixedDeltaTime => Time.fixedDeltaTime;
-        public float TimeSinceStartup => Time.realtimeSinceStartup;
-        public bool IsPaused => Time.timeScale == 0f;
     }
 
     /// <summary>The player's buttons and look, as the host's keys would set them.</summary>

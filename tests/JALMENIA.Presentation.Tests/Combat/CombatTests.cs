@@ -3,6 +3,7 @@ using JALMENIA.Core.Match;
 using JALMENIA.Core.Time;
 using JALMENIA.Domain.Bots;
 using JALMENIA.Domain.Combat;
+using JALMENIA.Infrastructure.Time;
 using JALMENIA.Presentation.Bots;
 using JALMENIA.Presentation.Camera;
 using JALMENIA.Presentation.Combat;
@@ -48,7 +49,7 @@ namespace JALMENIA.Presentation.Tests.Combat
             catalog.SetWeapons(new[] { balloon });
             var input = new FakeInput();
             var net = new FakeNet();
-            var throwables = new ThrowableService(catalog, new EngineClock());
+            var throwables = new ThrowableService(catalog, new UnityGameClock());
             Weapons(thrower, input, throwables, net);
 
             Step(2);                                   // released once: armed
@@ -76,7 +77,7 @@ namespace JALMENIA.Presentation.Tests.Combat
             pickup.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
             Set(pickup.AddComponent<WaterGunPickup>(), "kind", WaterGunKind.Pistol);
             var input = new FakeInput();
-            var tc = Weapons(player, input, new ThrowableService(ThrowableCatalog.Defaults(), new EngineClock()), new FakeNet());
+            var tc = Weapons(player, input, new ThrowableService(ThrowableCatalog.Defaults(), new UnityGameClock()), new FakeNet());
 
             Step(3);
             Assert.True(tc.HasWaterGun);
@@ -105,7 +106,7 @@ namespace JALMENIA.Presentation.Tests.Combat
         {
             TestScope.Setup = b =>
             {
-                b.RegisterInstance<IGameClock>(new EngineClock());
+                b.RegisterInstance<IGameClock>(new UnityGameClock());
                 b.RegisterEntryPoint<MatchService>(Lifetime.Singleton).As<IMatchService>();
             };
             new GameObject("Scope").AddComponent<TestScope>();

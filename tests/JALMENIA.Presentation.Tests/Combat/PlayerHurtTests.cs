@@ -1,4 +1,5 @@
 using JALMENIA.Core.Combat;
+using JALMENIA.Infrastructure.Time;
 using JALMENIA.Presentation.Combat;
 using JALMENIA.Services.Combat;
 using JALMENIA.Services.Quest;
@@ -22,7 +23,7 @@ namespace JALMENIA.Presentation.Tests.Combat
         [Fact]
         public void A_hurt_player_sees_a_flash_and_spills_the_tea_and_is_respawned_when_the_hearts_run_out()
         {
-            var health = new HealthService(new EngineClock());
+            var health = new HealthService(new UnityGameClock());
             var carry = new CarryService();
             var player = Body("Player", Vector3.zero);
             var respawn = player.AddComponent<PlayerRespawnController>();
