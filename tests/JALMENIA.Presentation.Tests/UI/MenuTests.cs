@@ -7,6 +7,7 @@ using JALMENIA.Infrastructure.Net;
 using JALMENIA.Infrastructure.Time;
 using JALMENIA.Presentation.Dialogue;
 using JALMENIA.Presentation.HUD;
+using JALMENIA.Presentation.Tests.Combat;
 using JALMENIA.Services.Combat;
 using JALMENIA.Services.Dialogue;
 using JALMENIA.Services.Match;
@@ -23,7 +24,7 @@ namespace JALMENIA.Presentation.Tests.UI
 
         public void Dispose()
         {
-            UIScope.Setup = null;
+            TestScope.Setup = null;
             EngineLoop.Reset();
         }
 
@@ -51,13 +52,13 @@ namespace JALMENIA.Presentation.Tests.UI
         public void The_team_lobby_lists_the_teams_and_shows_the_start_button_to_the_host_only()
         {
             var net = new LocalLoopbackSessionService();
-            UIScope.Setup = b =>
+            TestScope.Setup = b =>
             {
                 b.RegisterInstance<IGameClock>(new UnityGameClock());
                 b.RegisterEntryPoint<MatchService>(Lifetime.Singleton).As<IMatchService>();
                 b.RegisterInstance<INetworkSessionService>(net);
             };
-            var scope = new GameObject("Scope").AddComponent<UIScope>();
+            var scope = new GameObject("Scope").AddComponent<TestScope>();
             var match = scope.Container.Resolve<IMatchService>();
             match.Register("Ali", Team.Red);
             match.Register("Can", Team.Blue);

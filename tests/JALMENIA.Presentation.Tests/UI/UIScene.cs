@@ -7,8 +7,6 @@ using JALMENIA.Services.HUD;
 using JALMENIA.Services.Match;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using VContainer;
-using VContainer.Unity;
 
 namespace JALMENIA.Presentation.Tests.UI
 {
@@ -36,13 +34,6 @@ namespace JALMENIA.Presentation.Tests.UI
             EngineLoop.BeforeUpdate -= Match.Tick;
             EngineLoop.Reset();
         }
-    }
-
-    /// <summary>A lifetime scope whose registrations the test gives.</summary>
-    internal sealed class UIScope : LifetimeScope
-    {
-        public static Action<IContainerBuilder> Setup;
-        protected override void Configure(IContainerBuilder builder) => Setup?.Invoke(builder);
     }
 
     internal static class Keys
