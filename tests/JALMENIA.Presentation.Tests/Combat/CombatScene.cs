@@ -1,8 +1,6 @@
 using System;
-using System.Reflection;
 using JALMENIA.Core.Combat;
 using JALMENIA.Core.Input;
-using JALMENIA.Core.Time;
 using JALMENIA.Presentation.Combat;
 using UnityEngine;
 using VContainer;
@@ -13,15 +11,6 @@ namespace JALMENIA.Presentation.Tests.Combat
     /// <summary>Builds the scene pieces the combat tests share, as a scene file would hold them.</summary>
     internal static class CombatScene
     {
-        public static T Set<T>(T target, string field, object value)
-        {
-            FieldInfo f = null;
-            for (Type t = target.GetType(); f == null && t != null; t = t.BaseType)
-                f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            f.SetValue(target, value);
-            return target;
-        }
-
         public static GameObject Floor()
         {
             var floor = new GameObject("Floor");
@@ -54,14 +43,6 @@ namespace JALMENIA.Presentation.Tests.Combat
     {
         public static Action<IContainerBuilder> Setup;
         protected override void Configure(IContainerBuilder builder) => Setup?.Invoke(builder);
-    }
-
-    internal sealed class EngineClock : IGameClock
-    {
-        public float DeltaTime => Time.deltaTime;
-        public float FixedDeltaTime => Time.fixedDeltaTime;
-        public float TimeSinceStartup => Time.realtimeSinceStartup;
-        public bool IsPaused => Time.timeScale == 0f;
     }
 
     /// <summary>The player's buttons and look, as the host's keys would set them.</summary>
