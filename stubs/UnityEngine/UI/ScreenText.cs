@@ -75,6 +75,7 @@ namespace UnityEngine.UI
         private static string CaptureGui()
         {
             s_Gui.Clear();
+            GUIScreen.Clear(); // the player never clears the IMGUI screen otherwise, and it would grow with each dump
             s_Capturing = true;
             try { EngineLoop.Broadcast("OnGUI"); }
             finally { s_Capturing = false; }
