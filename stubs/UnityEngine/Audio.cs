@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine's audio components. Nothing is heard: AudioSource records what it
-// is told to play and keeps its state; AudioListener keeps the global pause and volume switches.
+// is told to play, keeps its state and writes each clip it starts to the console ("♪ ThrowLob"), the
+// way the text screen stands in for the display; AudioListener keeps the global pause and volume switches.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,10 +20,23 @@ namespace UnityEngine
         public readonly List<(AudioClip clip, float volumeScale)> playedOneShots = new List<(AudioClip, float)>();
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale) => playedOneShots.Add((clip, volumeScale));
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            playedOneShots.Add((clip, volumeScale));
+            Heard(clip);
+        }
 
         // A clip has no length here, so a started clip plays until stopped.
-        public void Play() => isPlaying = clip != null;
+        public void Play()
+        {
+            isPlaying = clip != null;
+            Heard(clip);
+        }
+
+        private static void Heard(AudioClip clip)
+        {
+            if (clip != null) Console.WriteLine("♪ " + clip.name);
+        }
         public void Stop() => isPlaying = false;
     }
 
