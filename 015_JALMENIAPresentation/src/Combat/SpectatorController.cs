@@ -1,12 +1,14 @@
 using JALMENIA.Core.Match;
 using JALMENIA.Presentation.Camera;
+using JALMENIA.Presentation.HUD;
 using UnityEngine;
 
 namespace JALMENIA.Presentation.Combat
 {
     /// <summary>
     /// Added to an eliminated player: hands the follow camera to a participant still in play
-    /// (teammates first) and moves on to the next one when the watched player goes out.
+    /// (teammates first) and moves on to the next one when the watched player goes out; the HUD's
+    /// spectate banner names the watched player.
     /// </summary>
     [DisallowMultipleComponent]
     public sealed class SpectatorController : MonoBehaviour
@@ -29,6 +31,7 @@ namespace JALMENIA.Presentation.Combat
         {
             _active = false;
             _watched = null;
+            GameHUD.SetSpectateName(null);
         }
 
         private void Update()
@@ -50,6 +53,7 @@ namespace JALMENIA.Presentation.Combat
             if (next == null || next == _watched) return;
             _watched = next;
             _camera.SetSpectateTarget(next.transform);
+            GameHUD.SetSpectateName(next.DisplayName);
         }
     }
 }

@@ -7,6 +7,7 @@ using JALMENIA.Infrastructure.Time;
 using JALMENIA.Presentation.Bots;
 using JALMENIA.Presentation.Camera;
 using JALMENIA.Presentation.Combat;
+using JALMENIA.Presentation.HUD;
 using JALMENIA.Presentation.Level;
 using JALMENIA.Services.Combat;
 using JALMENIA.Services.Match;
@@ -116,6 +117,7 @@ namespace JALMENIA.Presentation.Tests.Combat
             Floor().transform.SetParent(arena.transform, true);
             ArenaRoot.Apply(ArenaId.PoolDay);
             new GameObject("Rounds").AddComponent<RoundSpawnDirector>();
+            new GameObject("HUD").AddComponent<GameHUD>();
             MatchParticipant Join(string name, Team team, Vector3 at)
             {
                 var p = Body(name, at).AddComponent<MatchParticipant>();
@@ -140,6 +142,7 @@ namespace JALMENIA.Presentation.Tests.Combat
             Assert.False(ada.GetComponentInChildren<MeshRenderer>(true).enabled);
             Assert.True(cam.IsSpectating);
             Assert.True(Vector3.Distance(cam.transform.position, cy.transform.position) < 2f);   // a teammate first
+            Assert.Contains("←   Cy   →", UnityEngine.UI.ScreenText.Dump());                          // named on the spectate banner
 
             cy.GetComponent<PlayerWetness>().Splash(500f, false);                                // red is out: round over
             EngineLoop.RunFor(MatchService.RoundOverHoldSeconds + MatchService.CountdownSeconds + 0.5f);
