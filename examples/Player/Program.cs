@@ -8,13 +8,18 @@
 //   click LABEL                        clicks the shown button whose label (or object name) is LABEL
 //   drag NAME DX DY                    drags the mouse by DX, DY pixels over the shown object NAME (PreviewImage)
 //   type FIELD TEXT                    types TEXT into the input field named FIELD (NickInput, CodeInput)
-//   wait N                             runs N frames (60 a second)
+//   keys TEXT                          types TEXT on the keyboard (the HUD chat: tap enter, keys TEXT, tap enter)
+//   disconnect                         the online session's connection drops, as a lost network's would
+//   wait N                             runs N frames (60 a second; at real time while the game awaits a delay)
 //   screen                             prints the screen
-// Every command but wait and screen runs one frame; the screen is printed after each command.
+// Every command but wait and screen runs one frame; the screen is printed after each command, after the lines
+// the frame logged and the sounds it played ("♪ clip").
 // Options: --offline (no network root: the local loopback session), --prefs FILE (PlayerPrefs kept in FILE).
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
+using Fusion;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -95,8 +100,23 @@ namespace JALMENIA.Player
                     field.text = f.Length > 1 ? f[1] : "";
                     EngineLoop.Step();
                     break;
+                case "keys":
+                    Keyboard.current.Type(arg);
+                    EngineLoop.Step();
+                    break;
+                case "disconnect":
+                    var runner = UnityEngine.Object.FindObjectsByType<NetworkRunner>(FindObjectsSortMode.None).FirstOrDefault(r => r.IsRunning);
+                    if (runner == null) throw new ArgumentException("no online session");
+                    runner.Disconnect();
+                    EngineLoop.Step();
+                    break;
                 case "wait":
-                    EngineLoop.Step(arg.Length == 0 ? 1 : (int)Number(arg));
+                    for (int i = arg.Length == 0 ? 1 : (int)Number(arg); i > 0; i--)
+                    {
+                        // While the game awaits a real-time delay (the reconnect's), frames keep to real time.
+                        if (System.Threading.Timer.ActiveCount > 0) Thread.Sleep((int)(EngineLoop.FrameDeltaTime * 1000f));
+                        EngineLoop.Step();
+                    }
                     break;
                 case "screen":
                     break;

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using JALMENIA.Core.Match;
 using JALMENIA.Core.Net;
@@ -50,6 +52,24 @@ namespace JALMENIA.Net.Tests
             Assert.False(scene.Session.CurrentCode.IsValid);
             Assert.Empty(NetworkedPlayerAvatar.All);
             Assert.Null(NetworkMatchController.Instance);
+        }
+
+        [Fact]
+        public async Task ALostConnectionReconnectsToTheSessionAndRespawnsTheAvatar()
+        {
+            var scene = NetScene.Build(blueBots: 0, redBots: 0);
+            PartyCode code = await scene.Session.HostAsync();
+            var states = new List<NetworkSessionState>();
+            scene.Session.StateChanged += states.Add;
+
+            scene.Session.GetComponent<global::Fusion.NetworkRunner>().Disconnect();
+            // The first attempt waits 1.5 s of real time.
+            for (var end = DateTime.UtcNow.AddSeconds(5); scene.Session.State != NetworkSessionState.InGame && DateTime.UtcNow < end; Thread.Sleep(20))
+                EngineLoop.Step();
+
+            Assert.Equal(new[] { NetworkSessionState.Reconnecting, NetworkSessionState.Connecting, NetworkSessionState.InGame }, states);
+            Assert.Equal(code, scene.Session.CurrentCode);
+            Assert.Single(NetworkedPlayerAvatar.All, a => a.IsLocalPlayer);
         }
 
         [Fact]

@@ -1,10 +1,11 @@
 // Stand-in for the Fusion runtime's NetworkRunner: a local, in-process runner. StartGame in Shared mode joins a
 // session by name held in this process (the first runner there is the master client; players get ids 1, 2, ...
 // in join order). The runner spawns and despawns network objects, ticks FixedUpdateNetwork at its tick rate and
-// Render every frame from its own Update, and raises the callbacks of its listeners.
+// Render every frame from its own Update, and raises the callbacks of its listeners; Disconnect drops its connection.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Fusion.Sockets;
 using UnityEngine;
 
 namespace Fusion
@@ -83,13 +84,24 @@ namespace Fusion
             return Task.CompletedTask;
         }
 
-        private void LeaveSession()
+        /// <summary>Host side: the connection drops, as a lost network would. The runner leaves the session (which stays
+        /// in this process, to be rejoined), raises OnDisconnectedFromServer, despawns its objects and raises OnShutdown.</summary>
+        public void Disconnect()
+        {
+            if (!IsRunning) return;
+            LeaveSession(keepSession: true);
+            Raise(cb => cb.OnDisconnectedFromServer(this, NetDisconnectReason.Timeout));
+            foreach (var obj in _objects.ToArray()) DespawnInternal(obj, false);
+            Raise(cb => cb.OnShutdown(this, ShutdownReason.ConnectionTimeout));
+        }
+
+        private void LeaveSession(bool keepSession = false)
         {
             IsRunning = false;
             IsShutdown = true;
             _session.Runners.Remove(this);
             _session.Info.PlayerCount = _session.Runners.Count;
-            if (_session.Runners.Count == 0) s_Sessions.Remove(_session.Name);
+            if (_session.Runners.Count == 0 && !keepSession) s_Sessions.Remove(_session.Name);
         }
 
         /// <summary>A runner destroyed while running ends its session quietly: its objects are despawned.</summary>

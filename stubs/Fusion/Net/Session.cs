@@ -8,7 +8,7 @@ namespace Fusion
 {
     public enum GameMode { Shared }
 
-    public enum ShutdownReason { Ok, IncompatibleConfiguration, GameIsFull }
+    public enum ShutdownReason { Ok, IncompatibleConfiguration, GameIsFull, ConnectionTimeout }
 
     public class SessionInfo
     {
@@ -83,7 +83,7 @@ namespace Fusion
 
 namespace Fusion.Sockets
 {
-    public enum NetDisconnectReason { Unknown }
+    public enum NetDisconnectReason { Unknown, Timeout }
     public enum NetConnectFailedReason { Timeout }
 }
 
