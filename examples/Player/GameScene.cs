@@ -6,10 +6,13 @@ using System.Reflection;
 using Fusion;
 using JALMENIA.Bootstrap;
 using JALMENIA.Bootstrap.Coop;
+using JALMENIA.Core.Audio;
 using JALMENIA.Domain.Audio;
+using JALMENIA.Domain.Characters;
 using JALMENIA.Domain.Combat;
 using JALMENIA.Net.Fusion;
 using JALMENIA.Presentation.Camera;
+using JALMENIA.Presentation.Character;
 using JALMENIA.Presentation.Combat;
 using JALMENIA.Presentation.HUD;
 using JALMENIA.Presentation.Level;
@@ -38,9 +41,26 @@ namespace JALMENIA.Player
                 return go;
             }
 
-            // The arenas: one root per ArenaId, each with a floor, two team halves and a spawn point.
+            // The arenas: one root per ArenaId, each with a floor, two team halves, a spawn point and a death
+            // plane under it.
             GameObject poolDay = BuildArena(Root, ArenaId.PoolDay, new Vector3(0f, 0f, 0f), 30f, 20f);
-            BuildArena(Root, ArenaId.PentagonPlayground, new Vector3(200f, 0f, 0f), 36f, 24f);
+            GameObject playground = BuildArena(Root, ArenaId.PentagonPlayground, new Vector3(200f, 0f, 0f), 36f, 24f);
+
+            // POOL DAY: the pool in the middle (water up to y 2) with two floats, a current across the blue half,
+            // and a water gun of each kind a few steps in front of the spawn.
+            Piece<WaterVolume>(poolDay, "Pool", new Vector3(0f, 1f, 0f), new Vector3(6f, 2f, 8f)).ConfigureSurfaceY(2f);
+            Piece<PoolFloatBob>(poolDay, "PoolFloat", new Vector3(-1.5f, 2f, 2.5f), new Vector3(1.2f, 0.3f, 1.2f));
+            Piece<PoolFloatBob>(poolDay, "PoolFloat", new Vector3(1.5f, 2f, -2.5f), new Vector3(1.2f, 0.3f, 1.2f));
+            Piece<WaterCurrentVolume>(poolDay, "WaterCurrent", new Vector3(-7f, 0.5f, 0f), new Vector3(2f, 1f, 12f));
+            foreach (var (kind, z) in new[] { (WaterGunKind.Pistol, -3f), (WaterGunKind.Rifle, 0f), (WaterGunKind.Sniper, 3f) })
+                Set(Piece<WaterGunPickup>(poolDay, "WaterGunPickup", new Vector3(8.5f, 0.5f, z), Vector3.one), "kind", kind);
+
+            // PENTAGON PLAYGROUND: a speed strip in front of the spawn, a bounce pad in the middle, a confetti
+            // cannon on the blue half and a dry dance floor beside the middle.
+            Piece<SpeedStrip>(playground, "SpeedStrip", new Vector3(8f, 0.5f, 0f), new Vector3(6f, 1f, 3f));
+            Piece<BouncePlatform>(playground, "BouncePlatform", new Vector3(0f, 0.25f, 0f), new Vector3(2f, 0.5f, 2f));
+            Piece<ConfettiCannon>(playground, "ConfettiCannon", new Vector3(-8f, 0.5f, 0f), new Vector3(2f, 1f, 2f));
+            Piece<DryZone>(playground, "DryZone", new Vector3(0f, 1f, 7f), new Vector3(4f, 2f, 3f)).GetComponent<Collider>().isTrigger = true;
 
             GameObject player = BuildCharacter(Root("Player"));
             player.tag = "Player";
@@ -48,6 +68,8 @@ namespace JALMENIA.Player
             player.AddComponent<PlayerWetness>();
             player.AddComponent<ThrowController>();
             player.AddComponent<PlayerRespawnController>();
+            player.AddComponent<PlayerBreathController>();
+            player.AddComponent<DebugMovementOverlay>();
 
             var cameraGo = Root("Main Camera");
             cameraGo.tag = "MainCamera";
@@ -64,18 +86,16 @@ namespace JALMENIA.Player
                 BuildProjectile(ThrowableDefinition.WaterBalloon(), i);
             }
 
-            // A water gun a few steps in front of the pool day spawn.
-            var gun = new GameObject("WaterGunPickup");
-            gun.transform.SetParent(poolDay.transform, false);
-            gun.transform.localPosition = new Vector3(8.5f, 0.5f, 0f);
-            gun.AddComponent<BoxCollider>().isTrigger = true;
-            gun.AddComponent<WaterGunPickup>();
-
             // Templates (prefabs) sit under an inactive root so they never run; Instantiate makes live copies.
             var prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
-            GameObject bot = BuildCharacter(new GameObject("BotTemplate"));
-            bot.transform.SetParent(prefabs.transform, false);
+            GameObject Template(string name)
+            {
+                var go = new GameObject(name);
+                go.transform.SetParent(prefabs.transform, false);
+                return go;
+            }
+            GameObject bot = BuildCharacter(Template("BotTemplate"));
 
             var coop = Root("CoopManager").AddComponent<CoopManager>();
             Set(coop, "player1", player);
@@ -87,8 +107,7 @@ namespace JALMENIA.Player
 
             if (withNetwork)
             {
-                GameObject avatar = BuildCharacter(new GameObject("NetworkPlayer"));
-                avatar.transform.SetParent(prefabs.transform, false);
+                GameObject avatar = BuildCharacter(Template("NetworkPlayer"));
                 avatar.AddComponent<NetworkObject>();
                 avatar.AddComponent<NetworkTransform>();
                 avatar.AddComponent<PlayerWetness>();
@@ -104,7 +123,8 @@ namespace JALMENIA.Player
             }
 
             var scope = Root("GameLifetimeScope").AddComponent<GameLifetimeScope>();
-            Set(scope, "audioCueProfile", ScriptableObject.CreateInstance<AudioCueProfile>());
+            Set(scope, "audioCueProfile", CueProfile());
+            Set(scope, "characterRoster", Roster(Template));
 
             // Loaded: every object wakes up, the scope last, since its Awake builds the container from the
             // components the scene holds.
@@ -123,7 +143,53 @@ namespace JALMENIA.Player
             go.AddComponent<MovementService>();
             var visuals = new GameObject("Visuals");
             visuals.transform.SetParent(go.transform, false);
+            go.AddComponent<CharacterAnimator>();
             return go;
+        }
+
+        /// <summary>A piece of an arena on its own box collider.</summary>
+        private static T Piece<T>(GameObject arena, string name, Vector3 localPosition, Vector3 size) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(arena.transform, false);
+            go.transform.localPosition = localPosition;
+            go.AddComponent<BoxCollider>().size = size;
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// The selectable characters: blank placeholder models (a body to render and an Animator) without names
+        /// (the roster calls them Character 1, 2, 3), and a blank locomotion controller.
+        /// </summary>
+        private static CharacterRoster Roster(Func<string, GameObject> newTemplate)
+        {
+            var entries = new List<CharacterRoster.Entry>();
+            for (int i = 1; i <= 3; i++)
+            {
+                GameObject model = newTemplate($"Character{i}");
+                model.AddComponent<Animator>();
+                var body = GameObject.CreatePrimitive(PrimitiveType.Capsule);
+                body.name = $"Character{i}Body";
+                body.transform.SetParent(model.transform, false);
+                body.transform.localPosition = new Vector3(0f, 1f, 0f);
+                entries.Add(new CharacterRoster.Entry { modelPrefab = model });
+            }
+            var roster = ScriptableObject.CreateInstance<CharacterRoster>();
+            Set(roster, "entries", entries);
+            Set(roster, "locomotionController", new RuntimeAnimatorController());
+            return roster;
+        }
+
+        /// <summary>A cue entry for every AudioCue, each with a blank placeholder clip named after its cue.</summary>
+        private static AudioCueProfile CueProfile()
+        {
+            var entries = new List<AudioCueProfile.CueEntry>();
+            foreach (AudioCue cue in Enum.GetValues<AudioCue>())
+                if (cue != AudioCue.None)
+                    entries.Add(new AudioCueProfile.CueEntry { Cue = cue, Clip = new AudioClip { name = cue.ToString() }, Volume = 1f, Pitch = 1f });
+            var profile = ScriptableObject.CreateInstance<AudioCueProfile>();
+            Set(profile, "entries", entries.ToArray());
+            return profile;
         }
 
         private static GameObject BuildArena(Func<string, GameObject> newRoot, ArenaId id, Vector3 centre, float length, float width)
@@ -150,6 +216,10 @@ namespace JALMENIA.Player
             spawn.transform.SetParent(root.transform, false);
             spawn.transform.localPosition = new Vector3(length / 2f - 3f, 0.1f, 0f);
             Set(arena, "spawnPoint", spawn.transform);
+
+            // Whoever walks off the arena falls into it and is put back at the spawn.
+            Set(Piece<DeathPlaneZone>(root, "DeathPlane", new Vector3(0f, -20f, 0f), new Vector3(length + 40f, 2f, width + 40f)),
+                "respawnPoint", spawn.transform);
             return root;
         }
 

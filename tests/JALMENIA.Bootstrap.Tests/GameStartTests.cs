@@ -77,13 +77,11 @@ namespace JALMENIA.Bootstrap.Tests
                 typeof(ICollectibleService), typeof(IQuestService), typeof(IDialogueService), typeof(ITossService),
                 typeof(ThrowableCatalog), typeof(IThrowableService), typeof(IProjectileNetSync), typeof(IMatchService),
                 typeof(IHealthService), typeof(IHUDService), typeof(IBossService), typeof(ICarryService),
-                typeof(IStoryService), typeof(IKeyService),
+                typeof(IStoryService), typeof(IKeyService), typeof(CharacterRoster),
             };
             foreach (Type t in services) Assert.NotNull(c.Resolve(t));
             Assert.Same(c.Resolve<IMatchService>(), c.Resolve<IMatchService>());
             Assert.IsType<LocalLoopbackSessionService>(c.Resolve<INetworkSessionService>());
-            // No roster in this scene: its callers catch the failed resolve.
-            Assert.Throws<VContainerException>(() => c.Resolve<CharacterRoster>());
 
             Click("PLAY");
             Click("PLAY");
@@ -152,6 +150,28 @@ namespace JALMENIA.Bootstrap.Tests
 
             Click("Devam Et");
             Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void Walking_into_the_pool_day_pool_swims_and_shows_the_breath_bar()
+        {
+            Start(withNetwork: false);
+            Click("PLAY");
+            Click("KAPALI");
+            Click("PLAY");
+            EngineLoop.RunFor(MatchServiceStart);
+            GameObject player = GameObject.FindWithTag("Player");
+            player.transform.position = new Vector3(0f, 0f, -6f);
+            Assert.DoesNotContain("AIR", ScreenText.Dump());
+
+            Keyboard.current.SetButton("w", true);
+            EngineLoop.RunFor(0.6f);
+            Keyboard.current.SetButton("w", false);
+            EngineLoop.RunFor(1f);
+
+            Assert.Equal(JALMENIA.Domain.Movement.MovementState.Swimming, player.GetComponent<JALMENIA.Services.Movement.MovementService>().CurrentState);
+            Assert.Contains("AIR", ScreenText.Dump());
+            Assert.InRange(player.GetComponent<PlayerBreathController>().BreathFraction01, 0.8f, 0.99f);
         }
     }
 }
