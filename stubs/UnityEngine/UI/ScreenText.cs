@@ -17,11 +17,13 @@ namespace UnityEngine.UI
         /// The screen as text: each active screen-space canvas in sorting order ("== name (order) =="), then in
         /// hierarchy order each visible text line and each button as "[label]" ("(disabled)" when it takes no
         /// clicks). Hidden objects, disabled components and anything at zero alpha (its own colour or a
-        /// CanvasGroup) are left out. Text drawn by OnGUI follows under "== GUI ==".
+        /// CanvasGroup) are left out. Text drawn by OnGUI follows under "== GUI ==". The rendered view itself is
+        /// not drawn: the first line gives the main camera's field of view ("== view (fov 78) ==").
         /// </summary>
         public static string Dump()
         {
             var sb = new StringBuilder();
+            if (Camera.main != null) sb.Append("== view (fov ").Append(Camera.main.fieldOfView.ToString("0", System.Globalization.CultureInfo.InvariantCulture)).AppendLine(") ==");
             foreach (Canvas canvas in Canvases())
             {
                 sb.Append("== ").Append(canvas.name).Append(" (").Append(canvas.sortingOrder).AppendLine(") ==");
