@@ -41,6 +41,7 @@ namespace JALMENIA.Player
             // The arenas: one root per ArenaId, each with a floor, two team halves and a spawn point.
             GameObject poolDay = BuildArena(Root, ArenaId.PoolDay, new Vector3(0f, 0f, 0f), 30f, 20f);
             BuildArena(Root, ArenaId.PentagonPlayground, new Vector3(200f, 0f, 0f), 36f, 24f);
+            StoryLevel.Build(Root);
 
             GameObject player = BuildCharacter(Root("Player"));
             player.tag = "Player";
@@ -48,6 +49,8 @@ namespace JALMENIA.Player
             player.AddComponent<PlayerWetness>();
             player.AddComponent<ThrowController>();
             player.AddComponent<PlayerRespawnController>();
+            player.AddComponent<PlayerBreathController>();
+            player.AddComponent<PlayerRideController>();
 
             var cameraGo = Root("Main Camera");
             cameraGo.tag = "MainCamera";
@@ -105,6 +108,7 @@ namespace JALMENIA.Player
 
             var scope = Root("GameLifetimeScope").AddComponent<GameLifetimeScope>();
             Set(scope, "audioCueProfile", ScriptableObject.CreateInstance<AudioCueProfile>());
+            Set(scope, "localizationTables", new[] { StoryLevel.Table() });
 
             // Loaded: every object wakes up, the scope last, since its Awake builds the container from the
             // components the scene holds.

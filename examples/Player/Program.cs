@@ -8,6 +8,7 @@
 //   click LABEL                        clicks the shown button whose label (or object name) is LABEL
 //   drag NAME DX DY                    drags the mouse by DX, DY pixels over the shown object NAME (PreviewImage)
 //   type FIELD TEXT                    types TEXT into the input field named FIELD (NickInput, CodeInput)
+//   goto NAME                          puts the player beside the scene object NAME (1 m to its -z side, facing +z)
 //   wait N                             runs N frames (60 a second)
 //   screen                             prints the screen
 // Every command but wait and screen runs one frame; the screen is printed after each command.
@@ -15,6 +16,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using JALMENIA.Presentation.Level;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -93,6 +95,12 @@ namespace JALMENIA.Player
                         .FirstOrDefault(x => x.name == f[0]);
                     if (field == null) throw new ArgumentException($"no input field '{f[0]}' on screen");
                     field.text = f.Length > 1 ? f[1] : "";
+                    EngineLoop.Step();
+                    break;
+                case "goto":
+                    GameObject place = GameObject.Find(arg);
+                    if (place == null) throw new ArgumentException($"no active object '{arg}' in the scene");
+                    SafeReseat.Reseat(GameObject.FindWithTag("Player").transform, place.transform.position + Vector3.back, Quaternion.identity);
                     EngineLoop.Step();
                     break;
                 case "wait":

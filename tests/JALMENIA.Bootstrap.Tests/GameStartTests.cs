@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using JALMENIA.Bootstrap;
 using JALMENIA.Core.Audio;
@@ -152,6 +153,28 @@ namespace JALMENIA.Bootstrap.Tests
 
             Click("Devam Et");
             Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void The_story_levels_disco_ball_stomped_through_its_phases_moves_the_story_on()
+        {
+            IObjectResolver c = Start(withNetwork: false).Container;
+            Click("PLAY");
+            Click("KAPALI");
+            Click("PLAY");
+            EngineLoop.RunFor(15f); // the intro
+            var boss = c.Resolve<IBossService>();
+            var phases = new List<BossPhase>();
+            boss.OnPhaseChanged += phases.Add;
+            Transform player = GameObject.FindWithTag("Player").transform;
+            SafeReseat.Reseat(player, GameObject.Find("DjBoothEntrance").transform.position, Quaternion.identity);
+            EngineLoop.Step(3);
+            SafeReseat.Reseat(player, GameObject.Find("WeakPoint").transform.position + new Vector3(0f, 2f, -1f), Quaternion.identity);
+            EngineLoop.RunFor(10f);
+
+            Assert.Equal(new[] { BossPhase.Phase1, BossPhase.Phase2, BossPhase.Phase3, BossPhase.Defeated }, phases);
+            Assert.Null(GameObject.Find("DiscoBall"));
+            Assert.Equal(StoryPhase.BossVictory, c.Resolve<IStoryService>().Phase);
         }
     }
 }
