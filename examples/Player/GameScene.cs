@@ -61,6 +61,7 @@ namespace JALMENIA.Player
             Piece<BouncePlatform>(playground, "BouncePlatform", new Vector3(0f, 0.25f, 0f), new Vector3(2f, 0.5f, 2f));
             Piece<ConfettiCannon>(playground, "ConfettiCannon", new Vector3(-8f, 0.5f, 0f), new Vector3(2f, 1f, 2f));
             Piece<DryZone>(playground, "DryZone", new Vector3(0f, 1f, 7f), new Vector3(4f, 2f, 3f)).GetComponent<Collider>().isTrigger = true;
+            StoryLevel.Build(Root);
 
             GameObject player = BuildCharacter(Root("Player"));
             player.tag = "Player";
@@ -70,6 +71,7 @@ namespace JALMENIA.Player
             player.AddComponent<PlayerRespawnController>();
             player.AddComponent<PlayerBreathController>();
             player.AddComponent<DebugMovementOverlay>();
+            player.AddComponent<PlayerRideController>();
 
             var cameraGo = Root("Main Camera");
             cameraGo.tag = "MainCamera";
@@ -125,6 +127,7 @@ namespace JALMENIA.Player
             var scope = Root("GameLifetimeScope").AddComponent<GameLifetimeScope>();
             Set(scope, "audioCueProfile", CueProfile());
             Set(scope, "characterRoster", Roster(Template));
+            Set(scope, "localizationTables", new[] { StoryLevel.Table() });
 
             // Loaded: every object wakes up, the scope last, since its Awake builds the container from the
             // components the scene holds.

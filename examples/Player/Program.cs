@@ -10,6 +10,7 @@
 //   type FIELD TEXT                    types TEXT into the input field named FIELD (NickInput, CodeInput)
 //   keys TEXT                          types TEXT on the keyboard (the HUD chat: tap enter, keys TEXT, tap enter)
 //   disconnect                         the online session's connection drops, as a lost network's would
+//   goto NAME                          puts the player beside the scene object NAME (1 m to its -z side, facing +z)
 //   wait N                             runs N frames (60 a second; at real time while the game awaits a delay)
 //   screen                             prints the screen
 // Every command but wait and screen runs one frame; the screen is printed after each command, after the lines
@@ -20,6 +21,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Fusion;
+using JALMENIA.Presentation.Level;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -108,6 +110,12 @@ namespace JALMENIA.Player
                     var runner = UnityEngine.Object.FindObjectsByType<NetworkRunner>(FindObjectsSortMode.None).FirstOrDefault(r => r.IsRunning);
                     if (runner == null) throw new ArgumentException("no online session");
                     runner.Disconnect();
+                    EngineLoop.Step();
+                    break;
+                case "goto":
+                    GameObject place = GameObject.Find(arg);
+                    if (place == null) throw new ArgumentException($"no active object '{arg}' in the scene");
+                    SafeReseat.Reseat(GameObject.FindWithTag("Player").transform, place.transform.position + Vector3.back, Quaternion.identity);
                     EngineLoop.Step();
                     break;
                 case "wait":
