@@ -18,10 +18,15 @@ namespace Fusion.CodeGen {
     private partial class ReflectionImporter : DefaultReflectionImporter {
       public override AssemblyNameReference ImportReference(System.Reflection.AssemblyName name) {
         // AssemblyNameReference.Parse fails for .net core AssemblyName.FullName, so parse it manually.
-        return new AssemblyNameReference(name.Name, name.Version) {
-          Culture        = name.CultureName,
-          PublicKeyToken = name.GetPublicKeyToken(),
-        };
+        // The reference is the module's own (the one it holds by that name, else one added to it).
+        var reference = module.AssemblyReferences.FirstOrDefault(r => r.Name == name.Name);
+        if (reference == null) {
+          module.AssemblyReferences.Add(reference = new AssemblyNameReference(name.Name, name.Version) {
+            Culture        = name.CultureName,
+            PublicKeyToken = name.GetPublicKeyToken(),
+          });
+        }
+        return reference;
       }
     }
 

@@ -12,6 +12,7 @@ namespace FusionTests.CodeGen
         {
             using var module = ModuleDefinition.ReadModule(new MemoryStream(pe));
             var attribute = module.GetType(type).CustomAttributes.Single(a => a.AttributeType.FullName == "Fusion.NetworkStructWeavedAttribute");
+            Assert.Equal("Fusion.Runtime", attribute.AttributeType.Scope.Name); // loads from the runtime, not the woven assembly
             return attribute.ConstructorArguments.Select(a => (int)a.Value).ToArray();
         }
 
