@@ -362,7 +362,7 @@ namespace UnityEditor
                         if (property.isExpanded)
                         {
                             using (new IndentLevelScope())
-                                foreach (var child in property.Children())
+                                foreach (var child in property.Children().SelectMany(c => c.m_FixedArray ? c.Children() : new[] { c })) // a fixed buffer's elements under it
                                     if (!child.m_Steps.Last().IsSize) PropertyField(position, child, new GUIContent(child.displayName), true);
                         }
                         return property.isExpanded;
@@ -452,9 +452,12 @@ namespace UnityEditor
         public static Rect GetControlRect(bool hasLabel, float height, params GUILayoutOption[] options) => new Rect(0, 0, 300, height);
         public static Rect GetControlRect(bool hasLabel, float height, GUIStyle style, params GUILayoutOption[] options) => new Rect(0, 0, 300, height);
 
-        public static bool PropertyField(SerializedProperty property, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, null, false);
-        public static bool PropertyField(SerializedProperty property, bool includeChildren, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, null, includeChildren);
-        public static bool PropertyField(SerializedProperty property, GUIContent label, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, label, false);
+        public static bool PropertyField(SerializedProperty property, params GUILayoutOption[] options) => PropertyField(property, null, false);
+        public static bool PropertyField(SerializedProperty property, bool includeChildren, params GUILayoutOption[] options) => PropertyField(property, null, includeChildren);
+        public static bool PropertyField(SerializedProperty property, GUIContent label, params GUILayoutOption[] options) => PropertyField(property, label, false);
+        /// <summary>As the editor's layout: the control's height is asked of its drawer first, then it is drawn.</summary>
+        static bool PropertyField(SerializedProperty property, GUIContent label, bool includeChildren) =>
+            EditorGUI.PropertyField(GetControlRect(true, EditorGUI.GetPropertyHeight(property, label, includeChildren)), property, label, includeChildren);
 
         public static void LabelField(string label, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
         public static void LabelField(string label, string label2, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label, label2);

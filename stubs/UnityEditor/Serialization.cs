@@ -108,6 +108,7 @@ namespace UnityEditor
         Type m_Type;
         string m_Path;
         int m_Depth;
+        internal bool m_FixedArray;
         static readonly Dictionary<(Object, string), bool> s_Expanded = new Dictionary<(Object, string), bool>();
 
         internal SerializedProperty(SerializedObject obj, Step[] steps, Type type, string path, int depth)
@@ -297,6 +298,9 @@ namespace UnityEditor
             if (m_Type == null || m_Steps.Last().IsSize) yield break;
             if (isFixedBuffer)
             {
+                // As the editor walks a fixed buffer: its Array, then the Array's size and elements.
+                if (!m_FixedArray) { yield return new SerializedProperty(m_Object, m_Steps, m_Type, m_Path + ".Array", m_Depth + 1) { m_FixedArray = true }; yield break; }
+                yield return new SerializedProperty(m_Object, m_Steps.Append(new Step { IsSize = true }).ToArray(), typeof(int), m_Path + ".size", m_Depth + 1);
                 for (int i = 0; i < fixedBufferSize; i++) yield return GetFixedBufferElementAtIndex(i);
                 yield break;
             }
@@ -307,7 +311,7 @@ namespace UnityEditor
                 yield break;
             }
             var p = propertyType;
-            if (p != SerializedPropertyType.Generic) yield break;
+            if (p != SerializedPropertyType.Generic && p != SerializedPropertyType.ManagedReference) yield break; // a [SerializeReference] shows its object's fields
             var runtimeType = Value?.GetType() ?? m_Type;
             foreach (var f in SerializedObject.SerializedFields(runtimeType)) yield return Child(f);
         }
