@@ -122,10 +122,9 @@ namespace Fusion
             public Resolved(params int[] rates) { _rates = rates; }
             public int GetTickRate(int ratioIndex) => _rates[ratioIndex];
 
-            /// <summary>Keeps each index in range: client send and server at most the last ratio, server send not below the server.</summary>
+            /// <summary>Keeps each index in range (the client rate stays the one chosen): client send and server at most the last ratio, server send not below the server.</summary>
             public Selection ClampSelection(Selection s)
             {
-                s.Client = Client;
                 s.ClientSendIndex = Math.Clamp(s.ClientSendIndex, 0, Count - 1);
                 s.ServerIndex = Math.Clamp(s.ServerIndex, 0, Count - 1);
                 s.ServerSendIndex = Math.Clamp(s.ServerSendIndex, s.ServerIndex, Count - 1);
