@@ -2,6 +2,7 @@
 // utilities, with the members the editor extensions read.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -117,7 +118,16 @@ namespace Fusion
     public partial class NetworkRunner
     {
         public enum BuildTypes { Debug, Release }
-        public static BuildTypes BuildType => BuildTypes.Release;
+        /// <summary>The build of the project's Fusion.Runtime.dll: Debug when it is the copy kept in Debug/ beside it.</summary>
+        public static BuildTypes BuildType
+        {
+            get
+            {
+                var dll = System.IO.Directory.Exists(Application.dataPath) ? System.IO.Directory.EnumerateFiles(Application.dataPath, "Fusion.Runtime.dll", System.IO.SearchOption.AllDirectories).FirstOrDefault() : null;
+                var debug = dll == null ? null : System.IO.Path.Combine(System.IO.Path.GetDirectoryName(dll), "Debug", "Fusion.Runtime.dll.debug");
+                return debug != null && System.IO.File.Exists(debug) && System.IO.File.ReadAllBytes(dll).SequenceEqual(System.IO.File.ReadAllBytes(debug)) ? BuildTypes.Debug : BuildTypes.Release;
+            }
+        }
 
         /// <summary>The runners in the loaded scenes.</summary>
         public static IReadOnlyList<NetworkRunner> Instances => FindObjectsByType<NetworkRunner>(FindObjectsSortMode.None);

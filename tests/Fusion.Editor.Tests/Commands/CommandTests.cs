@@ -22,7 +22,7 @@ namespace FusionEditorTests
         [Fact]
         public void ChangeDllModeSwapsInTheDebugCopiesAfterItsChecks()
         {
-            var files = Dlls.SelectMany(n => new[] { ($"{Assemblies}/Fusion.{n}.dll", "release"), ($"{Assemblies}/Debug/Fusion.{n}.dll.debug", "debug") })
+            var files = Dlls.SelectMany(n => new[] { ($"{Assemblies}/Fusion.{n}.dll", "release"), ($"{Assemblies}/Debug/Fusion.{n}.dll.debug", "debug"), ($"{Assemblies}/Release/Fusion.{n}.dll.release", "release") })
                 .Append(($"{Assemblies}/Fusion.Runtime.dll.meta", "guid: e725a070cec140c4caffb81624c8c787")).ToArray();
             var root = EditorSession.OpenProject(files);
             string Dll(string n) => File.ReadAllText(Path.Combine(root, $"{Assemblies}/Fusion.{n}.dll"));
@@ -37,6 +37,8 @@ namespace FusionEditorTests
             File.WriteAllText(Path.Combine(root, $"{Assemblies}/Debug/Fusion.Log.dll.debug"), "debug");
             Assert.Contains("Activated Fusion Debug dlls", EditorSession.Menu("Tools/Fusion/Change Dll Mode/Debug"));
             Assert.All(Dlls, n => Assert.Equal("debug", Dll(n)));
+            Assert.Contains("Activated Fusion Release dlls", EditorSession.Menu("Tools/Fusion/Change Dll Mode/Release")); // the mode follows the project's dll
+            Assert.All(Dlls, n => Assert.Equal("release", Dll(n)));
         }
 
         [Fact]
