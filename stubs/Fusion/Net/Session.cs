@@ -95,10 +95,11 @@ namespace Fusion.Photon.Realtime
         static PhotonAppSettings s_Global;
         public static PhotonAppSettings Global
         {
-            get => s_Global ??= UnityEngine.Resources.Load<PhotonAppSettings>("PhotonAppSettings") ?? new PhotonAppSettings();
+            get => TryGetGlobal(out var global) ? global : new PhotonAppSettings();
             set => s_Global = value;
         }
-        public static bool TryGetGlobal(out PhotonAppSettings global) { global = Global; return global != null; }
+        /// <summary>True only when the project holds the asset (or one was set).</summary>
+        public static bool TryGetGlobal(out PhotonAppSettings global) { global = s_Global ??= UnityEngine.Resources.Load<PhotonAppSettings>("PhotonAppSettings"); return global != null; }
         public AppSettings AppSettings = new AppSettings();
     }
 
