@@ -67,6 +67,7 @@ static partial class Program
             }
             Report();
         }
+        PlayerPrefs.Save(); // as the editor does when it quits
         return 0;
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity Editor's build callbacks and the project settings it reads when a project opens.
+// Stand-in for the Unity Editor's build callbacks and the project settings it reads when a project opens (and saves).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,17 +10,31 @@ namespace UnityEditor
     /// <summary>What the editor sets up when it opens a project folder.</summary>
     static class ProjectSettings
     {
+        static string s_Settings;
+
         /// <summary>
         /// The project folder becomes the working folder (relative paths such as Temp/ and Assets/ resolve in it),
-        /// Temp/ exists while the editor runs, the scripting defines per build target come from
-        /// ProjectSettings/ProjectSettings.asset and the build scenes from ProjectSettings/EditorBuildSettings.asset.
+        /// Temp/ exists while the editor runs, the prefs are kept in Library/ (so they last from one run to the next),
+        /// the scripting defines per build target and runInBackground come from ProjectSettings/ProjectSettings.asset
+        /// (and are written back there when changed) and the build scenes from ProjectSettings/EditorBuildSettings.asset.
         /// </summary>
         public static void Load(string projectPath)
         {
             Directory.SetCurrentDirectory(projectPath);
             Directory.CreateDirectory(Path.Combine(projectPath, "Temp"));
+            var library = Directory.CreateDirectory(Path.Combine(projectPath, "Library")).FullName;
+            EditorPrefs.Open(Path.Combine(library, "EditorPrefs.json"));
+            UnityEngine.PlayerPrefs.FilePath = Path.Combine(library, "PlayerPrefs.txt");
             var settings = Path.Combine(projectPath, "ProjectSettings", "ProjectSettings.asset");
-            if (File.Exists(settings)) ReadDefines(File.ReadAllLines(settings));
+            s_Settings = null;
+            if (File.Exists(settings))
+            {
+                var lines = File.ReadAllLines(settings);
+                ReadDefines(lines);
+                var run = lines.FirstOrDefault(l => l.Trim().StartsWith("runInBackground:"));
+                if (run != null) PlayerSettings.runInBackground = run.Trim().EndsWith("1");
+                s_Settings = settings;
+            }
             var file = Path.Combine(projectPath, "ProjectSettings", "EditorBuildSettings.asset");
             if (!File.Exists(file)) return;
             var scenes = new List<EditorBuildSettingsScene>();
@@ -33,14 +47,34 @@ namespace UnityEditor
             EditorBuildSettings.scenes = scenes.ToArray();
         }
 
+        static IEnumerable<Build.NamedBuildTarget> Targets() => typeof(Build.NamedBuildTarget).GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (Build.NamedBuildTarget)f.GetValue(null));
+        static int Indent(string line) => line.Length - line.TrimStart().Length;
+
+        /// <summary>Writes the player settings back to ProjectSettings.asset: runInBackground and the scriptingDefineSymbols block.</summary>
+        internal static void Save()
+        {
+            if (s_Settings == null) return;
+            var lines = File.ReadAllLines(s_Settings).ToList();
+            int start = lines.FindIndex(l => l.Trim() == "scriptingDefineSymbols:");
+            if (start < 0) { lines.Add("  scriptingDefineSymbols:"); start = lines.Count - 1; }
+            int indent = Indent(lines[start]);
+            while (start + 1 < lines.Count && Indent(lines[start + 1]) > indent) lines.RemoveAt(start + 1);
+            lines.InsertRange(start + 1, Targets().Where(t => PlayerSettings.GetScriptingDefineSymbols(t) != "")
+                .Select(t => $"{new string(' ', indent + 2)}{t.TargetName}: {PlayerSettings.GetScriptingDefineSymbols(t)}"));
+            int run = lines.FindIndex(l => l.Trim().StartsWith("runInBackground:"));
+            if (run < 0) lines.Insert(run = start, "");
+            lines[run] = $"{new string(' ', indent)}runInBackground: {(PlayerSettings.runInBackground ? 1 : 0)}";
+            File.WriteAllLines(s_Settings, lines);
+        }
+
         /// <summary>The "scriptingDefineSymbols:" block: one "TargetName: DEFINE;DEFINE" line per build target.</summary>
         static void ReadDefines(string[] lines)
         {
-            var targets = typeof(Build.NamedBuildTarget).GetFields(BindingFlags.Public | BindingFlags.Static).Select(f => (Build.NamedBuildTarget)f.GetValue(null));
+            var targets = Targets();
             int start = Array.FindIndex(lines, l => l.Trim() == "scriptingDefineSymbols:");
             if (start < 0) return;
-            int indent = lines[start].Length - lines[start].TrimStart().Length;
-            for (int i = start + 1; i < lines.Length && lines[i].Length - lines[i].TrimStart().Length > indent; i++)
+            int indent = Indent(lines[start]);
+            for (int i = start + 1; i < lines.Length && Indent(lines[i]) > indent; i++)
             {
                 int colon = lines[i].IndexOf(':');
                 string name = lines[i].Substring(0, colon).Trim(), defines = lines[i].Substring(colon + 1).Trim();

@@ -66,7 +66,7 @@ namespace FusionEditorTests
         [Fact]
         public void InstallerSetsTheVersionDefinesOnEveryTarget()
         {
-            EditorSession.OpenProject(("Packages/manifest.json", "{ \"dependencies\": { \"com.unity.nuget.mono-cecil\": \"1.10.2\" } }"),
+            var root = EditorSession.OpenProject(("Packages/manifest.json", "{ \"dependencies\": { \"com.unity.nuget.mono-cecil\": \"1.10.2\" } }"),
                 ("ProjectSettings/ProjectSettings.asset", "PlayerSettings:\n  scriptingDefineSymbols:\n    Standalone: JALMENIA_DEBUG;FUSION2;FUSION_1_9;FUSION_1_9_OR_NEWER;FUSION_LOGLEVEL_WARN\n"));
             RuntimeHelpers.RunClassConstructor(typeof(FusionInstaller).TypeHandle); // the editor load
 
@@ -76,6 +76,7 @@ namespace FusionEditorTests
             Assert.DoesNotContain("FUSION_1_9_OR_NEWER", standalone);
             Assert.DoesNotContain("FUSION_LOGLEVEL_INFO", standalone);
             Assert.Contains("FUSION_LOGLEVEL_INFO", PlayerSettings.GetScriptingDefineSymbols(NamedBuildTarget.Server).Split(';'));
+            Assert.Contains("    Server: FUSION_WEAVER;FUSION2;", File.ReadAllText(Path.Combine(root, "ProjectSettings/ProjectSettings.asset"))); // saved for the next load
 
             // a later load finds them all in place and writes nothing
             var again = typeof(FusionInstaller).GetMethod("UpdateDefinesForAllTargets", BindingFlags.Static | BindingFlags.NonPublic);
