@@ -8,6 +8,7 @@
 //             --set <control>=<value>  queue an input for a control, then draw the inspector or window again
 //             --window <type>          open a window and draw it
 //             --answer <value>         the answer to the next dialog or file panel (true/false, a button index, a path)
+//             --import-package <name>  raise the end of a package import (importPackageCompleted), then draw again
 //             --tick                   run the editor's delayed calls and update once
 //             --play                   enter play mode (runs the [RuntimeInitializeOnLoadMethod] methods)
 //             --hierarchy              draw the hierarchy window's rows (the loaded scenes and their root objects)
@@ -28,7 +29,7 @@ static partial class Program
     {
         if (args.Length == 0 || args[0].StartsWith("--"))
         {
-            Console.Error.WriteLine("usage: EditorHost <project folder> [--assembly <dll>]... [--menu <path> | --inspect <type> | --asset <path> | --set <control>=<value> | --window <type> | --answer <value> | --tick | --play | --hierarchy]...");
+            Console.Error.WriteLine("usage: EditorHost <project folder> [--assembly <dll>]... [--menu <path> | --inspect <type> | --asset <path> | --set <control>=<value> | --window <type> | --answer <value> | --import-package <name> | --tick | --play | --hierarchy]...");
             return 2;
         }
 
@@ -55,9 +56,10 @@ static partial class Program
                     case "--set": i++; Set(value); break;
                     case "--window": i++; OpenWindow(FindType(value)); break;
                     case "--answer": i++; EditorUtility.ScriptedAnswers.Enqueue(Parse(value)); break;
+                    case "--import-package": i++; AssetDatabase.ImportPackage(value); s_Redraw?.Invoke(); break;
                     case "--tick": EditorApplication.Tick(); break;
                     case "--play": Play(); break;
-                    case "--hierarchy": Draw("hierarchy", DrawHierarchy); break;
+                    case "--hierarchy": s_Redraw = () => Draw("hierarchy", DrawHierarchy); s_Redraw(); break;
                     default: Console.Error.WriteLine($"unknown argument: {arg}"); return 2;
                 }
             }

@@ -199,7 +199,12 @@ namespace UnityEditor
 
     public class PopupWindow : EditorWindow
     {
-        public static void Show(Rect activatorRect, PopupWindowContent windowContent) { }
+        /// <summary>Opens the popup: its content is drawn at once, under a line naming it.</summary>
+        public static void Show(Rect activatorRect, PopupWindowContent windowContent)
+        {
+            GUIScreen.WriteLine($"== popup {windowContent.GetType().Name} ==");
+            windowContent.OnGUI(new Rect(0, 0, 300, 200));
+        }
     }
 
     public sealed class GenericMenu
@@ -409,7 +414,8 @@ namespace UnityEditor
         public static void SelectableLabel(Rect position, string text) => GUIScreen.WriteLine(text);
         public static void HelpBox(Rect position, string message, MessageType type) => GUIScreen.WriteLine($"[{type}] {message}");
         public static void DrawRect(Rect rect, Color color) { }
-        public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType, GUIStyle style) => GUIScreen.Button(content?.text);
+        public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType, GUIStyle style) =>
+            GUIScreen.Button(string.IsNullOrEmpty(content?.text) ? content?.tooltip : content.text); // a button without text answers to its tooltip
         public static bool Foldout(Rect position, bool foldout, string content) => GUIScreen.Control(content, foldout, v => v ? "v" : ">");
 
         // ---- value controls ----
