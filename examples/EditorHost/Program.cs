@@ -68,6 +68,7 @@ static partial class Program
                 Console.WriteLine($"{arg} {value}: {(e is TargetInvocationException t ? t.InnerException : e)}");
             }
             Report();
+            if (Application.isPlaying) EngineLoop.Step(); // the frame ends: deferred destroys complete
         }
         PlayerPrefs.Save(); // as the editor does when it quits
         return 0;
