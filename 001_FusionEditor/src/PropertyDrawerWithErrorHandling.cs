@@ -1,21 +1,24 @@
 namespace Fusion.Editor {
+  using System.Collections.Generic;
   using UnityEditor;
   using UnityEngine;
 
   /// <summary>
-  /// A drawer that draws through <see cref="OnGUIInternal"/> and then shows the message the drawing
-  /// set: an error, a warning or an info line under the field.
+  /// A drawer that draws through <see cref="OnGUIInternal"/> and then shows the messages the drawing
+  /// set: errors, warnings or info lines under the field. The messages of a draw replace those of an
+  /// earlier draw; a draw that sets none keeps them.
   /// </summary>
   public abstract class PropertyDrawerWithErrorHandling : PropertyDrawer {
-    string _message;
-    MessageType _messageType;
+    readonly List<(string message, MessageType type)> _messages = new List<(string, MessageType)>();
+    bool _setThisDraw;
     bool _hadFocus;
 
     public sealed override void OnGUI(Rect position, SerializedProperty property, GUIContent label) {
       _hadFocus = GUIUtility.keyboardControl != 0;
+      _setThisDraw = false;
       OnGUIInternal(position, property, label);
-      if (_message != null) {
-        EditorGUI.HelpBox(position, _message, _messageType);
+      foreach (var (message, type) in _messages) {
+        EditorGUI.HelpBox(position, message, type);
       }
     }
 
@@ -26,7 +29,7 @@ namespace Fusion.Editor {
     protected void SetInfo(string message) => SetMessage(message, MessageType.Info);
 
     protected void ClearError() {
-      _message = null;
+      _messages.Clear();
     }
 
     /// <summary>
@@ -39,8 +42,11 @@ namespace Fusion.Editor {
     }
 
     void SetMessage(string message, MessageType type) {
-      _message = message;
-      _messageType = type;
+      if (!_setThisDraw) {
+        _messages.Clear();
+        _setThisDraw = true;
+      }
+      _messages.Add((message, type));
     }
   }
 }

@@ -6,6 +6,7 @@
 //             --inspect <type>         inspect a new object of the type (its custom editor, or the default inspector)
 //             --asset <path>           make the last inspected object an asset at that path (labelled FusionPrefab)
 //             --set <control>=<value>  queue an input for a control, then draw the inspector or window again
+//                                      (a value x,y,z is a Vector3Int; an asset path is that asset, for object fields)
 //             --window <type>          open a window and draw it
 //             --answer <value>         the answer to the next dialog or file panel (true/false, a button index, a path)
 //             --import-package <name>  raise the end of a package import (importPackageCompleted), then draw again
@@ -128,7 +129,11 @@ static partial class Program
     {
         int eq = assignment.IndexOf('=');
         string control = assignment.Substring(0, eq), text = assignment.Substring(eq + 1);
-        GUIScreen.QueueInput(control, Parse(text));
+        var value = Parse(text);
+        var xyz = text.Trim('(', ')').Split(',');
+        if (xyz.Length == 3 && xyz.All(p => int.TryParse(p, out _))) value = new Vector3Int(int.Parse(xyz[0]), int.Parse(xyz[1]), int.Parse(xyz[2]));
+        else if (AssetDatabase.LoadMainAssetAtPath(text) is UnityEngine.Object asset) value = asset; // an object field takes a project asset by its path
+        GUIScreen.QueueInput(control, value);
         s_Redraw?.Invoke();
     }
 

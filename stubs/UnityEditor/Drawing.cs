@@ -271,12 +271,13 @@ namespace UnityEditor
         public static GUIContent BeginProperty(Rect totalPosition, GUIContent label, SerializedProperty property) => label;
         public static void EndProperty() { }
 
+        /// <summary>As the editor's: reading changed inside the scope ends the check there.</summary>
         public class ChangeCheckScope : IDisposable
         {
-            bool m_Disposed;
-            public bool changed { get; private set; }
+            bool m_Checked, m_Changed;
+            public bool changed { get { if (!m_Checked) { m_Checked = true; m_Changed = EndChangeCheck(); } return m_Changed; } }
             public ChangeCheckScope() { BeginChangeCheck(); }
-            public void Dispose() { if (m_Disposed) return; m_Disposed = true; changed = EndChangeCheck(); }
+            public void Dispose() => _ = changed;
         }
 
         public class DisabledScope : IDisposable
@@ -367,8 +368,11 @@ namespace UnityEditor
                         if (property.isExpanded)
                         {
                             using (new IndentLevelScope())
+                            {
+                                if (property.isArray) { var size = GUIScreen.Control("Size", property.arraySize, v => v.ToString()); if (size != property.arraySize) property.arraySize = size; }
                                 foreach (var child in property.Children().SelectMany(c => c.m_FixedArray ? c.Children() : new[] { c })) // a fixed buffer's elements under it
                                     if (!child.m_Steps.Last().IsSize) PropertyField(position, child, new GUIContent(child.displayName), true);
+                            }
                         }
                         return property.isExpanded;
                     }
@@ -401,8 +405,9 @@ namespace UnityEditor
         // ---- labels and messages ----
 
         public static void LabelField(Rect position, string label) => GUIScreen.WriteLine(label);
-        public static void LabelField(Rect position, GUIContent label) { if (!string.IsNullOrEmpty(label?.text)) GUIScreen.WriteLine(label.text); }
-        public static void LabelField(Rect position, GUIContent label, GUIStyle style) => LabelField(position, label);
+        /// <summary>A label that names the unlabelled controls drawn after it (Label#1, Label#2, ...), as a prefix label does.</summary>
+        public static void LabelField(Rect position, GUIContent label) { if (!string.IsNullOrEmpty(label?.text)) GUIScreen.Prefix(label.text); }
+        public static void LabelField(Rect position, GUIContent label, GUIStyle style) { if (!string.IsNullOrEmpty(label?.text)) GUIScreen.WriteLine(label.text); }
         public static void LabelField(Rect position, string label, string label2) => GUIScreen.WriteLine(label + ": " + label2);
         public static void LabelField(Rect position, GUIContent label, GUIContent label2)
         {
