@@ -82,7 +82,31 @@ namespace FusionEditorTests
 
             Inspector.Draw(c, ("1/2", true));
             Assert.Equal(1, c.Rate.ClientSendIndex);
+            Inspector.Draw(c, ("Client Tick Rate#1", 1)); // the second rate of the popup
+            Assert.Equal(120, c.Rate.Client);
         }
+
+        [Fact]
+        public void ExpandableEnumShowsAToggleForEachFlag()
+        {
+            var c = Inspector.Add<Traced>();
+            Inspector.Draw(c, ("Channels#1", true));
+            Assert.Contains("Prefab: [ ]", Inspector.Draw(c, ("Object", true), ("Time", true)));
+            Assert.Equal(TraceChannels.Object | TraceChannels.Time, c.Channels);
+        }
+
+        [Fact]
+        public unsafe void FixedBufferIsEditedThroughItsSurrogate()
+        {
+            var c = Inspector.Add<Counted>();
+            Inspector.Draw(c, ("Counts [4]", true));
+            Assert.Contains("  Element 2: 7", Inspector.Draw(c, ("Element 2", 7)));
+            Assert.Equal(7, c.Counts.Data[2]);
+        }
+
+        [Fact]
+        public void PrefabRefShowsBothItsErrorAndItsGuid() =>
+            Assert.Contains("[Error] Prefab with guid " + new NetworkObjectGuid(1, 2) + " not found.\n[Info] " + new NetworkObjectGuid(1, 2), Inspector.Draw(Inspector.Add<DrawnValues>()));
 
         [Fact]
         public void PureHelpers()

@@ -45,6 +45,34 @@ namespace FusionEditorTests
         public int Budget;
         public SerializableDictionary<string, int> Scores = new SerializableDictionary<string, int>();
         public TickRate.Selection Rate = TickRate.Default;
+        public NetworkPrefabRef Missing = new NetworkPrefabRef { RawGuidValue = new NetworkObjectGuid(1, 2) };
+    }
+
+    public class Traced : MonoBehaviour
+    {
+        [ExpandableEnum] public TraceChannels Channels;
+    }
+
+    public class Counted : MonoBehaviour
+    {
+        [FixedBufferProperty(typeof(NetworkArray<int>), typeof(IntsSurrogate), 4)] public Words4 Counts;
+    }
+
+    [Serializable] public unsafe struct Words4 { public fixed int Data[4]; }
+
+    /// <summary>A surrogate as the weaver makes for a networked array: the words shown as an int array.</summary>
+    [Serializable]
+    public unsafe class IntsSurrogate : Fusion.Internal.UnitySurrogateBase
+    {
+        public int[] Data = new int[0];
+        public override void Init(int capacity) => Data = new int[capacity];
+        public override void Read(int* data, int capacity) { for (int i = 0; i < capacity; i++) Data[i] = data[i]; }
+        public override void Write(int* data, int capacity) { for (int i = 0; i < capacity; i++) data[i] = Data[i]; }
+    }
+
+    public class Health : NetworkBehaviour
+    {
+        [DefaultForProperty("Hp", 0, 1)] public int _Hp = 100;
     }
 
     public class Mover : NetworkBehaviour

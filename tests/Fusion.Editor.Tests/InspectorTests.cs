@@ -1,5 +1,6 @@
 using Fusion;
 using Fusion.Editor;
+using System.Reflection;
 using UnityEditor;
 using UnityEngine;
 using Xunit;
@@ -39,6 +40,28 @@ namespace FusionEditorTests
             Inspector.Draw(mover, ("Add Network Object", true));
             Assert.NotNull(mover.GetComponent<NetworkObject>());
             Assert.DoesNotContain("requires a", Inspector.Draw(mover));
+        }
+
+        [Fact]
+        public void APackageImportFillsThePrefabTableTheInspectorShows()
+        {
+            typeof(FusionEditorHubWindow).GetMethod("InitializedPackageImportCallbacks", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null); // [InitializeOnLoadMethod]
+            Hub.Open(Hub.NewProject()); // the open hub handles the import
+            var obj = Inspector.Add<NetworkObject>();
+            AssetDatabase.AddAsset(obj.gameObject, "Assets/Resources/Crate.prefab", null, "FusionPrefab");
+            Assert.Contains("Prefab Source:\nNull", Inspector.Draw(obj));
+
+            AssetDatabase.ImportPackage("Some Package");
+            Assert.Contains("Prefab Source:\nResource: Crate", Inspector.Draw(obj));
+        }
+
+        [Fact]
+        public void TheIconOfANetworkedPropertyOpensItsPopup()
+        {
+            EditorHubWidget.DrawNetworkedPropertiesIcon = true;
+            var screen = Inspector.Draw(Inspector.Add<Health>(), ("", true));
+            EditorHubWidget.DrawNetworkedPropertiesIcon = false;
+            Assert.Contains("== popup NetworkPropertyPopup ==\nNetworked Property: Hp\nWord Offset: 0\nWord Count: 1", screen);
         }
     }
 }

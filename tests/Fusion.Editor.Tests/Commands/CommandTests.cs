@@ -141,6 +141,14 @@ namespace FusionEditorTests
             Assert.Equal("", GUIScreen.Text.Trim());
             FusionEditorUtility.DrawHierarchyItem(runner.SimulationUnityScene.GetHashCode(), row);
             Assert.Equal("[Client P1]", GUIScreen.Text.Trim());
+
+            var second = new GameObject("Runner 2").AddComponent<NetworkRunner>();
+            second.StartGame(new StartGameArgs { GameMode = GameMode.Shared, SessionName = "hierarchy" });
+            GUIScreen.Clear();
+            GUIScreen.QueueInput("multiple", true); // the button's tooltip
+            FusionEditorUtility.DrawHierarchyItem(runner.SimulationUnityScene.GetHashCode(), row);
+            Assert.StartsWith("[multiple]\n- Client P1\n- Client P2", GUIScreen.Text);
+            second.Shutdown(true);
             runner.Shutdown(true);
         }
     }

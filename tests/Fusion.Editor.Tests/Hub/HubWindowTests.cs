@@ -1,6 +1,8 @@
 using Fusion.Editor;
 using Fusion.Photon.Realtime;
+using System.IO;
 using System.Linq;
+using UnityEditor;
 using Xunit;
 
 namespace FusionEditorTests
@@ -65,6 +67,36 @@ namespace FusionEditorTests
             screen = Hub.Draw();
             Assert.Contains("\"0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0\"\n<CorrectIcon>", screen);
             Assert.Contains("<b>App Id set</b>", screen);
+        }
+
+        [Fact]
+        public void AnAppIdTypedInTheHubIsSavedToTheProjectsSettingsAsset()
+        {
+            var project = Hub.NewProject();
+            var file = Path.Combine(project, "Assets/Resources/PhotonAppSettings.asset");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "{ \"m_Script\": \"PhotonAppSettings\" }");
+            File.WriteAllText(file + ".meta", "guid: 2c9abc64a997453684649e913360bd44");
+            Hub.Open(project);
+            PhotonAppSettings.Global = null; // the project's asset
+
+            Hub.Draw(("", "0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0"));
+            AssetDatabase.OpenProject(project); // the next start
+            PhotonAppSettings.Global = null;
+            Assert.Equal("0b3c1d2e-4f50-6172-8394-a5b6c7d8e9f0", PhotonAppSettings.Global.AppSettings.AppIdFusion);
+        }
+
+        [Fact]
+        public void WithoutTheSettingsAssetTheAppIdIsReadOnlyAndTheHubOpensAfterAReload()
+        {
+            Hub.Open(Hub.NewProject());
+            PhotonAppSettings.Global = null; // the project holds none
+            Assert.Contains("<b>App Id:</b>\n\"\" (read-only)", Hub.Draw());
+
+            FusionEditorHubWindow.CloseOpenInstance();
+            FusionEditorHubWindow.CheckPopupCondition();
+            EditorApplication.Tick();
+            Assert.True(EditorWindow.HasOpenInstances<FusionEditorHubWindowSdk>());
         }
     }
 }
