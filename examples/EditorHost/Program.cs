@@ -6,8 +6,10 @@
 //             --inspect <type>         inspect a new object of the type (its custom editor, or the default inspector)
 //             --asset <path>           make the last inspected object an asset at that path (labelled FusionPrefab)
 //             --set <control>=<value>  queue an input for a control, then draw the inspector or window again
+//                                      (a value x,y,z is a Vector3Int; an asset path is that asset, for object fields)
 //             --window <type>          open a window and draw it
 //             --answer <value>         the answer to the next dialog or file panel (true/false, a button index, a path)
+//             --import-package <name>  raise the end of a package import (importPackageCompleted), then draw again
 //             --tick                   run the editor's delayed calls and update once
 //             --play                   enter play mode (runs the [RuntimeInitializeOnLoadMethod] methods)
 //             --hierarchy              draw the hierarchy window's rows (the loaded scenes and their root objects)
@@ -28,7 +30,7 @@ static partial class Program
     {
         if (args.Length == 0 || args[0].StartsWith("--"))
         {
-            Console.Error.WriteLine("usage: EditorHost <project folder> [--assembly <dll>]... [--menu <path> | --inspect <type> | --asset <path> | --set <control>=<value> | --window <type> | --answer <value> | --tick | --play | --hierarchy]...");
+            Console.Error.WriteLine("usage: EditorHost <project folder> [--assembly <dll>]... [--menu <path> | --inspect <type> | --asset <path> | --set <control>=<value> | --window <type> | --answer <value> | --import-package <name> | --tick | --play | --hierarchy]...");
             return 2;
         }
 
@@ -55,9 +57,10 @@ static partial class Program
                     case "--set": i++; Set(value); break;
                     case "--window": i++; OpenWindow(FindType(value)); break;
                     case "--answer": i++; EditorUtility.ScriptedAnswers.Enqueue(Parse(value)); break;
+                    case "--import-package": i++; AssetDatabase.ImportPackage(value); s_Redraw?.Invoke(); break;
                     case "--tick": EditorApplication.Tick(); break;
                     case "--play": Play(); break;
-                    case "--hierarchy": Draw("hierarchy", DrawHierarchy); break;
+                    case "--hierarchy": s_Redraw = () => Draw("hierarchy", DrawHierarchy); s_Redraw(); break;
                     default: Console.Error.WriteLine($"unknown argument: {arg}"); return 2;
                 }
             }
@@ -66,7 +69,9 @@ static partial class Program
                 Console.WriteLine($"{arg} {value}: {(e is TargetInvocationException t ? t.InnerException : e)}");
             }
             Report();
+            if (Application.isPlaying) EngineLoop.Step(); // the frame ends: deferred destroys complete
         }
+        PlayerPrefs.Save(); // as the editor does when it quits
         return 0;
     }
 
@@ -124,7 +129,11 @@ static partial class Program
     {
         int eq = assignment.IndexOf('=');
         string control = assignment.Substring(0, eq), text = assignment.Substring(eq + 1);
-        GUIScreen.QueueInput(control, Parse(text));
+        var value = Parse(text);
+        var xyz = text.Trim('(', ')').Split(',');
+        if (xyz.Length == 3 && xyz.All(p => int.TryParse(p, out _))) value = new Vector3Int(int.Parse(xyz[0]), int.Parse(xyz[1]), int.Parse(xyz[2]));
+        else if (AssetDatabase.LoadMainAssetAtPath(text) is UnityEngine.Object asset) value = asset; // an object field takes a project asset by its path
+        GUIScreen.QueueInput(control, value);
         s_Redraw?.Invoke();
     }
 

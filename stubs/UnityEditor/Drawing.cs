@@ -199,7 +199,12 @@ namespace UnityEditor
 
     public class PopupWindow : EditorWindow
     {
-        public static void Show(Rect activatorRect, PopupWindowContent windowContent) { }
+        /// <summary>Opens the popup: its content is drawn at once, under a line naming it.</summary>
+        public static void Show(Rect activatorRect, PopupWindowContent windowContent)
+        {
+            GUIScreen.WriteLine($"== popup {windowContent.GetType().Name} ==");
+            windowContent.OnGUI(new Rect(0, 0, 300, 200));
+        }
     }
 
     public sealed class GenericMenu
@@ -266,12 +271,13 @@ namespace UnityEditor
         public static GUIContent BeginProperty(Rect totalPosition, GUIContent label, SerializedProperty property) => label;
         public static void EndProperty() { }
 
+        /// <summary>As the editor's: reading changed inside the scope ends the check there.</summary>
         public class ChangeCheckScope : IDisposable
         {
-            bool m_Disposed;
-            public bool changed { get; private set; }
+            bool m_Checked, m_Changed;
+            public bool changed { get { if (!m_Checked) { m_Checked = true; m_Changed = EndChangeCheck(); } return m_Changed; } }
             public ChangeCheckScope() { BeginChangeCheck(); }
-            public void Dispose() { if (m_Disposed) return; m_Disposed = true; changed = EndChangeCheck(); }
+            public void Dispose() => _ = changed;
         }
 
         public class DisabledScope : IDisposable
@@ -362,8 +368,11 @@ namespace UnityEditor
                         if (property.isExpanded)
                         {
                             using (new IndentLevelScope())
-                                foreach (var child in property.Children())
+                            {
+                                if (property.isArray) { var size = GUIScreen.Control("Size", property.arraySize, v => v.ToString()); if (size != property.arraySize) property.arraySize = size; }
+                                foreach (var child in property.Children().SelectMany(c => c.m_FixedArray ? c.Children() : new[] { c })) // a fixed buffer's elements under it
                                     if (!child.m_Steps.Last().IsSize) PropertyField(position, child, new GUIContent(child.displayName), true);
+                            }
                         }
                         return property.isExpanded;
                     }
@@ -396,8 +405,9 @@ namespace UnityEditor
         // ---- labels and messages ----
 
         public static void LabelField(Rect position, string label) => GUIScreen.WriteLine(label);
-        public static void LabelField(Rect position, GUIContent label) { if (!string.IsNullOrEmpty(label?.text)) GUIScreen.WriteLine(label.text); }
-        public static void LabelField(Rect position, GUIContent label, GUIStyle style) => LabelField(position, label);
+        /// <summary>A label that names the unlabelled controls drawn after it (Label#1, Label#2, ...), as a prefix label does.</summary>
+        public static void LabelField(Rect position, GUIContent label) { if (!string.IsNullOrEmpty(label?.text)) GUIScreen.Prefix(label.text); }
+        public static void LabelField(Rect position, GUIContent label, GUIStyle style) { if (!string.IsNullOrEmpty(label?.text)) GUIScreen.WriteLine(label.text); }
         public static void LabelField(Rect position, string label, string label2) => GUIScreen.WriteLine(label + ": " + label2);
         public static void LabelField(Rect position, GUIContent label, GUIContent label2)
         {
@@ -409,7 +419,8 @@ namespace UnityEditor
         public static void SelectableLabel(Rect position, string text) => GUIScreen.WriteLine(text);
         public static void HelpBox(Rect position, string message, MessageType type) => GUIScreen.WriteLine($"[{type}] {message}");
         public static void DrawRect(Rect rect, Color color) { }
-        public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType, GUIStyle style) => GUIScreen.Button(content?.text);
+        public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType, GUIStyle style) =>
+            GUIScreen.Button(string.IsNullOrEmpty(content?.text) ? content?.tooltip : content.text); // a button without text answers to its tooltip
         public static bool Foldout(Rect position, bool foldout, string content) => GUIScreen.Control(content, foldout, v => v ? "v" : ">");
 
         // ---- value controls ----
@@ -452,9 +463,12 @@ namespace UnityEditor
         public static Rect GetControlRect(bool hasLabel, float height, params GUILayoutOption[] options) => new Rect(0, 0, 300, height);
         public static Rect GetControlRect(bool hasLabel, float height, GUIStyle style, params GUILayoutOption[] options) => new Rect(0, 0, 300, height);
 
-        public static bool PropertyField(SerializedProperty property, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, null, false);
-        public static bool PropertyField(SerializedProperty property, bool includeChildren, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, null, includeChildren);
-        public static bool PropertyField(SerializedProperty property, GUIContent label, params GUILayoutOption[] options) => EditorGUI.PropertyField(R, property, label, false);
+        public static bool PropertyField(SerializedProperty property, params GUILayoutOption[] options) => PropertyField(property, null, false);
+        public static bool PropertyField(SerializedProperty property, bool includeChildren, params GUILayoutOption[] options) => PropertyField(property, null, includeChildren);
+        public static bool PropertyField(SerializedProperty property, GUIContent label, params GUILayoutOption[] options) => PropertyField(property, label, false);
+        /// <summary>As the editor's layout: the control's height is asked of its drawer first, then it is drawn.</summary>
+        static bool PropertyField(SerializedProperty property, GUIContent label, bool includeChildren) =>
+            EditorGUI.PropertyField(GetControlRect(true, EditorGUI.GetPropertyHeight(property, label, includeChildren)), property, label, includeChildren);
 
         public static void LabelField(string label, GUIStyle style, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label);
         public static void LabelField(string label, string label2, params GUILayoutOption[] options) => EditorGUI.LabelField(R, label, label2);

@@ -22,7 +22,7 @@ namespace FusionEditorTests
         [Fact]
         public void ChangeDllModeSwapsInTheDebugCopiesAfterItsChecks()
         {
-            var files = Dlls.SelectMany(n => new[] { ($"{Assemblies}/Fusion.{n}.dll", "release"), ($"{Assemblies}/Debug/Fusion.{n}.dll.debug", "debug") })
+            var files = Dlls.SelectMany(n => new[] { ($"{Assemblies}/Fusion.{n}.dll", "release"), ($"{Assemblies}/Debug/Fusion.{n}.dll.debug", "debug"), ($"{Assemblies}/Release/Fusion.{n}.dll.release", "release") })
                 .Append(($"{Assemblies}/Fusion.Runtime.dll.meta", "guid: e725a070cec140c4caffb81624c8c787")).ToArray();
             var root = EditorSession.OpenProject(files);
             string Dll(string n) => File.ReadAllText(Path.Combine(root, $"{Assemblies}/Fusion.{n}.dll"));
@@ -37,6 +37,8 @@ namespace FusionEditorTests
             File.WriteAllText(Path.Combine(root, $"{Assemblies}/Debug/Fusion.Log.dll.debug"), "debug");
             Assert.Contains("Activated Fusion Debug dlls", EditorSession.Menu("Tools/Fusion/Change Dll Mode/Debug"));
             Assert.All(Dlls, n => Assert.Equal("debug", Dll(n)));
+            Assert.Contains("Activated Fusion Release dlls", EditorSession.Menu("Tools/Fusion/Change Dll Mode/Release")); // the mode follows the project's dll
+            Assert.All(Dlls, n => Assert.Equal("release", Dll(n)));
         }
 
         [Fact]
@@ -64,7 +66,7 @@ namespace FusionEditorTests
         [Fact]
         public void InstallerSetsTheVersionDefinesOnEveryTarget()
         {
-            EditorSession.OpenProject(("Packages/manifest.json", "{ \"dependencies\": { \"com.unity.nuget.mono-cecil\": \"1.10.2\" } }"),
+            var root = EditorSession.OpenProject(("Packages/manifest.json", "{ \"dependencies\": { \"com.unity.nuget.mono-cecil\": \"1.10.2\" } }"),
                 ("ProjectSettings/ProjectSettings.asset", "PlayerSettings:\n  scriptingDefineSymbols:\n    Standalone: JALMENIA_DEBUG;FUSION2;FUSION_1_9;FUSION_1_9_OR_NEWER;FUSION_LOGLEVEL_WARN\n"));
             RuntimeHelpers.RunClassConstructor(typeof(FusionInstaller).TypeHandle); // the editor load
 
@@ -74,6 +76,7 @@ namespace FusionEditorTests
             Assert.DoesNotContain("FUSION_1_9_OR_NEWER", standalone);
             Assert.DoesNotContain("FUSION_LOGLEVEL_INFO", standalone);
             Assert.Contains("FUSION_LOGLEVEL_INFO", PlayerSettings.GetScriptingDefineSymbols(NamedBuildTarget.Server).Split(';'));
+            Assert.Contains("    Server: FUSION_WEAVER;FUSION2;", File.ReadAllText(Path.Combine(root, "ProjectSettings/ProjectSettings.asset"))); // saved for the next load
 
             // a later load finds them all in place and writes nothing
             var again = typeof(FusionInstaller).GetMethod("UpdateDefinesForAllTargets", BindingFlags.Static | BindingFlags.NonPublic);
@@ -138,6 +141,14 @@ namespace FusionEditorTests
             Assert.Equal("", GUIScreen.Text.Trim());
             FusionEditorUtility.DrawHierarchyItem(runner.SimulationUnityScene.GetHashCode(), row);
             Assert.Equal("[Client P1]", GUIScreen.Text.Trim());
+
+            var second = new GameObject("Runner 2").AddComponent<NetworkRunner>();
+            second.StartGame(new StartGameArgs { GameMode = GameMode.Shared, SessionName = "hierarchy" });
+            GUIScreen.Clear();
+            GUIScreen.QueueInput("multiple", true); // the button's tooltip
+            FusionEditorUtility.DrawHierarchyItem(runner.SimulationUnityScene.GetHashCode(), row);
+            Assert.StartsWith("[multiple]\n- Client P1\n- Client P2", GUIScreen.Text);
+            second.Shutdown(true);
             runner.Shutdown(true);
         }
     }
