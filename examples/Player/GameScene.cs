@@ -162,12 +162,12 @@ namespace JALMENIA.Player
 
         /// <summary>
         /// The selectable characters: blank placeholder models (a body to render and an Animator) without names
-        /// (the roster calls them Character 1, 2, 3), and a blank locomotion controller.
+        /// (the roster calls them Character 1 to 4), and a blank locomotion controller.
         /// </summary>
         private static CharacterRoster Roster(Func<string, GameObject> newTemplate)
         {
             var entries = new List<CharacterRoster.Entry>();
-            for (int i = 1; i <= 3; i++)
+            for (int i = 1; i <= 4; i++)
             {
                 GameObject model = newTemplate($"Character{i}");
                 model.AddComponent<Animator>();
