@@ -176,6 +176,24 @@ namespace JALMENIA.Bootstrap.Tests
         }
 
         [Fact]
+        public void Under_water_past_the_breath_each_drown_tick_costs_a_heart()
+        {
+            IObjectResolver c = Start(withNetwork: false).Container;
+            Click("PLAY");
+            Click("KAPALI");
+            Click("PLAY");
+            EngineLoop.RunFor(MatchServiceStart);
+            GameObject.FindWithTag("Player").transform.position = new Vector3(0f, 0f, 0f);
+            var health = c.Resolve<IHealthService>();
+
+            Keyboard.current.SetButton("c", true);
+            EngineLoop.RunFor(18f + 2 * 1.2f + 0.1f); // the breath, then two drown ticks
+            Keyboard.current.SetButton("c", false);
+
+            Assert.Equal(health.MaxHearts - 2, health.CurrentHearts);
+        }
+
+        [Fact]
         public void The_story_levels_disco_ball_stomped_through_its_phases_moves_the_story_on()
         {
             IObjectResolver c = Start(withNetwork: false).Container;

@@ -9,7 +9,7 @@ namespace JALMENIA.Services.Combat {
     /// </summary>
     public sealed class HealthService : IHealthService {
         public const int DefaultMaxHearts = 3;
-        public const float InvulnerableSeconds = 1.5f;
+        public const float InvulnerableSeconds = 1.0f;
 
         private readonly IGameClock _clock;
         private float _invulnerableUntil = float.NegativeInfinity;
