@@ -68,13 +68,15 @@ namespace Fusion.CodeGen {
 
     /// <summary>
     /// The words of the [Networked] properties of the behaviour and its base types; properties of a type with no
-    /// fixed size are not counted.
+    /// fixed size are not counted. A struct stamped NetworkStructWeaved(n, …) or marked [WordCount(n)] counts n words.
     /// </summary>
     public static int GetSimulationBehaviourWordCount(this TypeReference type) {
       var words = 0;
       foreach (var t in Enumerable.Repeat(type, 1).Concat(type.GetBaseTypes()).Select(TryResolve).TakeWhile(t => t != null)) {
         foreach (var property in t.Properties.Where(p => p.HasAttribute<NetworkedAttribute>())) {
-          var count = property.PropertyType.GetStructWordCount();
+          var def = property.PropertyType.TryResolve();
+          var count = def != null && (def.TryGetAttributeInstance<NetworkStructWeavedAttribute>(null, out var declared) || def.TryGetAttributeInstance<WordCountAttribute>(null, out declared)) && declared[0] > 0
+            ? declared[0] : property.PropertyType.GetStructWordCount();
           if (count != int.MaxValue) {
             words += count;
           }

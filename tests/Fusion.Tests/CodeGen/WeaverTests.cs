@@ -59,6 +59,11 @@ namespace FusionTests.CodeGen
             Assert.Null(big.InMemoryAssembly);
             var error = Assert.Single(big.Diagnostics);
             Assert.StartsWith("The networked class Big needs 256 bytes to network, which exceeds the maximum size (255)", error.MessageData);
+
+            var marked = WeaverHarness.Weave(WeaverHarness.Compile(@"
+                [Fusion.WordCount(20)] public struct Marked : Fusion.INetworkStruct { public int A; }
+                public class Wide : Fusion.NetworkBehaviour { [Fusion.Networked] public Marked A { get; set; } [Fusion.Networked] public Marked B { get; set; } [Fusion.Networked] public Marked C { get; set; } [Fusion.Networked] public Marked D { get; set; } }"));
+            Assert.StartsWith("The networked class Wide needs 320 bytes", Assert.Single(marked.Diagnostics).MessageData);
         }
     }
 }
