@@ -15,20 +15,23 @@ namespace Fusion
     {
         public struct ConversionResult
         {
+            /// <summary>The UTF-16 chars of the string that were read.</summary>
             public int CharacterCount;
+            /// <summary>The code points written to the buffer.</summary>
+            public int CodePointCount;
         }
 
-        /// <summary>Writes the string's code points into the buffer, up to its capacity, and returns how many were written.</summary>
+        /// <summary>Writes the string's code points into the buffer, up to its capacity, and returns how much was read and written.</summary>
         public static ConversionResult Convert(string str, uint* dst, int dstCapacity)
         {
-            int written = 0;
-            for (int i = 0; i < str.Length && written < dstCapacity; written++)
+            int written = 0, i = 0;
+            for (; i < str.Length && written < dstCapacity; written++)
             {
                 int cp = char.ConvertToUtf32(str, i);
                 dst[written] = (uint)cp;
                 i += char.IsSurrogatePair(str, i) ? 2 : 1;
             }
-            return new ConversionResult { CharacterCount = written };
+            return new ConversionResult { CharacterCount = i, CodePointCount = written };
         }
     }
 

@@ -62,7 +62,7 @@ namespace Fusion
         {
             _length = 0;
             _data = default;
-            fixed (TSize* data = &_data) _length = UTF32Tools.Convert(value ?? string.Empty, (uint*)data, default(TSize).Capacity).CharacterCount;
+            fixed (TSize* data = &_data) _length = UTF32Tools.Convert(value ?? string.Empty, (uint*)data, default(TSize).Capacity).CodePointCount;
         }
 
         public static implicit operator NetworkString<TSize>(string value) => new NetworkString<TSize>(value);
