@@ -243,6 +243,9 @@ namespace UnityEditor
 
         static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
         public bool isArray => m_Type != null && !m_Steps.Last().IsSize && ElementType(m_Type) != null && (m_Type.IsArray || m_Type.IsGenericType);
+        /// <summary>A new element: a value type's default, or a new instance of a [Serializable] class with its field initialisers run.</summary>
+        static object NewElement(Type et) =>
+            et.IsValueType || et != typeof(string) && et.IsDefined(typeof(SerializableAttribute), false) && et.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(et) : null;
         public int arraySize
         {
             get => isArray ? ((IList)Value).Count : 0;
@@ -255,15 +258,14 @@ namespace UnityEditor
                 {
                     var arr = Array.CreateInstance(m_Type.GetElementType(), value);
                     for (int i = 0; i < Math.Min(value, list.Count); i++) arr.SetValue(list[i], i);
-                    for (int i = list.Count; i < value && list.Count > 0; i++) arr.SetValue(list[list.Count - 1], i);
+                    for (int i = list.Count; i < value; i++) arr.SetValue(list.Count > 0 ? list[list.Count - 1] : NewElement(m_Type.GetElementType()), i);
                     resized = arr;
                 }
                 else
                 {
                     var l = (IList)Activator.CreateInstance(m_Type);
                     foreach (var e in list) if (l.Count < value) l.Add(e);
-                    var et = ElementType(m_Type);
-                    while (l.Count < value) l.Add(et.IsValueType ? Activator.CreateInstance(et) : null);
+                    while (l.Count < value) l.Add(NewElement(ElementType(m_Type)));
                     resized = l;
                 }
                 SetValue(resized);

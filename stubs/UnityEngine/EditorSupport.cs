@@ -11,12 +11,13 @@ namespace UnityEngine
     /// <summary>
     /// The text screen IMGUI draws to. Every control writes a line; a control returns the value it was
     /// given unless the host queued an input for it (by its label; "Label#n" for the n-th unlabelled control
-    /// after that label), and then GUI.changed is set.
+    /// after that label; "Label@n" for the n-th control of that label in one draw), and then GUI.changed is set.
     /// </summary>
     public static class GUIScreen
     {
         public static readonly List<string> Lines = new List<string>();
         static readonly Dictionary<string, object> s_Inputs = new Dictionary<string, object>();
+        static readonly Dictionary<string, int> s_Seen = new Dictionary<string, int>();
         static string s_Label = "";
         static int s_Index;
         static bool s_Prefix;
@@ -25,7 +26,7 @@ namespace UnityEngine
 
         public static string Check(bool v) => v ? "[x]" : "[ ]";
         public static void QueueInput(string control, object value) => s_Inputs[control] = value;
-        public static void Clear() { Lines.Clear(); s_Label = ""; s_Index = 0; s_Prefix = false; }
+        public static void Clear() { Lines.Clear(); s_Seen.Clear(); s_Label = ""; s_Index = 0; s_Prefix = false; }
         public static string Text => string.Join("\n", Lines);
 
         public static void WriteLine(string text)
@@ -38,15 +39,18 @@ namespace UnityEngine
         /// <summary>A label that names the controls drawn after it.</summary>
         public static void Prefix(string label)
         {
-            s_Label = label ?? ""; s_Index = 0;
+            s_Label = label ?? ""; s_Index = 0; Seen();
             if (!string.IsNullOrEmpty(label)) { WriteLine(label + ":"); s_Prefix = true; }
         }
+
+        static void Seen() => s_Seen[s_Label] = s_Seen.GetValueOrDefault(s_Label) + 1;
 
         public static T Control<T>(string label, T value, Func<T, string> show)
         {
             string key;
-            if (!string.IsNullOrEmpty(label)) { s_Label = label; s_Index = 0; }
+            if (!string.IsNullOrEmpty(label)) { s_Label = label; s_Index = 0; Seen(); }
             key = s_Index == 0 ? s_Label : s_Label + "#" + s_Index;
+            if (s_Index == 0 && s_Inputs.ContainsKey(s_Label + "@" + s_Seen.GetValueOrDefault(s_Label))) key = s_Label + "@" + s_Seen[s_Label];
             s_Index++;
             T result = value;
             if (key != null && s_Inputs.TryGetValue(key, out object input))

@@ -28,9 +28,9 @@ namespace FusionEditorTests
             Assert.Contains($"Prefab: \"{guid}\"", screen);
 
             var other = Guid.NewGuid();
-            Inspector.Draw(c, ("Ready", false), ("Nick", "Kat 😀"), ("Level#1", 5L), ("Prefab", other.ToString()));
+            Inspector.Draw(c, ("Ready", false), ("Nick", "😀 Kat"), ("Level#1", 5L), ("Prefab", other.ToString()));
             Assert.False((bool)c.Ready);
-            Assert.Equal("Kat 😀", c.Nick.ToString());
+            Assert.Equal("😀 Kat", c.Nick.ToString());
             Assert.Equal(5, c.Level.AsIndex);
             Assert.Equal(other, (Guid)c.Prefab);
 
@@ -102,6 +102,19 @@ namespace FusionEditorTests
             Inspector.Draw(c, ("Counts [4]", true));
             Assert.Contains("  Element 2: 7", Inspector.Draw(c, ("Element 2", 7)));
             Assert.Equal(7, c.Counts.Data[2]);
+        }
+
+        [Fact]
+        public void AHubPageGrowsWithNewWidgetsWhoseTypeAndConditionArePickedFromTheirPopups()
+        {
+            foreach (var drawer in new[] { typeof(FusionEditorHubWidgetTypeDrawer), typeof(FusionEditorHubConditionDrawer) })
+                drawer.GetMethod("InitializedPackageImportCallbacks", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null); // [InitializeOnLoadMethod]
+            var pages = ScriptableObject.CreateInstance<FusionEditorHubPageSO>();
+            foreach (var input in new (string, object)[] { ("Content [0]", true), ("Size", 1), ("Element 0", true), ("Elements [0]", true), ("Size@2", 1), ("Element 0@2", true), ("Widget Type", 2), ("Condition@2", 1) })
+                Inspector.Draw(pages, input);
+            var widget = pages.Content[0].Elements[0];
+            Assert.Equal("LinkButton", widget.WidgetType.Value);
+            Assert.Equal("AssetMissing", widget.Condition.Value);
         }
 
         [Fact]
