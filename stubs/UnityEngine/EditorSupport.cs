@@ -50,7 +50,8 @@ namespace UnityEngine
             string key;
             if (!string.IsNullOrEmpty(label)) { s_Label = label; s_Index = 0; Seen(); }
             key = s_Index == 0 ? s_Label : s_Label + "#" + s_Index;
-            if (s_Index == 0 && s_Inputs.ContainsKey(s_Label + "@" + s_Seen.GetValueOrDefault(s_Label))) key = s_Label + "@" + s_Seen[s_Label];
+            string nth = s_Label + "@" + s_Seen.GetValueOrDefault(s_Label);
+            if (s_Index == 0 && s_Inputs.ContainsKey(nth)) key = nth;
             s_Index++;
             T result = value;
             if (key != null && s_Inputs.TryGetValue(key, out object input))
