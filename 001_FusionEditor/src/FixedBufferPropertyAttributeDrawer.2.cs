@@ -420,7 +420,7 @@ namespace Fusion.Editor {
       needs = true;
       if (ActualFieldType == typeof(float) || ActualFieldType == typeof(Vector2) || ActualFieldType == typeof(Vector3) || ActualFieldType == typeof(Vector4)) {
         var list = UnityInternal.ScriptAttributeUtility.GetFieldAttributes(fieldInfo);
-        if (list == null || list.Count == 0) {
+        if (list == null || list.Count <= 1) {
           needs = false;
         }
       } 

@@ -268,10 +268,10 @@ namespace Fusion.Editor {
 
       if (ActualFieldType == typeof(float) || ActualFieldType == typeof(Vector2) || ActualFieldType == typeof(Vector3) ||
           ActualFieldType == typeof(Vector4)) {
-        // Any attribute on the field sends it through the surrogate path. Only attribute-free
-        // fields use the compact fields.
+        // Any attribute on the field besides this drawer's own sends it through the surrogate
+        // path. Only fields with no other attribute use the compact fields.
         List<PropertyAttribute> attributes = UnityInternal.ScriptAttributeUtility.GetFieldAttributes.Invoke(fieldInfo);
-        if (attributes == null || attributes.Count == 0) {
+        if (attributes == null || attributes.Count <= 1) {
           value = false;
         }
       }
