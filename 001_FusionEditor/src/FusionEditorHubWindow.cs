@@ -568,7 +568,7 @@ namespace Fusion.Editor {
 
           using (new EditorGUILayout.VerticalScope()) {
             if (Pages?.Count > 0) {
-              FusionEditorHubPage page = Pages[CurrentPage];
+              FusionEditorHubPage page = Pages[Math.Clamp(CurrentPage, 0, Pages.Count - 1)];
               GUILayout.Label(page.Description, Styles.HeaderText);
 
               using (new EditorGUILayout.VerticalScope(HubSkin.box)) {
