@@ -420,7 +420,7 @@ namespace Fusion.Editor {
 
       BeginLine(indent).AppendLine($"var {"__info"} = Fusion.RpcInfo.FromRemote(__context, default, Fusion.RpcChannel.{attribute.Channel});");
       BeginLine(indent).Append((method.IsStatic ? "" : "((" + ReflectionUtils.GetCSharpTypeName(method.DeclaringType, null, false, true, false, true) + ")__context.TargetBehaviour).") + method.Name + "(")
-        .Append(method.IsStatic ? "__context.Runner" + argsSeparator : "").AppendJoin(", ", args.Select(x => x.Param.Name)).Append(argsSeparator).Append(shouldExportInvoker ? "" : "ref ").Append("__info").AppendLine(");");
+        .Append(method.IsStatic ? "__context.Runner, " : "").AppendJoin(", ", args.Select(x => x.Param.Name)).Append(argsSeparator).Append(shouldExportInvoker ? "" : "ref ").Append("__info").AppendLine(");");
 
       BeginLine(--indent).AppendLine("}");
     }
