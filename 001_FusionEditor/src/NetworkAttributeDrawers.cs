@@ -67,7 +67,7 @@ namespace Fusion.Editor {
             }
           }
 
-          property.objectReferenceValue = go;
+          property.objectReferenceValue = (go != null && fieldType != typeof(GameObject)) ? (UnityEngine.Object)go.GetComponent(fieldType) : go;
           property.serializedObject.ApplyModifiedProperties();
         }
 

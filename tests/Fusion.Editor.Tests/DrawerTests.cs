@@ -38,6 +38,11 @@ namespace FusionEditorTests
             Assert.Equal(other, (Guid)c.Prefab);
             Inspector.Draw(c, ("Level", false));
             Assert.Equal(0UL, c.Level.RawValue);
+
+            var crate = Inspector.Add<NetworkObject>();
+            AssetDatabase.AddAsset(crate.gameObject, "Assets/Prefabs/Crate.prefab", null, "FusionPrefab");
+            Inspector.Draw(c, ("Spawned", crate.gameObject));
+            Assert.Same(crate, c.Spawned);
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace FusionEditorTests
         public SerializableDictionary<string, int> Scores = new SerializableDictionary<string, int>();
         public TickRate.Selection Rate = TickRate.Default;
         public NetworkPrefabRef Missing = new NetworkPrefabRef { RawGuidValue = new NetworkObjectGuid(1, 2) };
+        [NetworkPrefab] public NetworkObject Spawned;
     }
 
     public class Traced : MonoBehaviour
