@@ -69,9 +69,10 @@ namespace Fusion.Editor {
     }
     protected override bool PostprocessBehaviour(SimulationBehaviour behaviour) {
       // Walks from the concrete type up through its bases, stopping before SimulationBehaviour and
-      // NetworkBehaviour. The first handler that returns true ends the walk.
-      for (Type t = behaviour.GetType(); t != typeof(SimulationBehaviour) && t != typeof(NetworkBehaviour); t = t.BaseType) foreach (var del in _bakeHandlers[t]) if ((bool) del.DynamicInvoke(behaviour)) return true;
-      return false;
+      // NetworkBehaviour. Every handler runs; the result is true if any of them returned true.
+      bool dirty = false;
+      for (Type t = behaviour.GetType(); t != typeof(SimulationBehaviour) && t != typeof(NetworkBehaviour); t = t.BaseType) foreach (var del in _bakeHandlers[t]) dirty |= (bool) del.DynamicInvoke(behaviour);
+      return dirty;
     }
   }
 }
