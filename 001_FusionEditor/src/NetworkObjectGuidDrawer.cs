@@ -22,7 +22,7 @@ namespace Fusion.Editor {
           // Drops an earlier parse error once the field loses focus.
           ClearErrorIfLostFocus();
           if (EditorGUI.EndChangeCheck()) {
-            if (NetworkObjectGuid.TryParse(guidString, ref value)) {
+            if (NetworkObjectGuid.TryParse(guidString, out value)) {
               SetValue(property, value);
               property.serializedObject.ApplyModifiedProperties();
             } else {
