@@ -61,7 +61,7 @@ namespace Fusion.Editor {
             SetError($"Prefab {prefab} does not have a {type} component");
             return;
           }
-          property.objectReferenceValue = prefab;
+          property.objectReferenceValue = (prefab && type != typeof(GameObject)) ? (UnityEngine.Object)prefab.GetComponent(type) : prefab;
           property.serializedObject.ApplyModifiedProperties();
         }
 
