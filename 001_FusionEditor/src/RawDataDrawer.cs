@@ -16,7 +16,7 @@ namespace Fusion.Editor {
     int           _lastHash;
 
     public void Clear() {
-      _builder?.Clear();
+      _builder = null;
       _lastHash = 0;
       _lastValue = GUIContent.none;
     }
