@@ -320,9 +320,9 @@ namespace Fusion.CodeGen {
         Assert.Always(Start != null);
         Assert.Always(Stop != null);
 
-        // The index local is shared through the variable cache, so nested ForLoopMacros in the
-        // same method would overwrite each other's counter.
-        var index = Context.GetOrCreateVariable("ForLoopMacro.Index", Context.Assembly.IntType, il);
+        // Each loop gets its own index local, so nested ForLoopMacros in the same method keep
+        // separate counters.
+        var index = Context.CreateVariable(Context.Assembly.IntType, il);
         var body = il.Create(OpCodes.Nop);
         var test = il.Create(OpCodes.Nop);
         Start(il);
