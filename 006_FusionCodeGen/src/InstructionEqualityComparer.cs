@@ -28,9 +28,10 @@ namespace Fusion.CodeGen {
 	  }
 
 	  public int GetHashCode(Instruction obj) {
-	    // This is the hash of the instruction object itself, not of the opcode and operand that
-	    // Equals compares.
-	    return obj.GetHashCode();
+	    // This hashes the opcode and the operand's ToString text, which Equals compares.
+	    unchecked {
+	      return obj.OpCode.GetHashCode() * 31 + (obj.Operand?.ToString()?.GetHashCode() ?? 0);
+	    }
 	  }
 	}
 }
