@@ -31,9 +31,9 @@ namespace Fusion.CodeGen {
 	  private string GetFullName(MemberReference member) {
 	    // A generic parameter's FullName is only its name, such as "T", so the declaring type is
 	    // appended to keep parameters of different types apart. DeclaringType is null for method
-	    // generic parameters, and the recursive call then fails on member.FullName.
+	    // generic parameters, so the declaring method is appended for those instead.
 	    if (member is TypeReference type && type.IsGenericParameter) {
-	      return type.FullName + " of " + GetFullName(type.DeclaringType);
+	      return type.FullName + " of " + GetFullName((MemberReference)type.DeclaringType ?? ((GenericParameter)type).DeclaringMethod);
 	    }
 
 	    return member.FullName;
