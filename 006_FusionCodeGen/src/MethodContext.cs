@@ -397,9 +397,9 @@ namespace Fusion.CodeGen
         
         var loopCondition =  ILWeaverOpCodes.Ldloc(body, iVariableIndex);
         
-        // Short branches only reach a signed byte offset, so a large generated body may be out of
-        // their range.
-        il.Append(ILWeaverOpCodes.Br_S(loopCondition));
+        // Short branches only reach a signed byte offset, so long branches are used, since a large
+        // generated body may be out of that range.
+        il.Append(Instruction.Create(OpCodes.Br, loopCondition));
         
         // The nop is a fixed branch target at the top of the body, placed before the generator
         // adds its code.
@@ -416,7 +416,7 @@ namespace Fusion.CodeGen
         
         Stop(il);
         
-        il.Append(ILWeaverOpCodes.Blt_S(loopBody));
+        il.Append(Instruction.Create(OpCodes.Blt, loopBody));
       }
     }
 
