@@ -115,20 +115,37 @@ namespace Fusion
 
 					RemoveTimeline(id);
 				}
+
+				_objects.Remove(obj);
 			}
 		}
 
 		public void RemoveDestroyedObjectTimelines()
 		{
-			// RemoveObject only touches _timelines and _pool, so enumerating _objects here is not
-			// disturbed.
+			// RemoveObject also removes the entry from _objects, so destroyed ids are collected first
+			// and removed after the enumeration.
+			List<NetworkId> destroyed = null;
+
 			foreach (var kvp in _objects)
 			{
 				NetworkId obj = kvp.Key;
 
 				if (_simulation.HasObject(obj) == false)
 				{
-					RemoveObject(obj);
+					if (destroyed == null)
+					{
+						destroyed = new List<NetworkId>();
+					}
+
+					destroyed.Add(obj);
+				}
+			}
+
+			if (destroyed != null)
+			{
+				for (int i = 0; i < destroyed.Count; ++i)
+				{
+					RemoveObject(destroyed[i]);
 				}
 			}
 		}
