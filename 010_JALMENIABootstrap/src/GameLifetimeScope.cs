@@ -112,7 +112,7 @@ namespace JALMENIA.Bootstrap
         {
             // A scene that already has the component keeps its own instance and settings; only a
             // missing one is added to this GameObject.
-            if (FindAnyObjectByType<T>() == null)
+            if (FindAnyObjectByType<T>(FindObjectsInactive.Include) == null)
             {
                 gameObject.AddComponent<T>();
             }
