@@ -175,9 +175,9 @@ namespace JALMENIA.Presentation.Bots
             float now = Time.time;
             for (int i = 0; i < Tracers.Count; i++)
             {
-                // Entries whose LineRenderer was destroyed are never reused but still count toward
+                // Entries whose LineRenderer was destroyed are dropped so they no longer count toward
                 // the limit of eight.
-                if (!Tracers[i].Line) continue;
+                if (!Tracers[i].Line) { Tracers.RemoveAt(i--); continue; }
                 if (Tracers[i].Until <= now) { pooled = Tracers[i]; break; }
             }
             if (pooled == null)
