@@ -21,6 +21,7 @@ namespace JALMENIA.Presentation.Character
         private float            _yaw = 160f;
         float                   _autoSpin = 18f;
         private GameObject       _charInstance;
+        private Light            _light;
         private bool             _built;
 
         public RenderTexture Texture => _rt;
@@ -85,7 +86,8 @@ namespace JALMENIA.Presentation.Character
             lightGo.transform.position  = PreviewOrigin;
             lightGo.transform.rotation  = Quaternion.Euler(32f, 205f, 0f);
             var light = lightGo.AddComponent<Light>();
-            light.type      = LightType.Directional;
+            _light = light;
+            light.type      = LightType.Point;
             light.intensity = 0.7f;
             light.color     = new Color(1f, 0.97f, 0.9f);
             // The light affects only the spin root's layer; the model keeps its own layers as
@@ -163,6 +165,11 @@ namespace JALMENIA.Presentation.Character
 
             _cam.transform.position = center + new Vector3(0f, 0f, dist);
             _cam.transform.LookAt(center);
+            if (_light != null)
+            {
+                _light.transform.position = center - _light.transform.forward * dist;
+                _light.range = dist + size.magnitude;
+            }
             // The far plane always extends at least 10 units past the centre so large models are
             // never clipped.
             _cam.farClipPlane = dist + Mathf.Max(10f, size.magnitude * 2f);
