@@ -194,6 +194,25 @@ namespace JALMENIA.Bootstrap.Tests
         }
 
         [Fact]
+        public void A_ground_pound_onto_a_yard_mook_knocks_it_out()
+        {
+            Start(withNetwork: false);
+            Click("PLAY");
+            Click("KAPALI");
+            Click("PLAY");
+            EngineLoop.RunFor(15f); // the intro
+            GameObject mook = GameObject.Find("Mook1");
+            SafeReseat.Reseat(GameObject.FindWithTag("Player").transform, mook.transform.position + new Vector3(0f, 4f, 0f), Quaternion.identity);
+            EngineLoop.Step(3);
+            Keyboard.current.SetButton("c", true);
+            EngineLoop.Step();
+            Keyboard.current.SetButton("c", false);
+            EngineLoop.RunFor(3f);
+
+            Assert.False(mook.activeSelf);
+        }
+
+        [Fact]
         public void The_story_levels_disco_ball_stomped_through_its_phases_moves_the_story_on()
         {
             IObjectResolver c = Start(withNetwork: false).Container;

@@ -104,9 +104,11 @@ namespace JALMENIA.Presentation.Combat
             {
                 case State.HitStun:
                     _stunTimer -= Time.fixedDeltaTime;
-                    SetHorizVelocity(Vector3.zero);
                     if (_stunTimer <= 0f)
+                    {
+                        SetHorizVelocity(Vector3.zero);
                         _state = State.Patrol;
+                    }
                     break;
                 case State.Patrol:  TickPatrol();  break;
                 case State.Chase:   TickChase();   break;
@@ -268,8 +270,8 @@ namespace JALMENIA.Presentation.Combat
             if (!collision.collider.CompareTag("Player")) return;
             if (_playerBody == null) return;
 
-            float playerFallSpeed = _playerBody.linearVelocity.y;
-            // Stomps only count when the player is falling at least stompMinVelocity downward.
+            float playerFallSpeed = -Mathf.Abs(collision.relativeVelocity.y);
+            // Stomps only count when the impact closes at least stompMinVelocity vertically.
             // With stompMinVelocity 4, a y velocity of -3 is ignored, so side bumps and upward
             // jumps into the enemy deal no damage.
             if (playerFallSpeed > -definition.stompMinVelocity) return;
