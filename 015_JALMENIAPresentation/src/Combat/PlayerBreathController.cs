@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using JALMENIA.Core.Combat;
 using JALMENIA.Presentation.Level;
 using UnityEngine;
@@ -30,6 +31,7 @@ namespace JALMENIA.Presentation.Combat
         private float _drownTimer;
         private bool _isUnderwater;
         private WaterVolume _currentWater;
+        private readonly List<WaterVolume> _waters = new List<WaterVolume>();
         private IHealthService _health;
 
         public event Action<float> OnBreathChanged;
@@ -55,14 +57,16 @@ namespace JALMENIA.Presentation.Combat
 
         public void EnterWater(WaterVolume vol)
         {
+            _waters.Add(vol);
             _currentWater = vol;
         }
 
         public void ExitWater(WaterVolume vol)
         {
-            // Another volume may have been entered first; only the volume being exited clears the
-            // current reference.
-            if (_currentWater == vol) _currentWater = null;
+            // Another volume may have been entered first; exiting the current volume falls back to
+            // a volume the player is still inside, if any.
+            _waters.Remove(vol);
+            if (_currentWater == vol) _currentWater = _waters.Count > 0 ? _waters[_waters.Count - 1] : null;
             // Leaving any volume surfaces the player at once, even when the current volume is a
             // different one.
             if (_isUnderwater)
