@@ -34,7 +34,7 @@ namespace JALMENIA.Presentation.Combat
         void Awake()
         {
             _anchor = transform;
-            Build();
+            if (_label == null) Build();
         }
 
         /// Задаёт объект, над которым держать ник.
@@ -47,7 +47,7 @@ namespace JALMENIA.Presentation.Combat
         public void SetInfo(string playerName, Team team)
         {
             // Build creates the canvas and labels, so a call before Awake still finds them; Awake
-            // then builds a second set.
+            // then skips its own build.
             if (_label == null) Build(); // ранний вызов до Awake — пересоздаём безопасно
 
             // Null or empty names show "?" so the plate is never blank.
