@@ -48,6 +48,8 @@ namespace JALMENIA.Presentation.HUD
                 try { _net = scope.Container.Resolve<INetworkSessionService>(); } catch { _net = null; }
             }
             BuildUI();
+            _prevLock = Cursor.lockState;
+            _prevCursorVisible = Cursor.visible;
             SetVisible(false);
         }
 
@@ -68,7 +70,7 @@ namespace JALMENIA.Presentation.HUD
             if (show)
             {
                 // The cursor state from before the lobby is restored on hide. The first
-                // SetVisible(false) in Start restores the default fields instead.
+                // SetVisible(false) in Start re-applies the cursor state found at startup.
                 _prevLock = Cursor.lockState;
                 _prevCursorVisible = Cursor.visible;
                 Cursor.lockState = CursorLockMode.None;
