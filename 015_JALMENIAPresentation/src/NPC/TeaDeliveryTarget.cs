@@ -118,8 +118,8 @@ namespace JALMENIA.Presentation.NPC
 
         private void Update()
         {
-            // Once delivered, this target stops reading input for good.
-            if (!_playerNearby || _input == null || _delivered)
+            // Once delivered, this target only reads input to advance the dialogue.
+            if (!_playerNearby || _input == null)
             {
                 return;
             }
@@ -136,7 +136,7 @@ namespace JALMENIA.Presentation.NPC
                 return;
             }
 
-            if (_dialogueHandled)
+            if (_dialogueHandled || _delivered)
             {
                 return;
             }
@@ -166,7 +166,7 @@ namespace JALMENIA.Presentation.NPC
         /// </summary>
         private void HandleDelivered()
         {
-            // Set first so Update returns from the next frame on.
+            // Set first so Update, from the next frame on, only advances the dialogue.
             _delivered = true;
             _quests?.CompleteQuest(QuestId);
 

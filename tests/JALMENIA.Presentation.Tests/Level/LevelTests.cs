@@ -72,6 +72,8 @@ namespace JALMENIA.Presentation.Tests.Level
             Assert.Equal(QuestStatus.Complete, w.Quests.GetStatus("quest_tea_delivery"));
             Assert.Equal(1, w.Collectibles.GetCount(CollectibleType.StarToken));
             Assert.Equal("Sağ ol!", w.Dialogue.CurrentLine);
+            w.PressInteract();
+            Assert.False(w.Dialogue.IsShowing);
         }
 
         [Fact]
