@@ -1,4 +1,4 @@
-// The Fusion runtime's part: calls the runtime pieces (007, 008, 009) as the runtime would and prints
+// The Fusion runtime's part: calls the runtime pieces as the runtime would and prints
 // what they give back. Usage: dotnet run --project examples/Runtime
 using System;
 using System.Reflection;
