@@ -1,7 +1,6 @@
 namespace JALMENIA.Core.Audio {
     /// <summary>
-    /// Tüm oyun seslerinin enum ID'leri (oyun-tasarim.md §12.3, planlama.md §10.3,
-    /// sprint SA-AI-008). Bütün zıplama/KO/collectible/dash/wall-jump sesleri buradan
+    /// Tüm oyun seslerinin enum ID'leri (oyun-tasarim.md §12.3). Bütün zıplama/KO/collectible/dash/wall-jump sesleri buradan
     /// geçer — sistemler bir AudioClip veya AudioSource referansı tutmaz, yalnız
     /// <c>Play(AudioCue)</c> çağırır.
     /// </summary>

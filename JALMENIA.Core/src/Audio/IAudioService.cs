@@ -1,6 +1,6 @@
 namespace JALMENIA.Core.Audio {
     /// <summary>
-    /// SFX çağırma arayüzü (SFX/VO event-only, sprint SA-AI-008). Hiçbir sistem bir
+    /// SFX çağırma arayüzü (SFX/VO event-only). Hiçbir sistem bir
     /// AudioSource veya AudioClip TUTMAZ; tüm çağrılar tek bir <see cref="AudioCue"/>
     /// enum ID'si üzerinden bu servise iner.
     /// </summary>

@@ -2,9 +2,8 @@ using System.Collections.Generic;
 
 namespace JALMENIA.Core.Characters {
     /// <summary>
-    /// VENTE 01 kapsamı: şapka + gözlük (procedural primitive, asset yok).
-    /// Ayakkabı/collar/aksesuar sonraki VENTE'ye kalıyor — bu dilim gösterir ve
-    /// equip'ler, satın alma/ödül kazanma henüz yok (hepsi başlangıçta açık).
+    /// Şapka + gözlük (procedural primitive, asset yok). Ayakkabı/collar/aksesuar
+    /// yok; gösterir ve equip'ler, satın alma/ödül kazanma yok (hepsi başlangıçta açık).
     /// </summary>
     public enum CosmeticStyle {
         // Şapkalar

@@ -3,8 +3,7 @@ using System;
 namespace JALMENIA.Core.HUD {
     /// <summary>
     /// Presentation-only contract — the UI layer (SA.HUD) depends on this, never the
-    /// reverse; Core deliberately holds no UI state or rendering code (planlama.md
-    /// §4.1).
+    /// reverse; Core deliberately holds no UI state or rendering code.
     /// </summary>
     public interface IHUDService {
         event Action<string> OnShowPrompt;

@@ -19,7 +19,7 @@ namespace JALMENIA.Core.Input {
         /// meant to be single-frame edges that IInputService can consume.
         /// </summary>
         public readonly bool JumpHeld;          // zıpla-tutup-yükseklik (jump-height falloff, §5)
-        public readonly bool JumpReleased;      // zıpla-bırak-yerleş (TC-B03/B05)
+        public readonly bool JumpReleased;      // zıpla-bırak-yerleş
         public readonly bool Action1Pressed;    // hin
         public readonly bool Action1Held;       // kar/su fırlatma basılı tutma
         public readonly bool Action2Pressed;    // eat / gölge climb
