@@ -200,10 +200,10 @@ namespace JALMENIA.Bootstrap
             // Each hypnotised NPC gets an offset that grows by 0.37 per NPC and wraps at 2π. For
             // example, the third NPC gets 2 × 0.37 = 0.74, and the eighteenth gets 17 × 0.37 =
             // 6.29, which wraps to about 0.007. This keeps them from moving in lockstep.
-            var milled = 0;
+            var npcIndex = 0;
             foreach (var hypnotized in FindObjectsByType<HypnotizedNpc>(FindObjectsInactive.Include, FindObjectsSortMode.None))
             {
-                hypnotized.Init(_story, (milled++ * 0.37f) % (Mathf.PI * 2f));
+                hypnotized.Init(_story, (npcIndex++ * 0.37f) % (Mathf.PI * 2f));
             }
 
             foreach (var booth in FindObjectsByType<DjBoothEntrance>(FindObjectsInactive.Include, FindObjectsSortMode.None))

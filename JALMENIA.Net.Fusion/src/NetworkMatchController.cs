@@ -438,8 +438,8 @@ namespace JALMENIA.Net.Fusion
         {
             if (_appliedArenaRaw == ArenaIdRaw) return;
             _appliedArenaRaw = ArenaIdRaw;
-            var go = ArenaRoot.Apply((ArenaId)ArenaIdRaw);
-            if (go == null) return;
+            var arena = ArenaRoot.Apply((ArenaId)ArenaIdRaw);
+            if (arena == null) return;
             var avatars = NetworkedPlayerAvatar.All;
             for (int i = 0; i < avatars.Count; i++)
                 avatars[i]?.ReseatForArenaChange();

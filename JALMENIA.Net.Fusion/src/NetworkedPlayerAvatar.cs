@@ -196,10 +196,10 @@ namespace JALMENIA.Net.Fusion
                 }
             }
 
-            if (HasStateAuthority && NetTeam == 0)
+            if (HasStateAuthority && NetTeam == (int)Team.None)
             {
                 int pid = Object != null ? Object.InputAuthority.PlayerId : 1;
-                NetTeam = (pid % 2 == 1) ? 1 : 2;
+                NetTeam = (pid % 2 == 1) ? (int)Team.Red : (int)Team.Blue;
             }
 
             ApplyAppearance();

@@ -645,7 +645,7 @@ namespace JALMENIA.Bootstrap.Coop
             {
                 // Counts stay in the range 0 to 10. For example, pressing minus at 0 keeps 0, and
                 // pressing plus at 10 keeps 10.
-                var v = Mathf.Clamp(get() - 1, 0, 10);
+                var v = Mathf.Clamp(get() - 1, 0, BotSettings.MaxPerTeam);
                 set(v);
                 value.text = v.ToString();
             });
@@ -654,7 +654,7 @@ namespace JALMENIA.Bootstrap.Coop
             UIKit.Place(plus.GetComponent<RectTransform>(), anchor, new Vector2(56f, 56f), new Vector2(xOffset + 74f, -8f));
             plus.onClick.AddListener(() =>
             {
-                var v = Mathf.Clamp(get() + 1, 0, 10);
+                var v = Mathf.Clamp(get() + 1, 0, BotSettings.MaxPerTeam);
                 set(v);
                 value.text = v.ToString();
             });
@@ -986,7 +986,7 @@ namespace JALMENIA.Bootstrap.Coop
             _nickInput = CreateInputField(
                 "NickInput", card.transform,
                 T("menu.nick", "Nick"),
-                InputField.ContentType.Standard, 12);
+                InputField.ContentType.Standard, PlayerIdentity.MaxNickLength);
             var nickRt = _nickInput.GetComponent<RectTransform>();
             UIKit.Place(nickRt,
                 new Vector2(0.5f, 0.77f),
@@ -1013,7 +1013,7 @@ namespace JALMENIA.Bootstrap.Coop
             _codeInput = CreateInputField(
                 "CodeInput", card.transform,
                 T("menu.code_hint", "Enter 6-digit code"),
-                InputField.ContentType.IntegerNumber, 6);
+                InputField.ContentType.IntegerNumber, PartyCode.Length);
             var codeRt = _codeInput.GetComponent<RectTransform>();
             UIKit.Place(codeRt,
                 new Vector2(0.5f, 0.5f),

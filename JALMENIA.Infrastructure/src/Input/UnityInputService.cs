@@ -185,7 +185,7 @@ namespace JALMENIA.Infrastructure.Input
             }
 
             var devices = new System.Collections.Generic.List<InputDevice>();
-            var gps = Gamepad.all;
+            var gamepads = Gamepad.all;
 
             if (scheme == PlayerInputScheme.CoopPlayer1)
             {
@@ -197,9 +197,9 @@ namespace JALMENIA.Infrastructure.Input
                 {
                     devices.Add(Mouse.current);
                 }
-                if (gps.Count > 0)
+                if (gamepads.Count > 0)
                 {
-                    devices.Add(gps[0]);
+                    devices.Add(gamepads[0]);
                 }
             }
             else
@@ -208,9 +208,9 @@ namespace JALMENIA.Infrastructure.Input
                 {
                     devices.Add(Keyboard.current);
                 }
-                if (gps.Count > 1)
+                if (gamepads.Count > 1)
                 {
-                    devices.Add(gps[1]);
+                    devices.Add(gamepads[1]);
                 }
             }
 
