@@ -207,8 +207,7 @@ namespace JALMENIA.Presentation.Camera
 
                     // Exponential smoothing (frame-rate independent) so switching between players is a quick glide, not an instant cut.
                     float blend = 1f - Mathf.Exp(-spectatorFollowSharpness * Time.deltaTime);
-                    Vector3 safePos = NudgeEyeOutOfWalls(Vector3.Lerp(transform.position, desiredPos, blend), _spectateTarget, head);
-                    transform.position = safePos;
+                    transform.position = NudgeEyeOutOfWalls(Vector3.Lerp(transform.position, desiredPos, blend), _spectateTarget, head);
                     transform.rotation = Quaternion.Slerp(transform.rotation, desiredRot, blend);
                 }
                 return;
@@ -281,7 +280,7 @@ namespace JALMENIA.Presentation.Camera
             float camLookDiff = camHeight - lookAtHeight;
             // The orbit radius is the length of the height/distance offset; with the defaults
             // sqrt(2.2² + 6²) ≈ 6.39.
-            float camSidewiseDistance = Mathf.Sqrt(camLookDiff * camLookDiff + camDistance * camDistance);
+            float orbitRadius = Mathf.Sqrt(camLookDiff * camLookDiff + camDistance * camDistance);
 
             // Base pitch atan2(2.2, 6) ≈ 20.1° plus the look pitch clamped to -45..50, so the
             // total pitch ranges about -25° to 70°.
@@ -292,7 +291,7 @@ namespace JALMENIA.Presentation.Camera
 
             var lookAtPos = target.position + Vector3.up * lookAtHeight;
 
-            Vector3 desiredDir = camRot * new Vector3(0f, 0f, -camSidewiseDistance);
+            Vector3 desiredDir = camRot * new Vector3(0f, 0f, -orbitRadius);
             float desiredMag = desiredDir.magnitude;
             Vector3 dirNormalized = desiredMag > 0.0001f ? desiredDir / desiredMag : Vector3.back;
             float finalMaxDist = desiredMag;
@@ -388,13 +387,13 @@ namespace JALMENIA.Presentation.Camera
                 else
                 {
                     // ClosestPoint returned the eye itself ⇒ the eye is inside the collider: step toward the safe point.
-                    Vector3 toModel = safePoint - pos;
-                    float dm = toModel.magnitude;
+                    Vector3 toSafePoint = safePoint - pos;
+                    float dm = toSafePoint.magnitude;
                     if (dm > 1e-4f)
                     {
                         // Moves at most pushStep (0.4) per call toward the head; an eye deep
                         // inside a wall may take several frames to come out.
-                        pos += toModel * (Mathf.Min(dm, pushStep) / dm);
+                        pos += toSafePoint * (Mathf.Min(dm, pushStep) / dm);
                     }
                 }
             }

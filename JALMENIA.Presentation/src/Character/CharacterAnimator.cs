@@ -171,25 +171,22 @@ namespace JALMENIA.Presentation.Character
             // ignored to avoid a visible twitch.
             float chargeBlend = grounded && charge01 > 0.01f && _squashT <= 0f ? Mathf.SmoothStep(0f, 1f, charge01) : 0f;
 
-            // The names are swapped relative to what they detect: "justLaunched" fires on the
-            // frame the character becomes grounded (a touchdown) and "justLanded" fires on the
-            // frame it leaves the ground.
-            bool justLaunched  = !_wasGrounded &&  grounded;
-            bool justLanded    =  _wasGrounded && !grounded;
+            bool touchedDown = !_wasGrounded &&  grounded;
+            bool leftGround  =  _wasGrounded && !grounded;
 
-            if (justLaunched) { _squashT = SquashDur; _stretchT = 0f; }
-            if (justLanded)   { _stretchT = StretchDur; _squashT = 0f; }
+            if (touchedDown) { _squashT = SquashDur; _stretchT = 0f; }
+            if (leftGround)  { _stretchT = StretchDur; _squashT = 0f; }
 
-            if (justLanded && _jumpBurst != null)
+            if (leftGround && _jumpBurst != null)
                 _jumpBurst.Emit(10 + Mathf.RoundToInt(_chargeAtTakeoff * 14f));
 
-            if (justLaunched && _jumpBurst != null)
+            if (touchedDown && _jumpBurst != null)
             {
                 // Only downward velocity counts, so this is the impact speed on touchdown.
                 // Example: vel.y = -8 gives 9.6, rounded to 10, clamped to 16 at most, for 8 + 10
                 // = 18 particles.
-                float takeoffUpward = Mathf.Abs(Mathf.Min(vel.y, 0f));
-                int count = 8 + Mathf.Clamp(Mathf.RoundToInt(takeoffUpward * 1.2f), 0, 16);
+                float impactSpeed = Mathf.Abs(Mathf.Min(vel.y, 0f));
+                int count = 8 + Mathf.Clamp(Mathf.RoundToInt(impactSpeed * 1.2f), 0, 16);
                 _jumpBurst.Emit(count);
             }
 
@@ -206,10 +203,10 @@ namespace JALMENIA.Presentation.Character
                 float bucket = Mathf.Floor(_stepPhase / Mathf.PI);
                 if (!Mathf.Approximately(bucket, _lastFootfallPhaseBucket) && _footDust != null)
                 {
-                    var backwards = new Vector3(vel.x, 0f, vel.z);
+                    var planarVel = new Vector3(vel.x, 0f, vel.z);
                     // Below about 0.1 m/s of planar speed the velocity direction is unreliable, so
                     // dust falls back to the facing direction.
-                    var dustDir = backwards.sqrMagnitude > 0.01f ? -backwards.normalized : -transform.forward;
+                    var dustDir = planarVel.sqrMagnitude > 0.01f ? -planarVel.normalized : -transform.forward;
                     var emitParams = new ParticleSystem.EmitParams { velocity = dustDir * 1.1f + Vector3.up * 0.3f };
                     _footDust.Emit(emitParams, speed01 > 0.55f ? 3 : 2);
                 }
@@ -242,12 +239,12 @@ namespace JALMENIA.Presentation.Character
             if (_bootL != null && _bootR != null)
             {
                 float swing = Mathf.Sin(_stepPhase) * BootSwingDeg * speed01;
-                var stride = Quaternion.Euler(swing, 0f, 0f);
-                var stride2 = Quaternion.Euler(-swing, 0f, 0f);
+                var strideL = Quaternion.Euler(swing, 0f, 0f);
+                var strideR = Quaternion.Euler(-swing, 0f, 0f);
                 if (grounded && speed01 > 0.08f)
                 {
-                    _bootL.localRotation = stride;
-                    _bootR.localRotation = stride2;
+                    _bootL.localRotation = strideL;
+                    _bootR.localRotation = strideR;
                 }
                 else if (isDashing)
                 {

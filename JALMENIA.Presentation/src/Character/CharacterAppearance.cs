@@ -155,12 +155,12 @@ namespace JALMENIA.Presentation.Character
         private void BuildGlasses(Transform ct, CosmeticItem g)
         {
             if (g.IsNone) return;
-            var dark = MakeMat(new Color(g.R, g.G, g.B));
-            var lens = MakeMat(new Color(g.R * 0.5f, g.G * 0.5f, g.B * 0.5f));
+            var lensMat = MakeMat(new Color(g.R, g.G, g.B));
+            var bridgeMat = MakeMat(new Color(g.R * 0.5f, g.G * 0.5f, g.B * 0.5f));
             float lensDepth = g.Style == CosmeticStyle.GlassesSun ? 0.075f : 0.06f;
-            AddPiece(ct, PrimitiveType.Sphere, new Vector3(-0.2f, 0.66f, 0.45f), new Vector3(0.18f, 0.20f, lensDepth), dark);
-            AddPiece(ct, PrimitiveType.Sphere, new Vector3( 0.2f, 0.66f, 0.45f), new Vector3(0.18f, 0.20f, lensDepth), dark);
-            AddPiece(ct, PrimitiveType.Cube,   new Vector3(0f,   0.66f, 0.45f), new Vector3(0.16f, 0.05f, 0.05f), lens);
+            AddPiece(ct, PrimitiveType.Sphere, new Vector3(-0.2f, 0.66f, 0.45f), new Vector3(0.18f, 0.20f, lensDepth), lensMat);
+            AddPiece(ct, PrimitiveType.Sphere, new Vector3( 0.2f, 0.66f, 0.45f), new Vector3(0.18f, 0.20f, lensDepth), lensMat);
+            AddPiece(ct, PrimitiveType.Cube,   new Vector3(0f,   0.66f, 0.45f), new Vector3(0.16f, 0.05f, 0.05f), bridgeMat);
         }
 
         private void BuildHat(Transform ct, CosmeticItem h)

@@ -105,17 +105,17 @@ namespace JALMENIA.Presentation.Character
         {
             if (player == null || model == null) return;
 
-            if (!TryGetModelVisualBoundsIgnoringStates(model, out var a))
+            if (!TryGetModelVisualBoundsIgnoringStates(model, out var modelBounds))
             {
                 // No visible renderers - nothing to fit; collider keeps its current shape.
                 return;
             }
 
-            var b = player.transform.position.y;
+            var originY = player.transform.position.y;
 
             // Example: origin at y=2.0 and mesh bottom at y=1.7 gives dy=0.3, lifting the model so
             // the lowest point sits on the origin.
-            var dy = b - a.min.y;
+            var dy = originY - modelBounds.min.y;
             // Shifts under half a millimetre are skipped to avoid nudging the transform on every
             // bind.
             if (Mathf.Abs(dy) > 0.0005f)
@@ -123,28 +123,28 @@ namespace JALMENIA.Presentation.Character
                 model.transform.position += Vector3.up * dy;
                 // The cached bounds are moved by the same amount so the collider below is fitted
                 // to the seated model without a second scan.
-                a.center += Vector3.up * dy;
+                modelBounds.center += Vector3.up * dy;
             }
 
-            var c = player.GetComponent<CapsuleCollider>();
-            if (c == null) return; // sandbox player without a collider - nothing else to do
+            var capsule = player.GetComponent<CapsuleCollider>();
+            if (capsule == null) return; // sandbox player without a collider - nothing else to do
 
             // A floor of 0.5 keeps a tiny or flat model from producing a degenerate capsule.
-            var height = Mathf.Max(0.5f, a.size.y);
+            var height = Mathf.Max(0.5f, modelBounds.size.y);
             // Centre is relative to the player origin; this assumes the player transform is
             // unscaled and unrotated in Y.
-            var centerY = a.center.y - b;
+            var centerY = modelBounds.center.y - originY;
             // Example: a 1.4 m wide model gives 0.7, clamped to 0.6; a 0.3 m wide one gives 0.15,
             // raised to 0.28.
-            var radius = Mathf.Clamp(Mathf.Max(a.size.x, a.size.z) * 0.5f, 0.28f, 0.6f);
+            var radius = Mathf.Clamp(Mathf.Max(modelBounds.size.x, modelBounds.size.z) * 0.5f, 0.28f, 0.6f);
             // A capsule needs radius no more than half its height, so short models shrink the
             // radius.
             radius = Mathf.Min(radius, height * 0.5f);
 
-            c.direction = 1; // local Y
-            c.height = height;
-            c.center = new Vector3(0f, centerY, 0f);
-            c.radius = radius;
+            capsule.direction = 1; // local Y
+            capsule.height = height;
+            capsule.center = new Vector3(0f, centerY, 0f);
+            capsule.radius = radius;
         }
 
         /// <summary>World-space render bounds of the visible model, INCLUDING disabled renderers.</summary>

@@ -86,9 +86,9 @@ namespace JALMENIA.Presentation.Character
             // without polluting the authored model namespace.
             for (var p = t.parent; p != null; p = p.parent)
             {
-                var n2 = p.name;
+                var ancestorName = p.name;
                 for (int i = 0; i < CosmeticContainers.Length; i++)
-                    if (n2 == CosmeticContainers[i]) return true;
+                    if (ancestorName == CosmeticContainers[i]) return true;
             }
             return false;
         }

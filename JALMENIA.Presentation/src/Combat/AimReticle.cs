@@ -99,13 +99,13 @@ namespace JALMENIA.Presentation.Combat
                 float dx = x + 0.5f - size * 0.5f;
                 float dy = y + 0.5f - size * 0.5f;
                 float r = Mathf.Sqrt(dx * dx + dy * dy) / (size * 0.5f);
-                float a1 = 1f - Mathf.SmoothStep(0.62f, 0.74f, r);
-                float a2 = Mathf.SmoothStep(0.66f, 0.76f, r) - Mathf.SmoothStep(0.80f, 0.90f, r);
+                float discAlpha = 1f - Mathf.SmoothStep(0.62f, 0.74f, r);
+                float haloAlpha = Mathf.SmoothStep(0.66f, 0.76f, r) - Mathf.SmoothStep(0.80f, 0.90f, r);
                 byte a, rgb;
                 // The stronger of the two layers wins: a white disk, otherwise a dark halo capped
                 // at alpha 200 of 255.
-                if (a1 >= a2) { rgb = 255; a = (byte)(Mathf.Clamp01(a1) * 255f); }
-                else { rgb = 0; a = (byte)(Mathf.Clamp01(a2) * 200f); }
+                if (discAlpha >= haloAlpha) { rgb = 255; a = (byte)(Mathf.Clamp01(discAlpha) * 255f); }
+                else { rgb = 0; a = (byte)(Mathf.Clamp01(haloAlpha) * 200f); }
                 // Hard cutoff keeps the square corners of the quad transparent.
                 if (r > 0.94f) a = 0;
                 pixels[y * size + x] = new Color32(rgb, rgb, rgb, a);

@@ -165,14 +165,14 @@ namespace JALMENIA.Presentation.Combat
 
             RefreshNameplate();
 
-            bool o = _agent.IsOut;
+            bool isOut = _agent.IsOut;
             // Acts only on transitions, so elimination or proxy hiding runs once per change.
-            if (o == _onlineOut) return;
-            _onlineOut = o;
+            if (isOut == _onlineOut) return;
+            _onlineOut = isOut;
             // The local player gets the full elimination with camera and spectator handling;
             // remote proxies are only hidden.
-            if (_agent.IsLocalPlayer) SetEliminated(o);
-            else SetProxyOut(o);
+            if (_agent.IsLocalPlayer) SetEliminated(isOut);
+            else SetProxyOut(isOut);
         }
 
         /// <summary>

@@ -288,8 +288,7 @@ namespace JALMENIA.Presentation.Combat
             // The ground-pound threshold is a fixed 10 units/s fall speed and does not come from
             // the definition.
             bool isGroundPound = playerFallSpeed < -10f;
-            int  dmg = isGroundPound ? definition.groundPoundStompDamage : definition.stompDamage;
-            TakeDamage(dmg);
+            TakeDamage(isGroundPound ? definition.groundPoundStompDamage : definition.stompDamage);
 
             // Only vertical speed is replaced, so the player keeps horizontal momentum. The bounce
             // still applies when this stomp killed the enemy.

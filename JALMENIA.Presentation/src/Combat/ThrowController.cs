@@ -248,8 +248,7 @@ namespace JALMENIA.Presentation.Combat
             // Includes inactive projectiles: they sit inactive until thrown.
             _pool = Object.FindObjectsByType<ThrowableProjectile>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             if (_audio != null) foreach (var p in _pool) p.SetAudio(_audio);
-            GameObject heldGo = new GameObject("HeldThrowable");
-            _held = heldGo.AddComponent<HeldThrowable>();       // display only
+            _held = new GameObject("HeldThrowable").AddComponent<HeldThrowable>();       // display only
             _reticle = new GameObject("AimReticle").AddComponent<AimReticle>();
         }
 
@@ -541,7 +540,7 @@ namespace JALMENIA.Presentation.Combat
             if (fp && _camera != null)
             {
                 Transform cam = _camera.transform;
-                t.SetPositionAndRotation(cam.position + cam.rotation * new Vector3(0.22f, -0.18f, 0.45f), cam.rotation);
+                t.SetPositionAndRotation(cam.position + cam.rotation * FpGunLocal, cam.rotation);
                 return;
             }
             InputSnapshot snap = _input.Current;
@@ -719,10 +718,10 @@ namespace JALMENIA.Presentation.Combat
         {
             if (_reticle == null) return;
             (Vector3 origin, Vector3 dir) = AimRay();
-            float dotR = _zoomed ? 0.22f : 0.35f;
+            float reticleDiameter = _zoomed ? 0.22f : 0.35f;
             // With no hit the reticle sits at full range facing back along the ray.
-            if (WaterGunRay(origin, dir, out RaycastHit hit)) _reticle.Show(hit.point, hit.normal, ReticleRed, dotR);
-            else _reticle.Show(origin + dir * _gun.Range, -dir, ReticleRed, dotR);
+            if (WaterGunRay(origin, dir, out RaycastHit hit)) _reticle.Show(hit.point, hit.normal, ReticleRed, reticleDiameter);
+            else _reticle.Show(origin + dir * _gun.Range, -dir, ReticleRed, reticleDiameter);
         }
 
         // Closest hit within range, ignoring the shooter's own hierarchy.
@@ -730,17 +729,16 @@ namespace JALMENIA.Presentation.Combat
         {
             best = default;
             bool found = false;
-            float r = _gun.Range;
             // Only the first 8 hits are kept, with no ordering; the closest is picked below.
-            int n = Physics.RaycastNonAlloc(origin, dir, _hitBuf, r, aimMask, QueryTriggerInteraction.Ignore);
-            float midRange = float.MaxValue;
+            int n = Physics.RaycastNonAlloc(origin, dir, _hitBuf, _gun.Range, aimMask, QueryTriggerInteraction.Ignore);
+            float bestDist = float.MaxValue;
             for (int i = 0; i < n; i++)
             {
                 var h = _hitBuf[i];
                 // Any collider under the shooter's root is skipped, so the ray never hits the
                 // shooter.
                 if (_playerTransform != null && h.collider.transform.root == _playerTransform.root) continue;
-                if (h.distance < midRange) { midRange = h.distance; best = h; found = true; }
+                if (h.distance < bestDist) { bestDist = h.distance; best = h; found = true; }
             }
             return found;
         }

@@ -8,7 +8,7 @@ using VContainer;
 
 namespace JALMENIA.Presentation.Dialogue
 {
-    /// <summary>Sprint 7 — dialogue panel. Fades in while the dialogue service is showing and mirrors
+    /// <summary>Dialogue panel. Fades in while the dialogue service is showing and mirrors
     /// the current speaker and line each frame. Panel is built in code so the scene needs
     /// no hierarchy for it.</summary>
     public sealed class DialogueView : MonoBehaviour

@@ -8,7 +8,7 @@ using VContainer;
 
 namespace JALMENIA.Presentation.HUD
 {
-    /// <summary>Sprint 5 — boss encounter HUD. Hidden until the boss enters Phase 1;
+    /// <summary>Boss encounter HUD. Hidden until the boss enters Phase 1;
     /// a 3-pip HP strip tracks the phases. Panel built in code so the scene needs no
     /// hierarchy for it.</summary>
     public sealed class BossHUD : MonoBehaviour

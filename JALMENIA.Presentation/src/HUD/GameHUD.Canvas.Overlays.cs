@@ -56,11 +56,11 @@ namespace JALMENIA.Presentation.HUD
             return rt;
         }
 
-        private static void AddBg(RectTransform rt, Color color, bool cornerRadius)
+        private static void AddBg(RectTransform rt, Color color, bool rounded)
         {
             var img = rt.gameObject.AddComponent<Image>();
             img.color = color;
-            if (cornerRadius)
+            if (rounded)
             {
                 img.sprite = UISprites.Rounded(16);
                 img.type = Image.Type.Sliced;

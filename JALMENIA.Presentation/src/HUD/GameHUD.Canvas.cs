@@ -185,10 +185,10 @@ namespace JALMENIA.Presentation.HUD
             // 1 = dry (full), 0 = soaked (empty) — counts DOWN, like a health bar
             float health = _wetnessRef.IsSoaked ? 0f : 1f - _wetnessRef.Wetness01;
 
-            var bg = _wetnessFill.rectTransform;
-            var size = bg.sizeDelta;
+            var fillRt = _wetnessFill.rectTransform;
+            var size = fillRt.sizeDelta;
             size.x = _wetnessFillWidth * health;
-            bg.sizeDelta = size;
+            fillRt.sizeDelta = size;
 
             _wetnessFill.color = Color.Lerp(HpLow, HpFull, health);
 

@@ -295,9 +295,9 @@ namespace JALMENIA.Presentation.HUD
                 // The chip is built lazily on the first non-negative ping. A hide request before
                 // that has nothing to hide.
                 if (ms < 0) return; // nothing ever shown — don't build a chip for it
-                var r0 = MakeRect(_canvasRoot, "PingLabel", new Vector2(1f, 1f), new Vector2(1f, 1f), new Vector2(1f, 1f),
+                var pingChip = MakeRect(_canvasRoot, "PingLabel", new Vector2(1f, 1f), new Vector2(1f, 1f), new Vector2(1f, 1f),
                     new Vector2(-14f, -8f), new Vector2(170f, 30f));
-                _pingLabel = MakeCenteredLabel(r0, string.Empty, 18f, Vector2.zero, new Vector2(170f, 30f));
+                _pingLabel = MakeCenteredLabel(pingChip, string.Empty, 18f, Vector2.zero, new Vector2(170f, 30f));
                 _pingLabel.alignment = TextAlignmentOptions.MidlineRight;
                 _pingLabel.fontStyle = FontStyles.Normal;
             }

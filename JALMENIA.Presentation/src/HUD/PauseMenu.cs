@@ -166,12 +166,12 @@ namespace JALMENIA.Presentation.HUD
         private void BuildUI()
         {
             // Sorting order 1200 keeps this above the team lobby canvas, which uses 900.
-            const int layer = 1200;
+            const int sortingOrder = 1200;
             var canvasGo = new GameObject("PauseMenu_Canvas");
             canvasGo.transform.SetParent(transform, false);
             var canvas = canvasGo.AddComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-            canvas.sortingOrder = layer;
+            canvas.sortingOrder = sortingOrder;
             var scaler = canvasGo.AddComponent<CanvasScaler>();
             scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             scaler.referenceResolution = new Vector2(1920f, 1080f);

@@ -244,9 +244,7 @@ namespace JALMENIA.Presentation.HUD
             var pickImg = pick.GetComponent<Image>();
             if (pickImg != null) pickImg.color = TeamPalette.Panel(team, 0.85f);
 
-            // Copied into a local so each lambda keeps its own team value.
-            var captured = team;
-            pick.onClick.AddListener(() => _net?.SetLocalTeam(captured));
+            pick.onClick.AddListener(() => _net?.SetLocalTeam(team));
         }
 
         private void OnDestroy()

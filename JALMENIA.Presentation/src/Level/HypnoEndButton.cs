@@ -109,13 +109,13 @@ namespace JALMENIA.Presentation.Level
             // _input is null until Init runs, and the button stays inert until then.
             if (_activated || !_playerNearby || _input == null) return;
 
-            var player = PlayerInputResolver.For(_nearbyPlayer, _input);
-            if (!player.Current.InteractPressed) return;
+            var input = PlayerInputResolver.For(_nearbyPlayer, _input);
+            if (!input.Current.InteractPressed) return;
 
             // StartCoroutine runs ActivateSequence up to its first yield before returning. That
             // sets _activated this frame, so a held or repeated press cannot start a second
             // sequence.
-            player.ConsumeInteractPress();
+            input.ConsumeInteractPress();
             StartCoroutine(ActivateSequence());
         }
 
@@ -194,8 +194,7 @@ namespace JALMENIA.Presentation.Level
         private void ShowPrompt()
         {
             if (_hud == null) return;
-            string txt = Loc(promptKey, promptFallback);
-            _hud.ShowActionPrompt(txt);
+            _hud.ShowActionPrompt(Loc(promptKey, promptFallback));
         }
 
         private string Loc(string key, string fallback)

@@ -28,9 +28,8 @@ namespace JALMENIA.Presentation.Level
         private void Awake()
         {
             // Trigger is the gameplay semantic; we don't need/want rigid-body contact.
-            Collider col = GetComponent<Collider>();
             // Unity sends OnTriggerEnter and OnTriggerExit only when a collider is a trigger.
-            col.isTrigger = true;
+            GetComponent<Collider>().isTrigger = true;
         }
 
         /// <summary>

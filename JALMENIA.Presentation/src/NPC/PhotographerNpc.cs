@@ -155,7 +155,7 @@ namespace JALMENIA.Presentation.NPC
             // retry line and does not restart the quest.
             QuestStatus? status = _quests?.GetStatus(QuestId);
             bool retry = status == QuestStatus.Active;
-            string prompt = _loc != null ? _loc.Get(retry ? retryLineKey : greetLineKey) : (retry ? retryLineKey : greetLineKey);
+            string line = _loc != null ? _loc.Get(retry ? retryLineKey : greetLineKey) : (retry ? retryLineKey : greetLineKey);
 
             if (status != QuestStatus.Active)
             {
@@ -166,7 +166,7 @@ namespace JALMENIA.Presentation.NPC
             _carry?.StartCarry();
 
             string speakerName = Resolve(nameKey);
-            _dialogue?.Show(speakerName, new[] { prompt });
+            _dialogue?.Show(speakerName, new[] { line });
         }
 
         private void ShowPrompt()

@@ -178,8 +178,8 @@ namespace JALMENIA.Presentation.NPC
 
             string speakerName = Resolve(nameKey);
             // Without localization, the raw key is shown as the line.
-            string prompt = _loc != null ? _loc.Get(thankLineKey) : thankLineKey;
-            _dialogue?.Show(speakerName, new[] { prompt });
+            string line = _loc != null ? _loc.Get(thankLineKey) : thankLineKey;
+            _dialogue?.Show(speakerName, new[] { line });
         }
 
         /// <summary>
