@@ -135,7 +135,7 @@ namespace Fusion.CodeGen {
 
             if (type.IsStruct()) {
               using (log.ScopeStruct(type)) {
-                bool typeWeaved = WeaveStruct(asm, type);
+                WeaveStruct(asm, type);
               }
             }
           }
@@ -177,11 +177,11 @@ namespace Fusion.CodeGen {
       using var h = new ProfilerSampleHandle("Calculate Struct Size");
       if (typeRef.IsPrimitive || typeRef.IsArray) return 1;
 
-      var field             = typeRef;
+      var currentType       = typeRef;
       var size              = 0;
 
-      while (field != null) {
-        var typeDef = field.Resolve();
+      while (currentType != null) {
+        var typeDef = currentType.Resolve();
         if (typeDef.IsValueType == false) {
           size = int.MaxValue;
           break; // not a pure struct, can't have a struct size
@@ -196,8 +196,8 @@ namespace Fusion.CodeGen {
 
           size = size + s;
         }
-        // The loop always runs once. Clearing field ends it, so base types are never visited.
-        field = null;
+        // The loop always runs once. Clearing currentType ends it, so base types are never visited.
+        currentType = null;
       }
 
       return size;
@@ -231,15 +231,15 @@ namespace Fusion.CodeGen {
         return asm.Modified = true;
       }
 
-      var c = fields.Count;
+      var fieldCount = fields.Count;
 
-      var statc = fields.Count(_ => _.IsStatic);
+      var staticFieldCount = fields.Count(_ => _.IsStatic);
       if (typeDef.HasAttribute<CompilerGeneratedAttribute>() == true) {
         typeDef.AddAttribute<NetworkStructWeavedAttribute, int, int>(asm, 0, 0);
 
         return asm.Modified = true;
       }
-      if (statc == c) {
+      if (staticFieldCount == fieldCount) {
         log.Warn(typeDef.Name + " only contains static fields... this will always have a word size of 0");
         typeDef.AddAttribute<NetworkStructWeavedAttribute, int, int>(asm, 0, 0);
         return asm.Modified = true;
@@ -248,8 +248,8 @@ namespace Fusion.CodeGen {
       var nonStatic  = fields.Where(_ => _.IsStatic == false).ToList();
       var calcWordCount = CalculateStructWordCount(typeRef);
       var calcAlignWord = 0;
-      // ctr[0] is the value of the attribute's first constructor argument.
-      var oldWordCountVal = typeDef.TryGetAttributeInstance<WordCountAttribute>(asm, out var ctr) ? (int?)ctr[0] : null;
+      // wordCountArgs[0] is the value of the attribute's first constructor argument.
+      var oldWordCountVal = typeDef.TryGetAttributeInstance<WordCountAttribute>(asm, out var wordCountArgs) ? (int?)wordCountArgs[0] : null;
       if (calcWordCount == int.MaxValue) {
         log.AssertMessage(!(oldWordCountVal == null || oldWordCountVal.HasValue && oldWordCountVal.Value < 0), "ExecutableWordCountAttribute must be supplied");
         return false;
@@ -266,8 +266,7 @@ namespace Fusion.CodeGen {
         }
 
         if (oldWordCountVal != null) {
-          var uv = oldWordCountVal.Value;
-          if (uv <= 0)
+          if (oldWordCountVal.Value <= 0)
             log.Warn($"{typeDef.FullName} was marked with a WordCountAttribute, but has a size of {oldWordCountVal.Value}... Ignoring attribute");
           else{
             calcWordCount = oldWordCountVal.Value;

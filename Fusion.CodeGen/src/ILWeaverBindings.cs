@@ -73,8 +73,7 @@ namespace Fusion.CodeGen {
           }),
           Errors = new List<string>(),
         };
-        ILWeaver weaver   = new ILWeaver();
-        bool changed = weaver.Weave(asm);
+        bool changed = new ILWeaver().Weave(asm);
         // Errors collected during weaving are logged only after Weave returns, so they are
         // included in the error check that follows.
         foreach (string error in asm.Errors) {
@@ -82,8 +81,7 @@ namespace Fusion.CodeGen {
         }
         if (logger.Messages.Any(_ => _.DiagnosticType == DiagnosticType.Error)) return new ILPostProcessResult(null, logger.Messages);
         if (changed) {
-          InMemoryAssembly assembly = new InMemoryAssembly(asm.CecilAssembly.MainModule.Assembly.ToPeData(), asm.CecilAssembly.MainModule.Assembly.ToPdbData());
-          return new ILPostProcessResult(assembly, logger.Messages);
+          return new ILPostProcessResult(new InMemoryAssembly(asm.CecilAssembly.MainModule.Assembly.ToPeData(), asm.CecilAssembly.MainModule.Assembly.ToPdbData()), logger.Messages);
         }
 
         

@@ -202,10 +202,7 @@ namespace Fusion.CodeGen {
       // cannot be resolved. stopAtBaseType itself is not yielded.
       while (type != null && type != stopAtBaseType) {
         yield return type;
-        var baseType = type.BaseType != null
-        ? type.BaseType.TryResolve()
-        : null;
-        type = baseType as TypeDefinition;
+        type = type.BaseType != null ? type.BaseType.TryResolve() : null;
       }
     }
 
@@ -250,10 +247,9 @@ namespace Fusion.CodeGen {
 
     public static FieldReference GetLoadable(this FieldDefinition field) {
       // property declaring type is generic instance, operand declaring type is bare type def
-      var instance = new FieldReference(field.Name, field.FieldType, field.DeclaringType.IsGenericInstance
+      return new FieldReference(field.Name, field.FieldType, field.DeclaringType.IsGenericInstance
         ? ((GenericInstanceType)field.DeclaringType.DeclaringType.ResolveGeneric(field.DeclaringType)).Resolve()
         : field.DeclaringType);
-      return instance;
     }
 
     public static void AddInterface<T>(this TypeDefinition type, ILWeaverAssembly asm) {
@@ -335,8 +331,7 @@ namespace Fusion.CodeGen {
     /// in reflection order is used.
     /// </summary>
     public static MethodReference GetConstructor(this System.Type type, ModuleDefinition module, int argCount = 0) {
-      var ctor = type.GetConstructors().First(_ => _.GetParameters().Length == argCount);
-      return module.ImportReference(ctor);
+      return module.ImportReference(type.GetConstructors().First(_ => _.GetParameters().Length == argCount));
     }
     public static void AddTo(this MethodDefinition method, TypeDefinition type) => type.Methods.Add(method);
     public static void AddTo(this PropertyDefinition property, TypeDefinition type) => type.Properties.Add(property);
@@ -464,8 +459,7 @@ namespace Fusion.CodeGen {
       if (ignore)
         return method;
 
-      var param = method.Parameters[index];
-      var paramType = param.ParameterType;
+      var paramType = method.Parameters[index].ParameterType;
 
       if (type != null && (type.Type != null ? paramType.Is(type.Type) : paramType.Is(type.TypeReference)) == false)
         throw new ILWeaverException($"Method '{method}' must have a parameter at position '{index}' of type '{type}'");

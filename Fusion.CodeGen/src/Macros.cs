@@ -105,11 +105,10 @@ namespace Fusion.CodeGen {
       Action<ILProcessor> test = _ => {
         start(_);
         _.Emit(OpCodes.Blt, il.Create(OpCodes.Nop));
-        var e = _.Body.Instructions[_.Body.Instructions.Count - 1];
+        var blt = _.Body.Instructions[_.Body.Instructions.Count - 1];
         _.Emit(OpCodes.Br, il.Create(OpCodes.Nop));
         _.Body.Instructions[_.Body.Instructions.Count - 1].Operand = startIL;
-        var l = _.Body.Instructions[_.Body.Instructions.Count - 1];
-        e.Operand = l;
+        blt.Operand = _.Body.Instructions[_.Body.Instructions.Count - 1];
         _.Body.OptimizeMacros();
       };
 
@@ -164,7 +163,7 @@ namespace Fusion.CodeGen {
       var variable = Body.AddVariableDefinition(variableType);
       // A struct enumerator must be called through its address (ldloca). Loading it by value would
       // call MoveNext on a copy, and the loop would never advance.
-      var structType = enumeratorType.Resolve().IsValueType;
+      var isStructEnumerator = enumeratorType.Resolve().IsValueType;
 
       il.Emit(OpCodes.Callvirt, EnumerableType.CreateMethodReference(
         enumeratorType.FullName + " GetEnumerator()", MethodCallingConvention.Default, MethodAttributes.Public));
@@ -175,7 +174,7 @@ namespace Fusion.CodeGen {
       var endOfTryCatch = il.Create(OpCodes.Nop);
 
       il.Append(startIL);
-      if (structType)
+      if (isStructEnumerator)
         il.Emit(OpCodes.Ldloca, enumerator);
       else
         il.Emit(OpCodes.Ldloc, enumerator);
@@ -184,7 +183,7 @@ namespace Fusion.CodeGen {
       // When MoveNext returns false, control goes to exitLoop, whose leave sends it to the code
       // after the handler. That leave is what runs the finally block.
       il.Emit(OpCodes.Brfalse, exitLoop);
-      if (structType)
+      if (isStructEnumerator)
         il.Emit(OpCodes.Ldloca, enumerator);
       else
         il.Emit(OpCodes.Ldloc, enumerator);
@@ -199,7 +198,7 @@ namespace Fusion.CodeGen {
       il.Emit(OpCodes.Leave, endOfTryCatch);
 
       Action<ILProcessor> cleanup = il => {
-        if (structType)
+        if (isStructEnumerator)
           il.Emit(OpCodes.Ldloca, enumerator);
         else
           il.Emit(OpCodes.Ldloc, enumerator);

@@ -24,7 +24,7 @@ namespace Fusion.CodeGen
     /// <summary>
     /// Keyed by id and type full name, so one id used with two types gives two separate variables.
     /// </summary>
-    Dictionary<(string, string), VariableDefinition> _fields = new Dictionary<(string, string), VariableDefinition>();
+    Dictionary<(string, string), VariableDefinition> _variables = new Dictionary<(string, string), VariableDefinition>();
     private TargetVariableAddrInfo _targetVariable;
     public bool                TargetAddrUsed { get; set; }
 
@@ -105,13 +105,13 @@ namespace Fusion.CodeGen
     /// </summary>
     public VariableDefinition GetOrCreateVariable(string id, TypeReference type, ILProcessor il = null)
     {
-      if (_fields.TryGetValue((id, type.FullName), out var variable))
+      if (_variables.TryGetValue((id, type.FullName), out var variable))
       {
         return variable;
       }
       
       variable = CreateVariable(type, il);
-      _fields.Add((id, type.FullName), variable);
+      _variables.Add((id, type.FullName), variable);
 
       return variable;
     }

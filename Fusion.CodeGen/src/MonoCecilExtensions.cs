@@ -137,8 +137,7 @@ namespace Fusion.CodeGen {
       var length = field.Name.Length - 17;
 
       do {
-        var properties = declaringType.Properties;
-        foreach (var p in properties) {
+        foreach (var p in declaringType.Properties) {
           name = p.Name;
           if (name != null && name.Length == length && (field.Name[1] == name[0]) && string.Compare(field.Name, 2, name, 1, length - 1) == 0) {
             property = p;
@@ -194,15 +193,14 @@ namespace Fusion.CodeGen {
       var typeReference = type as TypeDefinition;
       if (typeReference != null) {
         typeReference = typeReference.Resolve();
-        var td = (TypeDefinition)typeReference;
-        typeReference = td;
+        var td = typeReference;
         if ((td.IsInterface || td.IsAbstract || (!td.IsClass && !td.IsValueType)) && typeReference.BaseType != null) {
           typeReference = typeReference.BaseType.Resolve();
         }
-        var methodCount = 0;
-        while ((TypeReference)typeReference != null) {
+        var depth = 0;
+        while (typeReference != null) {
           // The counter caps the walk at five types, so a legitimately deep hierarchy also throws.
-          if (methodCount++ > 4) throw new InvalidOperationException($"Possible infinite hierarchy loop detected on {type}");
+          if (depth++ > 4) throw new InvalidOperationException($"Possible infinite hierarchy loop detected on {type}");
 
           var td2 = typeReference.Resolve();
           for (int i = 0; i < td2.CustomAttributes.Count; ++i) {
@@ -411,8 +409,7 @@ namespace Fusion.CodeGen {
     }
 
     public static MethodReference ImportGetter<T, TResult>(this ModuleDefinition module, Expression<Func<T, TResult>> methodExpression, TypeReference genericParameterProvider = null) {
-      var methodReference = ImportMethod(module, methodExpression.Body, genericParameterProvider);
-      return methodReference;
+      return ImportMethod(module, methodExpression.Body, genericParameterProvider);
     }
 
     public static FieldReference ImportField<T, TResult>(this ModuleDefinition module, Expression<Func<T, TResult>> fieldExpression, TypeReference genericParameterProvider = null) {
@@ -446,13 +443,11 @@ namespace Fusion.CodeGen {
     }
 
     public static MethodReference ImportMethod<T, TResult>(this ModuleDefinition module, Expression<Func<T, TResult>> methodExpression, TypeReference genericParameterProvider = null) {
-      var methodReference = ImportMethod(module, methodExpression.Body, genericParameterProvider);
-      return methodReference;
+      return ImportMethod(module, methodExpression.Body, genericParameterProvider);
     }
 
     public static MethodReference ImportMethod<T>(this ModuleDefinition module, Expression<Action<T>> methodExpression, TypeReference genericParameterProvider = null) {
-      var methodReference = ImportMethod(module, methodExpression.Body, genericParameterProvider);
-      return methodReference;
+      return ImportMethod(module, methodExpression.Body, genericParameterProvider);
     }
 
     public static TypeReference ImportType<T>(this ModuleDefinition module) {

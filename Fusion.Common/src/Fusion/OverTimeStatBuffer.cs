@@ -26,7 +26,7 @@ namespace Fusion
     /// <summary>
     /// Shared by every buffer, so all samples use one clock.
     /// </summary>
-    private static Timer _time;
+    private static Timer _timer;
     private static double _timeLocked;
 
     public const int CAPACITY = 64;
@@ -42,12 +42,12 @@ namespace Fusion
 
     public static double GetTime()
     {
-      if (!_time.IsRunning)
+      if (!_timer.IsRunning)
       {
-        _time = Timer.StartNew();
+        _timer = Timer.StartNew();
       }
       // Add 1 second because we want to avoid zero in 24/7 games
-      return _time.ElapsedInSeconds + 1;
+      return _timer.ElapsedInSeconds + 1;
     }
 
     public static void UpdateTime()
@@ -172,9 +172,7 @@ namespace Fusion
       if (_count == 0)
         return null;
 
-      var sum = CalculateSum();
-      var count = (double)_count;
-      return sum / count;
+      return CalculateSum() / _count;
     }
 
     public double? CalculateDuration()
@@ -293,8 +291,7 @@ namespace Fusion
 
       for (int i = 0; i < _count; ++i)
       {
-        var sample = Get(i);
-        values[i] = sample.Value;
+        values[i] = Get(i).Value;
       }
       return _count;
     }
@@ -305,16 +302,14 @@ namespace Fusion
 
       for (int i = 0; i < _count; ++i)
       {
-        var sample = Get(i);
-        values[i] = (float)sample.Value;
+        values[i] = (float)Get(i).Value;
       }
       return _count;
     }
 
     internal void Add(double value, bool accumulate = true)
     {
-      var sample = new Sample { Time = _timeLocked, Value = value };
-      Add(sample, accumulate);
+      Add(new Sample { Time = _timeLocked, Value = value }, accumulate);
     }
 
     private void EnsureCapacity<T>(ref T[] array)
