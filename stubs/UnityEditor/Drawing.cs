@@ -71,7 +71,6 @@ namespace UnityEditor
             if (s_Cache.TryGetValue(key, out var cached)) return cached;
             var result = s_Cache[key] = new List<PropertyDrawer>();
             var field = property.fieldInfo;
-            bool isElement = property.m_Steps.Length > 0 && property.m_Steps.Last().Index >= 0;
             bool isArray = property.isArray;
             if (field != null && !isArray)
             {
@@ -86,11 +85,11 @@ namespace UnityEditor
             }
             if (property.valueType != null && !isArray)
             {
-                var tt = GetDrawerTypeForType(property.propertyType == SerializedPropertyType.ManagedReference && property.managedReferenceValue != null
+                var typeDrawerType = GetDrawerTypeForType(property.propertyType == SerializedPropertyType.ManagedReference && property.managedReferenceValue != null
                     ? property.valueType : property.valueType);
-                if (tt != null)
+                if (typeDrawerType != null)
                 {
-                    var d = (PropertyDrawer)Activator.CreateInstance(tt, true);
+                    var d = (PropertyDrawer)Activator.CreateInstance(typeDrawerType, true);
                     d.m_FieldInfo = field; d.m_Order = result.Count;
                     result.Add(d);
                 }

@@ -100,8 +100,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            object r = EngineLoop.CallMessage(this, methodName, value);
-            return r is IEnumerator e ? StartCoroutine(e) : null;
+            return EngineLoop.CallMessage(this, methodName, value) is IEnumerator e ? StartCoroutine(e) : null;
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }

@@ -411,14 +411,12 @@ namespace UnityEngine
             switch (obj)
             {
                 case GameObject go:
-                    bool active = go.activeInHierarchy;
-                    DestroyTree(go, active);
+                    DestroyTree(go, go.activeInHierarchy);
                     go.transform.m_Parent?.m_Children.Remove(go.transform);
                     go.transform.m_Parent = null;
                     break;
                 case Component c:
-                    bool act = c.gameObject != null && c.gameObject.activeInHierarchy;
-                    DestroyComponent(c, act);
+                    DestroyComponent(c, c.gameObject != null && c.gameObject.activeInHierarchy);
                     c.gameObject?.m_Components.Remove(c);
                     break;
                 default:

@@ -33,7 +33,7 @@ namespace UnityEngine
             public bool colorOverLifetime, sizeOverLifetime;
         }
 
-        private readonly Settings m_S = new Settings();
+        private readonly Settings m_Settings = new Settings();
 
         public bool isPlaying { get; private set; } = true;
         public bool isStopped => !isPlaying;
@@ -42,11 +42,11 @@ namespace UnityEngine
         /// <summary>The velocity of the latest Emit(EmitParams, count) call.</summary>
         public Vector3 lastEmitVelocity { get; private set; }
 
-        public MainModule main => new MainModule(m_S);
-        public EmissionModule emission => new EmissionModule(m_S);
-        public ShapeModule shape => new ShapeModule(m_S);
-        public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(m_S);
-        public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(m_S);
+        public MainModule main => new MainModule(m_Settings);
+        public EmissionModule emission => new EmissionModule(m_Settings);
+        public ShapeModule shape => new ShapeModule(m_Settings);
+        public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(m_Settings);
+        public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(m_Settings);
 
         public void Play() => Play(true);
         public void Play(bool withChildren) => isPlaying = true;

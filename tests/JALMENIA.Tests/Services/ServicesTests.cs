@@ -62,7 +62,7 @@ namespace JALMENIA.Tests.Services
             Run(match, clock, MatchService.CountdownSeconds + 0.5f);
             Assert.Equal(MatchState.Active, match.State);
             Assert.False(match.Standings[1].IsOut);
-            Run(match, clock, 60f + MatchService.MaxOvertimeSeconds);
+            Run(match, clock, match.SetDuration + MatchService.MaxOvertimeSeconds);
             Assert.Equal(MatchState.SetOver, match.State);
             Assert.Equal("KIRMIZI", roundOver);
 
