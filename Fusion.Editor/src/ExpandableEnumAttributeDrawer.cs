@@ -257,12 +257,12 @@ namespace Fusion.Editor {
         var result = (visibleEntries + 1) * (EditorGUIUtility.singleLineHeight + EditorGUIUtility.standardVerticalSpacing);
         
         if (attribute.ShowInlineHelp) {
-          foreach (var t in _enumDrawer.Fields) {
-            if (!FusionEditorGUI.IsHelpExpanded(this, GetHelpPath(property, t))) {
+          foreach (var field in _enumDrawer.Fields) {
+            if (!FusionEditorGUI.IsHelpExpanded(this, GetHelpPath(property, field))) {
               continue;
             }
             // Exact size of the drawn documentation
-            if (FusionCodeDoc.FindEntry(t) is { } codeDoc) {
+            if (FusionCodeDoc.FindEntry(field) is { } codeDoc) {
               result += FusionEditorGUI.GetInlineBoxSize(codeDoc).y;
             }
           }

@@ -11,11 +11,11 @@ namespace Fusion.Editor {
   class FieldEditorButtonAttributeDrawer : DecoratingPropertyAttributeDrawer {
 
     protected override void OnGUIInternal(Rect position, SerializedProperty property, GUIContent label) {
-      var mainProperty = position;
+      var propertyRect = position;
       // The bottom row is reserved for the button, matching the extra height added in
       // GetPropertyHeightInternal.
-      mainProperty.height -= EditorGUIUtility.singleLineHeight + EditorGUIUtility.standardVerticalSpacing;
-      base.OnGUIInternal(mainProperty, property, label);
+      propertyRect.height -= EditorGUIUtility.singleLineHeight + EditorGUIUtility.standardVerticalSpacing;
+      base.OnGUIInternal(propertyRect, property, label);
       
       var buttonPosition = position;
       buttonPosition.yMin = position.yMax - EditorGUIUtility.singleLineHeight;

@@ -7,7 +7,7 @@ namespace Fusion.Editor {
   using Unity.Collections.LowLevel.Unsafe;
   using UnityEditor;
   using UnityEngine;
-  using X = UnityEngine.Debug;
+  using Debug = UnityEngine.Debug;
 
   /// <summary>
   /// Draws fixed-size int buffers of networked fields, either directly for float and vector types
@@ -75,8 +75,7 @@ namespace Fusion.Editor {
           List<ValueTuple<Type, string, int>> removeKeys = new List<ValueTuple<Type, string, int>>();
           foreach (KeyValuePair<ValueTuple<Type, string, int>, PropertyEntry> entry in _used) {
             var propertyEntry = entry.Value;
-            var ttl = --propertyEntry.TTL;
-            if (ttl < 0) {
+            if (--propertyEntry.TTL < 0) {
               removeKeys.Add(entry.Key);
               foreach (FusionUnitySurrogateBaseWrapper item in propertyEntry.Wrappers) {
                 _wrappersPool[item.Surrogate.GetType()].Push(item);
@@ -110,7 +109,6 @@ namespace Fusion.Editor {
         WasUsed = true;
         var createdNew = false;
 
-        var refValue = type;
         // Keyed by surrogate type, property path and target count, so a multi-edit selection gets
         // one wrapper per target.
         var key       = (type, property.propertyPath, property.serializedObject.targetObjects.Length);
@@ -121,7 +119,7 @@ namespace Fusion.Editor {
           // A partly destroyed entry is not expected; it is rebuilt only when all of its wrappers
           // are gone.
           if (aliveWrapperCount != cachedPropertyEntry.Wrappers.Length) {
-            X.Assert(aliveWrapperCount == 0);
+            Debug.Assert(aliveWrapperCount == 0);
             _used.Remove(key);
             createdNew = true;
           } else {
@@ -132,9 +130,9 @@ namespace Fusion.Editor {
 
         FusionUnitySurrogateBaseWrapper[] wrappers = new FusionUnitySurrogateBaseWrapper[key.Length];
 
-        if (!_wrappersPool.TryGetValue(refValue, out var pool)) {
+        if (!_wrappersPool.TryGetValue(type, out var pool)) {
           pool = new Stack<FusionUnitySurrogateBaseWrapper>();
-          _wrappersPool.Add(refValue, pool);
+          _wrappersPool.Add(type, pool);
         }
 
         for (int i = 0; i < wrappers.Length; ++i) {
@@ -153,10 +151,10 @@ namespace Fusion.Editor {
 
           // A reused wrapper keeps its surrogate only if the type matches; otherwise a new one is
           // created with the given capacity.
-          if (wrappers[i].SurrogateType != refValue) {
-            wrappers[i].Surrogate = (UnitySurrogateBase)Activator.CreateInstance(refValue);
+          if (wrappers[i].SurrogateType != type) {
+            wrappers[i].Surrogate = (UnitySurrogateBase)Activator.CreateInstance(type);
             wrappers[i].Surrogate.Init(capacity);
-            wrappers[i].SurrogateType = refValue;
+            wrappers[i].SurrogateType = type;
           }
         }
 
@@ -194,7 +192,7 @@ namespace Fusion.Editor {
         // A fixed buffer element that is not an array element shows up in multi-edit, which gets
         // one line and no editor.
         if (!bufferProperty.GetFixedBufferElementAtIndex(0).IsArrayElement()) {
-          X.Assert(property.serializedObject.targetObjects.Length > 1);
+          Debug.Assert(property.serializedObject.targetObjects.Length > 1);
           return EditorGUIUtility.singleLineHeight;
         }
 
@@ -234,7 +232,7 @@ namespace Fusion.Editor {
         Array.Resize(ref _buffer, Math.Max(_buffer.Length, bufferProperty.fixedBufferSize));
 
         if (!bufferProperty.GetFixedBufferElementAtIndex(0).IsArrayElement()) {
-          X.Assert(property.serializedObject.targetObjects.Length > 1);
+          Debug.Assert(property.serializedObject.targetObjects.Length > 1);
           SetInfo("Type does not support multi-edit");
           EditorGUI.LabelField(position, label);
           return;
@@ -266,7 +264,7 @@ namespace Fusion.Editor {
           }
         } else {
           // single object - single value
-          X.Assert(entry.Surrogates.Length == 1);
+          Debug.Assert(entry.Surrogates.Length == 1);
           if (UpdateSurrogateFromFixedBuffer(bufferProperty, entry.Surrogates[0], writeBack: false, force: _pool.Flush)) {
             entry.Property.serializedObject.Update();
           }
@@ -316,7 +314,7 @@ namespace Fusion.Editor {
     /// </summary>
     unsafe void DoFloatField(Rect position, SerializedProperty property, GUIContent label, IUnityValueSurrogate<float> surrogate) {
       var            fixedBufferProperty = GetFixedBufferProperty(property);
-      X.Assert(1 == fixedBufferProperty.fixedBufferSize);
+      Debug.Assert(1 == fixedBufferProperty.fixedBufferSize);
 
       var fixedBufferElementProperty = fixedBufferProperty.GetFixedBufferElementAtIndex(0);
       
@@ -342,7 +340,7 @@ namespace Fusion.Editor {
 
       try {
         var fixedBufferProperty = GetFixedBufferProperty(property);
-        X.Assert(count == fixedBufferProperty.fixedBufferSize);
+        Debug.Assert(count == fixedBufferProperty.fixedBufferSize);
         // count is 2 to 4 here, and the same buffer receives the encoded result after an edit.
         int* ints = stackalloc int[count];
         for (int i = 0; i < count; i++) {
@@ -353,33 +351,33 @@ namespace Fusion.Editor {
 
         int dirty = 0;
         T dataProperty = readerWriter.DataProperty;
-        var fp = (float*)&dataProperty;
+        var values = (float*)&dataProperty;
 
         var id = GUIUtility.GetControlID(_multiFieldPrefixId, FocusType.Keyboard, position);
         position = UnityInternal.EditorGUI.MultiFieldPrefixLabel(position, id, label, count);
 
         // A layout pass can give zero width; the sub-fields are skipped then, but EndProperty
         // still runs.
-        if (position.width > (float)1) {
+        if (position.width > 1.0f) {
           using (new EditorGUI.IndentLevelScope(-EditorGUI.indentLevel)) {
             // be a little careful, floats are inclusive, so we need to be conservative with the width
-            float w = ((position.width - (float)(count - 1) * SpacingSubLabel) / (float)count);
-            Rect b = new Rect(position) {width = w,};
+            float width = ((position.width - (float)(count - 1) * SpacingSubLabel) / (float)count);
+            Rect valRect = new Rect(position) {width = width,};
             for (int i = 0; i < count; i++) {
               GUIContent element = _vectorProperties[i];
               float labelWidth = EditorStyles.label.CalcSize(element).x;
               using (new FusionEditorGUI.LabelWidthScope(labelWidth)) {
                 EditorGUI.BeginChangeCheck();
-                float newValue = EditorGUI.FloatField(b, label: element!, value: fp[i]);
+                float newValue = EditorGUI.FloatField(valRect, label: element!, value: values[i]);
                 if (EditorGUI.EndChangeCheck()) {
                   // Each bit marks an edited component, so only those buffer elements are written
                   // back and other values in a multi-edit are kept.
                   dirty |= 1 << i;
-                  fp[i] = newValue;
+                  values[i] = newValue;
                 }
               }
 
-              b.x += w + SpacingSubLabel;
+              valRect.x += width + SpacingSubLabel;
             }
           }
         }
@@ -404,7 +402,7 @@ namespace Fusion.Editor {
 
     private SerializedProperty GetFixedBufferProperty(SerializedProperty prop) {
       var result = prop.FindPropertyRelativeOrThrow(FixedBufferFieldName);
-      X.Assert(result.isFixedBuffer);
+      Debug.Assert(result.isFixedBuffer);
       return result;
     }
 
@@ -458,7 +456,7 @@ namespace Fusion.Editor {
         // force skips the compare, so every word is copied starting at index 0.
         if (!force) {
           while (i < len) {
-            X.Assert(bufferProperty.propertyType == SerializedPropertyType.Integer);
+            Debug.Assert(bufferProperty.propertyType == SerializedPropertyType.Integer);
             if (bufferProperty.intValue != ints[i]) {
               break;
             }

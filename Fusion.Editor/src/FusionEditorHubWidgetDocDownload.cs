@@ -86,7 +86,7 @@ namespace Fusion.Editor {
     /// the current GUI pass.
     /// </summary>
     internal static void DrawWidget(FusionEditorHubWindow window, FusionEditorHubWidget widget) {
-      var      padding           = 32;
+      var      iconSize          = 32;
       var      margin            = 14;
       var      actionButtonSize  = 42;
       var      actionRowSpacing  = 8;
@@ -125,11 +125,11 @@ namespace Fusion.Editor {
       var actionAreaSize = (hasContent ? 2 : 0) * actionButtonSize + Mathf.Max(0, (hasContent ? 2 : 0) - 1) * actionButtonGap;
       // The text width excludes the icon column (32 + 2 * 14 = 60), the button area and the
       // spacing on both sides.
-      var maxWidth       = window.ContentSize.x - (padding + margin * 2) - actionAreaSize - actionButtonSpace * 2;
+      var maxWidth       = window.ContentSize.x - (iconSize + margin * 2) - actionAreaSize - actionButtonSpace * 2;
       var contentHeight  = Mathf.CeilToInt(GUI.skin.label.CalcHeight(content, maxWidth));
       // The row is at least tall enough for the 32 px icon plus button padding, and grows with
       // wrapped text.
-      var mainRowHeight  = Mathf.Max(padding + GUI.skin.button.padding.top + GUI.skin.button.padding.bottom, contentHeight + GUI.skin.button.padding.top);
+      var mainRowHeight  = Mathf.Max(iconSize + GUI.skin.button.padding.top + GUI.skin.button.padding.bottom, contentHeight + GUI.skin.button.padding.top);
       var actionRowCount = (hasPackageFile ? 1 : 0) + (hasUrl ? 1 : 0);
       // Each action row adds 42 + 8 = 50 px, so a widget with both a zip asset and a URL is 100 px
       // taller than the main row.
@@ -154,13 +154,13 @@ namespace Fusion.Editor {
 
       if (widget.Icon != null) {
         GUI.DrawTexture(
-          new Rect(rect.x + margin, buttonRect.y + (mainRowHeight - padding) / 2, padding, padding),
+          new Rect(rect.x + margin, buttonRect.y + (mainRowHeight - iconSize) / 2, iconSize, iconSize),
           widget.Icon,
           ScaleMode.ScaleToFit
         );
       }
 
-      var leftPadding  = padding + margin * 2;
+      var leftPadding  = iconSize + margin * 2;
       var rightPadding = rect.xMax - actionButtonSpace;
 
       if (hasContent) {
@@ -202,15 +202,15 @@ namespace Fusion.Editor {
         if (hasContent) {
           if (hasPackageFile) {
             // The package version is read from the zip once and then cached per asset path.
-            var node = GetUpdateRowLabel("package", GetPackageZipVersion(widget), installedVersion: GetDocumentationDownloadVersion());
-            if (DrawActionRow(GetNextActionRect(), UpdateButtonContent, label: node, indent: leftPadding, buttonSize: actionButtonSize)) {
+            var rowLabel = GetUpdateRowLabel("package", GetPackageZipVersion(widget), installedVersion: GetDocumentationDownloadVersion());
+            if (DrawActionRow(GetNextActionRect(), UpdateButtonContent, label: rowLabel, indent: leftPadding, buttonSize: actionButtonSize)) {
               EditorApplication.delayCall += () => UpdateDocumentation(widget, fromPackage: true);
             }
           }
 
           if (hasUrl) {
-            var node = GetUpdateRowLabel("web", availableVersion: null, installedVersion: GetDocumentationDownloadVersion());
-            if (DrawActionRow(GetNextActionRect(), UpdateButtonContent, label:node, indent: leftPadding, buttonSize: actionButtonSize)) {
+            var rowLabel = GetUpdateRowLabel("web", availableVersion: null, installedVersion: GetDocumentationDownloadVersion());
+            if (DrawActionRow(GetNextActionRect(), UpdateButtonContent, label:rowLabel, indent: leftPadding, buttonSize: actionButtonSize)) {
               EditorApplication.delayCall += () => UpdateDocumentation(widget, fromPackage: false);
             }
           }

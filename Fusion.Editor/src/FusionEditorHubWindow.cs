@@ -77,7 +77,7 @@ namespace Fusion.Editor {
         // The status icon is centred vertically and placed its own width plus 14px from the right
         // edge.
         textPosition.yMin = area.yMin + (area.height - StatusIconWidthDefault.y) / 2;
-        textPosition.xMin = area.xMax - (StatusIconWidthDefault.x + 14);
+        textPosition.xMin = area.xMax - (StatusIconWidthDefault.x + IconMargin);
         textPosition.width = StatusIconWidthDefault.y;
         textPosition.height = StatusIconWidthDefault.x;
         GUI.DrawTexture(textPosition, statusIcon);
@@ -86,7 +86,7 @@ namespace Fusion.Editor {
 
     public void DrawLogLevel(Texture2D icon, string text) {
       int height       = IconSize + GUI.skin.button.padding.top + GUI.skin.button.padding.bottom;
-      var area         = EditorGUILayout.GetControlRect(false, height, (GUILayoutOption[])new[] { GUILayout.ExpandWidth(true) });
+      var area         = EditorGUILayout.GetControlRect(false, height, GUILayout.ExpandWidth(true));
 
       GUI.Label(area, icon, GetButtonPaneStyle);
 
@@ -103,9 +103,7 @@ namespace Fusion.Editor {
       var popupHeight = EditorStyles.popup.CalcSize(new GUIContent("T")).y;
       // Centres the popup vertically in the row. A row at y=10 with height 40 and an 18px popup
       // gives 10 + 20 - 9 = 21.
-      var extraHeight = area.y + area.height / 2 - popupHeight / 2;
-
-      area.y = extraHeight;
+      area.y = area.y + area.height / 2 - popupHeight / 2;
       area.height = popupHeight;
 
       _logSettingsDrawer.DrawLogLevelEnum(area);
@@ -125,11 +123,11 @@ namespace Fusion.Editor {
         using (new EditorGUI.DisabledScope(config == null)) {
           using (new EditorGUILayout.HorizontalScope()) {
             EditorGUI.BeginChangeCheck();
-            string changed = EditorGUILayout.TextField("", appId, HubSkin.textField, GUILayout.Height(StatusIconWidthDefault.y));
+            string newAppId = EditorGUILayout.TextField("", appId, HubSkin.textField, GUILayout.Height(StatusIconWidthDefault.y));
             if (EditorGUI.EndChangeCheck()) {
               // The setter is called only when the field changed in this event, and it receives
               // the trimmed text.
-              setAppId(changed.Trim());
+              setAppId(newAppId.Trim());
             }
           }
         }
@@ -159,12 +157,12 @@ namespace Fusion.Editor {
     }
 
     bool DrawNavButton(FusionEditorHubPage section, bool currentSection) {
-      var c = new GUIContent();
-      c.text  = "  " + section.Title;
-      c.image = section.Icon;
+      var content = new GUIContent();
+      content.text  = "  " + section.Title;
+      content.image = section.Icon;
 
       var style = currentSection ? Styles.ButtonActive : GUI.skin.button;
-      return GUILayout.Button(c, style, GUILayout.Height(NavButtonHeight), GUILayout.Width(NavButtonWidth));
+      return GUILayout.Button(content, style, GUILayout.Height(NavButtonHeight), GUILayout.Width(NavButtonWidth));
     }
 
     public virtual GUIStyle GetBoxStyle {

@@ -13,13 +13,13 @@ namespace Fusion.Editor {
     /// </summary>
     public override float GetPropertyHeight(SerializedProperty property, GUIContent label) {
       var areaOfInterestCellGridSize = SerializedPropertyUtilities.FindPropertyRelativeOrThrow(property, nameof(InterestManagementConfig.AreaOfInterestCellGridSize)).vector3IntValue;
-      float lines;
+      float height;
 
-      lines = EditorGUIUtility.singleLineHeight * 3;
+      height = EditorGUIUtility.singleLineHeight * 3;
       if (InterestManagementConfig.CheckCellHashIntOverflow(areaOfInterestCellGridSize.x, areaOfInterestCellGridSize.y, areaOfInterestCellGridSize.z)) {
-        lines += EditorGUIUtility.singleLineHeight;
+        height += EditorGUIUtility.singleLineHeight;
       }
-      return lines;
+      return height;
     }
 
     public override void OnGUI(Rect position, SerializedProperty property, GUIContent label) {

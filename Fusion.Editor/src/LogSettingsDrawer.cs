@@ -286,13 +286,13 @@ namespace Fusion.Editor {
       // Repeats of the same level define are not a conflict. Two different ones give null, and
       // none at all also gives null.
       foreach (var define in _defines[group]) {
-        if (_logLevels.TryGetValue(define, out var x)) {
+        if (_logLevels.TryGetValue(define, out var definedLevel)) {
           if (logLevel.HasValue) {
-            if (logLevel != x) {
+            if (logLevel != definedLevel) {
               return null;
             }
           } else {
-            logLevel = x;
+            logLevel = definedLevel;
           }
         }
       }

@@ -29,8 +29,8 @@ namespace Fusion.Editor {
         } else {
           // The picker always works with GameObjects, so a NetworkObject reference is unwrapped
           // first; a null reference gives null.
-          var no = (NetworkObject)property.objectReferenceValue;
-          go = no != null ? no.gameObject : null;
+          var networkObject = (NetworkObject)property.objectReferenceValue;
+          go = networkObject != null ? networkObject.gameObject : null;
         }
 
         EditorGUI.BeginChangeCheck();
@@ -205,9 +205,9 @@ namespace Fusion.Editor {
       _read = (int[] buffer, int charCount) => {
         unsafe {
           fixed (int* charsPtr = buffer) {
-            var bytesWritten = UTF32Tools.Convert( _str, (uint*)charsPtr, charCount ).CharacterCount;
-            if (bytesWritten < _str.Length) {
-              _str = _str.Substring(0, bytesWritten);
+            var charsWritten = UTF32Tools.Convert( _str, (uint*)charsPtr, charCount ).CharacterCount;
+            if (charsWritten < _str.Length) {
+              _str = _str.Substring(0, charsWritten);
             }
           }
         }
@@ -337,8 +337,8 @@ namespace Fusion.Editor {
           // height 100 at 16/9 gives 177.78; in a width of 300 that is an offset of 61 and a width
           // of 177, truncated to whole pixels.
           if (sideSize < viewRect.width) {
-            float inset2 = (viewRect.width - sideSize) / 2;
-            viewRect.x = viewRect.xMin + (int)inset2;
+            float centerOffset = (viewRect.width - sideSize) / 2;
+            viewRect.x = viewRect.xMin + (int)centerOffset;
             viewRect.width = (int)sideSize;
           }
         }
@@ -353,17 +353,17 @@ namespace Fusion.Editor {
         Vector2 startPoint = new Vector2(innerRect.xMin, invertY ? (1f - innerRect.yMin) : innerRect.yMin);
         Vector2 endPoint = new Vector2(innerRect.xMax, invertY ? (1f - innerRect.yMax) : innerRect.yMax);
 
-        Vector2 thesum = Rect.NormalizedToPoint(viewRect, startPoint);
-        Vector2 thesum2 = Rect.NormalizedToPoint(viewRect, endPoint);
+        Vector2 minPos = Rect.NormalizedToPoint(viewRect, startPoint);
+        Vector2 maxPos = Rect.NormalizedToPoint(viewRect, endPoint);
 
         // The 8px handles sit inside the rect at each corner. The y offsets move them up or down
         // depending on which screen edge the corner lands on.
-        Rect left_thumb = new Rect(thesum.x, thesum.y - (invertY ? 8 : 0), 8f, 8f);
-        Rect right_thumb = new Rect(thesum2.x - 8f, thesum2.y - (invertY ? 0 : 8), 8f, 8f);
-        Rect bottomleft_thumb = new Rect(thesum.x, thesum2.y - (invertY ? 0 : 8), 8f, 8f);
-        Rect topright_thumb = new Rect(thesum2.x - 8f, thesum.y - (invertY ? 8 : 0), 8f, 8f);
+        Rect left_thumb = new Rect(minPos.x, minPos.y - (invertY ? 8 : 0), 8f, 8f);
+        Rect right_thumb = new Rect(maxPos.x - 8f, maxPos.y - (invertY ? 0 : 8), 8f, 8f);
+        Rect bottomleft_thumb = new Rect(minPos.x, maxPos.y - (invertY ? 0 : 8), 8f, 8f);
+        Rect topright_thumb = new Rect(maxPos.x - 8f, minPos.y - (invertY ? 8 : 0), 8f, 8f);
 
-        Rect middle_drag = Rect.MinMaxRect(thesum.x, invertY ? thesum2.y : thesum.y, thesum2.x, invertY ? thesum.y : thesum2.y);
+        Rect middle_drag = Rect.MinMaxRect(minPos.x, invertY ? maxPos.y : minPos.y, maxPos.x, invertY ? minPos.y : maxPos.y);
 
         // Check cursor state
         if (lockCursorStyle == MouseCursor.Arrow) {
@@ -437,16 +437,16 @@ namespace Fusion.Editor {
 
         if (current.type == EventType.MouseDrag) {
           if (isDragNewRect) {
-            Vector2 a1 = Rect.PointToNormalized(viewRect, mouseDownStart);
-            Vector2 b1 = Rect.PointToNormalized(viewRect, current.mousePosition);
+            Vector2 downStartNormalized = Rect.PointToNormalized(viewRect, mouseDownStart);
+            Vector2 mouseNormalized = Rect.PointToNormalized(viewRect, current.mousePosition);
 
             Rect thisRect;
             if (invertY) {
               // The new rect spans the start point and the current point, ordered with min/max and
               // clamped to 0..1, with y flipped under InvertY.
-              thisRect = Rect.MinMaxRect(Math.Max(0, Math.Min(a1.x, b1.x)), Math.Max(0, 1f - Math.Max(a1.y, b1.y)), Math.Min(1, Math.Max(a1.x, b1.x)), Math.Min(1, 1f - Math.Min(a1.y, b1.y)));
+              thisRect = Rect.MinMaxRect(Math.Max(0, Math.Min(downStartNormalized.x, mouseNormalized.x)), Math.Max(0, 1f - Math.Max(downStartNormalized.y, mouseNormalized.y)), Math.Min(1, Math.Max(downStartNormalized.x, mouseNormalized.x)), Math.Min(1, 1f - Math.Min(downStartNormalized.y, mouseNormalized.y)));
             } else {
-              thisRect = Rect.MinMaxRect(Math.Max(0, Math.Min(a1.x, b1.x)), Math.Max(0, Math.Min(a1.y, b1.y)), Math.Min(1, Math.Max(a1.x, b1.x)), Math.Min(1, Math.Max(a1.y, b1.y)));
+              thisRect = Rect.MinMaxRect(Math.Max(0, Math.Min(downStartNormalized.x, mouseNormalized.x)), Math.Max(0, Math.Min(downStartNormalized.y, mouseNormalized.y)), Math.Min(1, Math.Max(downStartNormalized.x, mouseNormalized.x)), Math.Min(1, Math.Max(downStartNormalized.y, mouseNormalized.y)));
             }
             property.rectValue = thisRect;
 
@@ -454,13 +454,13 @@ namespace Fusion.Editor {
 
           } else if (isDragAll) {
 
-            Vector2 a1 = Rect.PointToNormalized(viewRect, current.mousePosition);
+            Vector2 mouseNormalized = Rect.PointToNormalized(viewRect, current.mousePosition);
 
             // Moving keeps width and height. Position is clamped at 0, then pushed back from 1.
             // For example, x 0.9 with width 0.2 gives xMax 1.1, so x becomes 0.8.
             Rect thisRect = new Rect(innerRect) {
-              x = Math.Max((a1.x - mouseDownStart.x), 0f),
-              y = Math.Max((invertY ? (1f - a1.y + mouseDownStart.y) : (a1.y - mouseDownStart.y)), 0f),
+              x = Math.Max((mouseNormalized.x - mouseDownStart.x), 0f),
+              y = Math.Max((invertY ? (1f - mouseNormalized.y + mouseDownStart.y) : (mouseNormalized.y - mouseDownStart.y)), 0f),
             };
 
             if (thisRect.xMax > 1f) {
@@ -479,23 +479,23 @@ namespace Fusion.Editor {
             shouldRepaint = true;
 
           } else if (isDragXMin || isDragXMax || isDragYMin || isDragYMax) {
-            Vector2 a1 = Rect.PointToNormalized(viewRect, current.mousePosition);
+            Vector2 mouseNormalized = Rect.PointToNormalized(viewRect, current.mousePosition);
             // Dragging a handle keeps at least 0.05 of width and 0.2 (min_size × 4) of height.
             const float min_size = 0.05f;
 
             Rect thisRect;
             if (invertY) {
               thisRect = Rect.MinMaxRect(
-                isDragXMin ? Math.Min(a1.x, innerRect.xMax - min_size) : innerRect.xMin,
-                isDragYMin ? Math.Min(1f - a1.y, innerRect.yMax - min_size * 4f) : innerRect.yMin,
-                isDragXMax ? Math.Max(a1.x, innerRect.xMin + min_size) : innerRect.xMax,
-                isDragYMax ? Math.Max(1f - a1.y, innerRect.yMin + min_size * 4f) : innerRect.yMax);
+                isDragXMin ? Math.Min(mouseNormalized.x, innerRect.xMax - min_size) : innerRect.xMin,
+                isDragYMin ? Math.Min(1f - mouseNormalized.y, innerRect.yMax - min_size * 4f) : innerRect.yMin,
+                isDragXMax ? Math.Max(mouseNormalized.x, innerRect.xMin + min_size) : innerRect.xMax,
+                isDragYMax ? Math.Max(1f - mouseNormalized.y, innerRect.yMin + min_size * 4f) : innerRect.yMax);
             } else {
               thisRect = Rect.MinMaxRect(
-                isDragXMin ? Math.Min(a1.x, innerRect.xMax - min_size) : innerRect.xMin,
-                isDragYMin ? Math.Min(a1.y, innerRect.yMax - min_size * 4f) : innerRect.yMin,
-                isDragXMax ? Math.Max(a1.x, innerRect.xMin + min_size) : innerRect.xMax,
-                isDragYMax ? Math.Max(a1.y, innerRect.yMin + min_size * 4f) : innerRect.yMax);
+                isDragXMin ? Math.Min(mouseNormalized.x, innerRect.xMax - min_size) : innerRect.xMin,
+                isDragYMin ? Math.Min(mouseNormalized.y, innerRect.yMax - min_size * 4f) : innerRect.yMin,
+                isDragXMax ? Math.Max(mouseNormalized.x, innerRect.xMin + min_size) : innerRect.xMax,
+                isDragYMax ? Math.Max(mouseNormalized.y, innerRect.yMin + min_size * 4f) : innerRect.yMax);
             }
             property.rectValue = thisRect;
             shouldRepaint = true;
@@ -531,7 +531,7 @@ namespace Fusion.Editor {
           };
         }
 
-        GUIStyle blah = _compactValueStyle;
+        GUIStyle valueStyle = _compactValueStyle;
         if (!shrink) {
           GUI.Label(new Rect(numberRect) {
             x = (numberRect.xMin + 0 * (singleLabelSize + 4)),
@@ -563,21 +563,21 @@ namespace Fusion.Editor {
         };
 
         using (EditorGUI.ChangeCheckScope changeScope = new EditorGUI.ChangeCheckScope()) {
-          float num0, num1, num2, num3;
+          float xMin, xMax, yMin, yMax;
 
           // Under InvertY the third and fourth fields show yMax then yMin, so "T" shows the edge
           // that is on top in the flipped view.
           if (invertY) {
-            num0 = EditorGUI.DelayedFloatField(valueRect0, (float)Math.Round(innerRect.xMin, (shrink) ? 2 : 3), blah);
-            num1 = EditorGUI.DelayedFloatField(valueRect1, (float)Math.Round(innerRect.xMax, (shrink) ? 2 : 3), blah);
-            num3 = EditorGUI.DelayedFloatField(valueRect2, (float)Math.Round(innerRect.yMax, (shrink) ? 2 : 3), blah);
-            num2 = EditorGUI.DelayedFloatField(valueRect3, (float)Math.Round(innerRect.yMin, (shrink) ? 2 : 3), blah);
+            xMin = EditorGUI.DelayedFloatField(valueRect0, (float)Math.Round(innerRect.xMin, (shrink) ? 2 : 3), valueStyle);
+            xMax = EditorGUI.DelayedFloatField(valueRect1, (float)Math.Round(innerRect.xMax, (shrink) ? 2 : 3), valueStyle);
+            yMax = EditorGUI.DelayedFloatField(valueRect2, (float)Math.Round(innerRect.yMax, (shrink) ? 2 : 3), valueStyle);
+            yMin = EditorGUI.DelayedFloatField(valueRect3, (float)Math.Round(innerRect.yMin, (shrink) ? 2 : 3), valueStyle);
 
           } else {
-            num0 = EditorGUI.DelayedFloatField(valueRect0, (float)Math.Round(innerRect.xMin, (shrink) ? 2 : 3), blah);
-            num1 = EditorGUI.DelayedFloatField(valueRect1, (float)Math.Round(innerRect.xMax, (shrink) ? 2 : 3), blah);
-            num2 = EditorGUI.DelayedFloatField(valueRect2, (float)Math.Round(innerRect.yMin, (shrink) ? 2 : 3), blah);
-            num3 = EditorGUI.DelayedFloatField(valueRect3, (float)Math.Round(innerRect.yMax, (shrink) ? 2 : 3), blah);
+            xMin = EditorGUI.DelayedFloatField(valueRect0, (float)Math.Round(innerRect.xMin, (shrink) ? 2 : 3), valueStyle);
+            xMax = EditorGUI.DelayedFloatField(valueRect1, (float)Math.Round(innerRect.xMax, (shrink) ? 2 : 3), valueStyle);
+            yMin = EditorGUI.DelayedFloatField(valueRect2, (float)Math.Round(innerRect.yMin, (shrink) ? 2 : 3), valueStyle);
+            yMax = EditorGUI.DelayedFloatField(valueRect3, (float)Math.Round(innerRect.yMax, (shrink) ? 2 : 3), valueStyle);
           }
 
           if (changeScope.changed) {
@@ -586,20 +586,20 @@ namespace Fusion.Editor {
 
             // Each typed edge is kept 0.05 from its opposite edge. xMin is applied before xMax, so
             // the xMax clamp uses the new xMin.
-            if (num0 != innerRect.xMin) {
-              innerRect.xMin = Math.Min(num0, innerRect.xMax - min_size);
+            if (xMin != innerRect.xMin) {
+              innerRect.xMin = Math.Min(xMin, innerRect.xMax - min_size);
             }
 
-            if (num1 != innerRect.xMax) {
-              innerRect.xMax = Math.Max(num1, innerRect.xMin + min_size);
+            if (xMax != innerRect.xMax) {
+              innerRect.xMax = Math.Max(xMax, innerRect.xMin + min_size);
             }
 
-            if (num3 != innerRect.yMax) {
-              innerRect.yMax = Math.Max(num3, innerRect.yMin + min_size);
+            if (yMax != innerRect.yMax) {
+              innerRect.yMax = Math.Max(yMax, innerRect.yMin + min_size);
             }
 
-            if (num2 != innerRect.yMin) {
-              innerRect.yMin = Math.Min(num2, innerRect.yMax - min_size);
+            if (yMin != innerRect.yMin) {
+              innerRect.yMin = Math.Min(yMin, innerRect.yMax - min_size);
             }
 
             property.rectValue = innerRect;
@@ -611,12 +611,12 @@ namespace Fusion.Editor {
         Vector2 borderStart = new Vector2(innerRect.xMin, invertY ? (1f - innerRect.yMin) : innerRect.yMin);
         Vector2 borderEnd = new Vector2(innerRect.xMax, invertY ? (1f - innerRect.yMax) : innerRect.yMax);
 
-        Vector2 borderStart1 = Rect.NormalizedToPoint(viewRect, borderStart);
-        Vector2 borderEnd1 = Rect.NormalizedToPoint(viewRect, borderEnd);
+        Vector2 borderStartPos = Rect.NormalizedToPoint(viewRect, borderStart);
+        Vector2 borderEndPos = Rect.NormalizedToPoint(viewRect, borderEnd);
 
         // Translucent fill over the selection. It uses innerRect after the field edits, so typed
         // values show in the same pass.
-        EditorGUI.DrawRect(Rect.MinMaxRect(borderStart1.x, invertY ? borderEnd1.y : borderStart1.y, borderEnd1.x, invertY ? borderStart1.y : borderEnd1.y), new Color(1f, 1f, 1f, 0.1f));
+        EditorGUI.DrawRect(Rect.MinMaxRect(borderStartPos.x, invertY ? borderEndPos.y : borderStartPos.y, borderEndPos.x, invertY ? borderStartPos.y : borderEndPos.y), new Color(1f, 1f, 1f, 0.1f));
       } else {
         Debug.LogWarning($"{nameof(NormalizedRectAttribute)} only valid on {typeof(UnityEngine.Rect)} fields. Will use default rendering for '{property.type} {property.name}' in class '{fieldInfo.DeclaringType}'.");
         EditorGUI.PropertyField(position, property, label);

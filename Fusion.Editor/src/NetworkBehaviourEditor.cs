@@ -85,12 +85,12 @@ namespace Fusion.Editor {
 
       // These types have children but draw on one line with no foldout arrow. NetworkBool is
       // matched by name, as it is a struct that would otherwise count as foldable.
-      static bool WillDrawFoldout(SerializedProperty i) {
-        if (!i.hasChildren) {
+      static bool WillDrawFoldout(SerializedProperty property) {
+        if (!property.hasChildren) {
           return false;
         }
 
-        switch (i.propertyType) {
+        switch (property.propertyType) {
           case SerializedPropertyType.String:
           case SerializedPropertyType.Color:
           case SerializedPropertyType.ObjectReference:
@@ -105,7 +105,7 @@ namespace Fusion.Editor {
           case SerializedPropertyType.Quaternion:
             return false;
           default:
-            if (string.Equals(i.type, NETWORK_BOOL_TYPE_NAME, StringComparison.Ordinal)) {
+            if (string.Equals(property.type, NETWORK_BOOL_TYPE_NAME, StringComparison.Ordinal)) {
               return false;
             }
             return true;

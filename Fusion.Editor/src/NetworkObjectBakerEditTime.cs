@@ -59,7 +59,7 @@ namespace Fusion.Editor {
       var goid = GlobalObjectId.GetGlobalObjectIdSlow(obj);
 
       int hash = 0;
-      hash = HashCodeUtilities.GetHashCodeDeterministic((int)goid.identifierType, hash);
+      hash = HashCodeUtilities.GetHashCodeDeterministic(goid.identifierType, hash);
       hash = HashCodeUtilities.GetHashCodeDeterministic(goid.assetGUID, hash);
       hash = HashCodeUtilities.GetHashCodeDeterministic(goid.targetObjectId, hash);
       hash = HashCodeUtilities.GetHashCodeDeterministic(goid.targetPrefabId, hash);

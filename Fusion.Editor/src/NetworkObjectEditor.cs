@@ -279,7 +279,7 @@ namespace Fusion.Editor {
 
         // The flag must be a single named enum member, because its ToString() is used as the field
         // name for the help lookup.
-        var mask      = obj.Flags.Has(flag);
+        var isSet      = obj.Flags.Has(flag);
 
         // FieldInfo is cached per flag in a static map, so reflection runs once per flag per
         // domain load.
@@ -293,10 +293,10 @@ namespace Fusion.Editor {
         var newValue = UnityEditor.EditorGUI.Toggle(
           FusionEditorGUI.LayoutHelpPrefix(this, info, false),
           name,
-          mask
+          isSet
         );
 
-        if (newValue != mask || (forceTo != null && newValue != forceTo.Value)) {
+        if (newValue != isSet || (forceTo != null && newValue != forceTo.Value)) {
           if (forceTo != null) {
             newValue = forceTo.Value;
           }

@@ -157,7 +157,7 @@ namespace Fusion.Editor {
 				position.yMin += PAD;
 				position.yMax -= PAD;
 
-				var clientRateIndex = property.FindPropertyRelativeOrThrow("Client");
+				var clientRateProperty = property.FindPropertyRelativeOrThrow("Client");
 				var serverIndex = property.FindPropertyRelativeOrThrow("ServerIndex");
 				var clientSendIndex = property.FindPropertyRelativeOrThrow("ClientSendIndex");
 				var serverSendIndex = property.FindPropertyRelativeOrThrow("ServerSendIndex");
@@ -229,7 +229,7 @@ namespace Fusion.Editor {
 				// object.
 				if (!oldValue.Equals(value)) {
 					value                 = clientTickRate.ClampSelection(value);
-					clientRateIndex.intValue = value.Client;
+					clientRateProperty.intValue = value.Client;
 					clientSendIndex.intValue = value.ClientSendIndex;
 					serverIndex.intValue  = value.ServerIndex;
 					serverSendIndex.intValue  = value.ServerSendIndex;

@@ -69,14 +69,14 @@ namespace Fusion.Editor {
 
 
     string DrawMangledRawGuid(Rect position, SerializedProperty property, GUIContent label) {
-      var tempProperty = property.Copy();
-      tempProperty.Next(true);
-      if (tempProperty.depth != property.depth + 1 || tempProperty.isFixedBuffer == false || tempProperty.fixedBufferSize != 2) {
+      var rawGuidProperty = property.Copy();
+      rawGuidProperty.Next(true);
+      if (rawGuidProperty.depth != property.depth + 1 || rawGuidProperty.isFixedBuffer == false || rawGuidProperty.fixedBufferSize != 2) {
         throw new InvalidOperationException();
       }
       
-      var element0 = tempProperty.GetFixedBufferElementAtIndex(0);
-      var element1 = tempProperty.GetFixedBufferElementAtIndex(1);
+      var element0 = rawGuidProperty.GetFixedBufferElementAtIndex(0);
+      var element1 = rawGuidProperty.GetFixedBufferElementAtIndex(1);
 
       string guidString;
       

@@ -12,7 +12,7 @@ namespace Fusion.Editor {
     protected override void OnGUIInternal(Rect position, SerializedProperty property, GUIContent label) {
       var attr = (UnityResourcePathAttribute) attribute;
 
-      using var scope1 = new FusionEditorGUI.PropertyScopeWithPrefixLabel(position, label, property, out position);
+      using var prefixScope = new FusionEditorGUI.PropertyScopeWithPrefixLabel(position, label, property, out position);
 
       position.width -= 40;
       EditorGUI.PropertyField(position, property, GUIContent.none, false);
@@ -31,7 +31,7 @@ namespace Fusion.Editor {
       }
 
       // Ping is enabled only when the load returned an object.
-      using var scope = new FusionEditorGUI.EnabledScope(obj);
+      using var enabledScope = new FusionEditorGUI.EnabledScope(obj);
 
       position.x += position.width;
       position.width = 40;
