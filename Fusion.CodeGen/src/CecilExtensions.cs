@@ -199,7 +199,7 @@ namespace Fusion.CodeGen {
       var name = signature.Substring(signature.LastIndexOf(' ', open) + 1, open - signature.LastIndexOf(' ', open) - 1);
       var parameters = signature.Substring(open + 1, signature.Length - open - 2).Trim();
       var definition = type.Resolve().GetMethodOrThrow(name, parameters.Length == 0 ? 0 : parameters.Split(',').Length);
-      var reference = definition.CloneAsMember(type);
+      var reference = type.Module.ImportReference(definition).CloneAsMember(type);
       reference.CallingConvention = callingConvention;
       reference.HasThis = (attributes & MethodAttributes.Static) == 0;
       return type.Module.ImportReference(reference);
@@ -214,7 +214,7 @@ namespace Fusion.CodeGen {
 
     public static MethodReference GetMethodOrThrow(this TypeReference type, string methodName, int? argCount = null) {
       var definition = type.Resolve().GetMethodOrThrow(methodName, argCount);
-      return type.Module.ImportReference(type is GenericInstanceType ? definition.CloneAsMember(type) : definition);
+      return type is GenericInstanceType ? type.Module.ImportReference(definition).CloneAsMember(type) : type.Module.ImportReference(definition);
     }
 
     public static MethodReference CloneAsMember(this MethodReference method, TypeReference declaringType) {

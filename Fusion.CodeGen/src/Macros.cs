@@ -22,18 +22,22 @@ namespace Fusion.CodeGen {
     }
 
     /// <summary>
-    /// Expects a value on the evaluation stack. It is duplicated so the null test consumes the
-    /// copy. The branch target is a fresh ldc.i4.0 that is created but never appended to the body,
-    /// so what the branch reaches depends on how the body is finalized.
+    /// GetArray must push the array whose length sizes the new array. It is duplicated so the null
+    /// test consumes the copy; a null array is popped and gives a length of zero.
     /// </summary>
     public void Emit(ILProcessor il) {
-      il.Emit(OpCodes.Dup);
-      il.Emit(OpCodes.Brfalse, il.Create(OpCodes.Ldc_I4_0));
-      // GetArray must push the array whose length sizes the new array. Ldlen then turns it into a
-      // native-int length that newarr accepts.
+      var isNull = il.Create(OpCodes.Pop);
+      var newArray = il.Create(OpCodes.Newarr, ArrayElementType);
       GetArray(il);
+      il.Emit(OpCodes.Dup);
+      il.Emit(OpCodes.Brfalse, isNull);
+      // Ldlen turns the array into a native-int length; conv.i4 matches it to the zero's int32.
       il.Emit(OpCodes.Ldlen);
-      il.Emit(OpCodes.Newarr, ArrayElementType);
+      il.Emit(OpCodes.Conv_I4);
+      il.Emit(OpCodes.Br, newArray);
+      il.Append(isNull);
+      il.Emit(OpCodes.Ldc_I4_0);
+      il.Append(newArray);
     }
   }
 
@@ -49,8 +53,8 @@ namespace Fusion.CodeGen {
       // Arrays are excluded even when generic, because they have no get_Count method to resolve on
       // a generic element type.
       if (CollectionType.IsGenericInstance && CollectionType.IsArray == false) {
-        ((GenericInstanceType)CollectionType.GetElementType())
-          .GetGenericInstanceMethodOrThrow("get_Count")
+        CollectionType.Module.ImportReference(((GenericInstanceType)CollectionType)
+          .GetGenericInstanceMethodOrThrow("get_Count"))
           .GetCallable((GenericInstanceType)CollectionType)
           .EmitCall(0, il);
       } else {
@@ -83,11 +87,13 @@ namespace Fusion.CodeGen {
       il.Emit(OpCodes.Ldc_I4_0);
       il.Emit(OpCodes.Stloc, counter);
       // This forward branch jumps straight to the test, so a zero-iteration loop never runs the
-      // body. Its target is patched later through startIL.
-      il.Emit(OpCodes.Br, il.Create(OpCodes.Nop));
-      // startIL is the br that was just appended, because Emit with a created instruction appends
-      // it last. The test's closing branch is pointed back at it.
-      var startIL = il.Body.Instructions[il.Body.Instructions.Count - 1];
+      // body.
+      var loopTest = il.Create(OpCodes.Ldloc, counter);
+      il.Emit(OpCodes.Br, loopTest);
+      // startIL is the first instruction of the body. The test's closing branch is pointed back
+      // at it.
+      var startIL = il.Create(OpCodes.Nop);
+      il.Append(startIL);
 
       Generator(il, counter);
 
@@ -96,43 +102,20 @@ namespace Fusion.CodeGen {
       il.Emit(OpCodes.Add);
       il.Emit(OpCodes.Stloc, counter);
 
-      il.Emit(OpCodes.Ldloc, counter);
+      il.Append(loopTest);
 
-      // The test compares the incremented counter, already on the stack, with the bound pushed by
-      // Start. blt is first given a placeholder, then retargeted to the trailing br.
+      // The test compares the counter, already on the stack, with the bound pushed by Start, and
+      // blt goes back to the body while the counter is lower.
       // OptimizeMacros then shortens branch forms where offsets allow.
       var start = Start;
       Action<ILProcessor> test = _ => {
         start(_);
-        _.Emit(OpCodes.Blt, il.Create(OpCodes.Nop));
-        var blt = _.Body.Instructions[_.Body.Instructions.Count - 1];
-        _.Emit(OpCodes.Br, il.Create(OpCodes.Nop));
-        _.Body.Instructions[_.Body.Instructions.Count - 1].Operand = startIL;
-        blt.Operand = _.Body.Instructions[_.Body.Instructions.Count - 1];
+        _.Emit(OpCodes.Blt, startIL);
         _.Body.OptimizeMacros();
       };
 
-
-      // The value left on the stack is duplicated and tested for zero. A zero skips the test and
-      // falls through to pop, so the stack stays balanced on both paths.
-      il.Emit(OpCodes.Dup);
-      il.Emit(OpCodes.Brfalse, il.Create(OpCodes.Nop));
-      il.Emit(OpCodes.Br, il.Create(OpCodes.Nop));
-      var ifNonZero = il.Body.Instructions[il.Body.Instructions.Count - 1];
-      il.Emit(OpCodes.Nop);
       test(il);
-      var skipLoad = il.Body.Instructions[il.Body.Instructions.Count - 1];
-      il.Emit(OpCodes.Br, il.Create(OpCodes.Nop));
-      var end = il.Body.Instructions[il.Body.Instructions.Count - 1];
-      il.Emit(OpCodes.Pop);
       Stop(il);
-      // Both forward jumps are retargeted to the last instruction that Stop emitted, after Stop
-      // has run. Because of this order, Stop must emit at least one instruction.
-      ifNonZero.Operand = il.Body.Instructions[il.Body.Instructions.Count - 1];
-      skipLoad.Operand = il.Body.Instructions[il.Body.Instructions.Count - 1];
-      il.Emit(OpCodes.Nop);
-      // end is given a new nop that is never appended to the body.
-      end.Operand = il.Create(OpCodes.Nop);
     }
   }
 
@@ -150,13 +133,13 @@ namespace Fusion.CodeGen {
     /// <summary>
     /// Emits a foreach over EnumerableType, wrapped in try/finally so the enumerator is disposed on
     /// every exit. The enumerator type is always built from List&lt;T&gt;.Enumerator, using the
-    /// first generic parameter of the resolved collection type. GetEnumerator on EnumerableType
+    /// first generic argument of the collection type. GetEnumerator on EnumerableType
     /// must therefore return exactly that type.
     /// </summary>
     public void Emit(ILProcessor il) {
-      var variableType = EnumerableType.GetElementType().Resolve().GenericParameters[0];
+      var variableType = ((GenericInstanceType)EnumerableType).GenericArguments[0];
 
-      var enumeratorType = new GenericInstanceType(Module.ImportReference(typeof(List<>.Enumerator)).Resolve());
+      var enumeratorType = new GenericInstanceType(Module.ImportReference(typeof(List<>.Enumerator)));
       enumeratorType.GenericArguments.Add(variableType);
 
       var enumerator = Body.AddVariableDefinition(enumeratorType);
@@ -187,9 +170,8 @@ namespace Fusion.CodeGen {
         il.Emit(OpCodes.Ldloca, enumerator);
       else
         il.Emit(OpCodes.Ldloc, enumerator);
-      // get_Current is looked up by the name of the element type's return type followed by "
-      // get_Current()".
-      il.Emit(OpCodes.Call, enumeratorType.CreateMethodReference(enumeratorType.GetElementType().Name + " get_Current()",
+      // get_Current is looked up by the element type followed by " get_Current()".
+      il.Emit(OpCodes.Call, enumeratorType.CreateMethodReference(variableType.FullName + " get_Current()",
         MethodCallingConvention.Default, MethodAttributes.Public));
       il.Emit(OpCodes.Stloc, variable);
       Generator(il, variable);

@@ -42,11 +42,9 @@ namespace JALMENIA.Presentation.Combat
                 return;
             }
 
-            // This caches the first player's Rigidbody and reuses it on later entries.
-            if (_playerBody == null)
-            {
-                _playerBody = other.GetComponent<Rigidbody>();
-            }
+            // Each entry reads the body of the player that entered, so co-op players stomp and
+            // bounce on their own.
+            _playerBody = other.GetComponent<Rigidbody>();
             if (_playerBody == null)
             {
                 return;

@@ -318,7 +318,7 @@ namespace JALMENIA.Presentation.HUD
             RefreshResultsContent();
             _resultsGroup.blocksRaycasts = true;
             StartCoroutine(FadeGroup(_resultsGroup, 1f, 0.35f));
-            _audio?.Play(string.IsNullOrEmpty(winner) ? AudioCue.CatCheer : AudioCue.RoundLose);
+            _audio?.Play(string.IsNullOrEmpty(winner) ? AudioCue.CatCheer : AudioCue.RoundWin);
         }
 
         private void RefreshResultsContent()

@@ -1,4 +1,5 @@
 using System.Linq;
+using JALMENIA.Core.Audio;
 using JALMENIA.Core.Input;
 using JALMENIA.Core.Match;
 using JALMENIA.Presentation.HUD;
@@ -55,6 +56,7 @@ namespace JALMENIA.Presentation.Tests.UI
 
             string screen = ScreenText.Dump();
             Assert.Contains("KIRMIZI TAKIMI seti kazandı!", screen);
+            Assert.Contains(AudioCue.RoundWin, s.Heard);
             Assert.Contains("KIRMIZI — 2 galibiyet", screen);
             Assert.Contains("   Ali  2  1  3", screen);
             Assert.Contains("MAVİ — 1 galibiyet", screen);

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using JALMENIA.Core.Audio;
 using JALMENIA.Domain.Combat;
 using JALMENIA.Infrastructure.Time;
 using JALMENIA.Presentation.HUD;
@@ -17,6 +19,7 @@ namespace JALMENIA.Presentation.Tests.UI
         public readonly HealthService Health;
         public readonly HUDService Hud = new HUDService();
         public readonly GameHUD View;
+        public readonly HeardCues Heard = new HeardCues();
 
         public HudScene()
         {
@@ -26,7 +29,7 @@ namespace JALMENIA.Presentation.Tests.UI
             Health = new HealthService(clock);
             EngineLoop.BeforeUpdate += Match.Tick;
             View = new GameObject("Scope").AddComponent<GameHUD>();
-            View.Construct(new ThrowableService(ThrowableCatalog.Defaults(), clock), Health, Hud, null, Match, null);
+            View.Construct(new ThrowableService(ThrowableCatalog.Defaults(), clock), Health, Hud, null, Match, Heard);
         }
 
         public void Dispose()
@@ -34,6 +37,14 @@ namespace JALMENIA.Presentation.Tests.UI
             EngineLoop.BeforeUpdate -= Match.Tick;
             EngineLoop.Reset();
         }
+    }
+
+    /// <summary>The cues the HUD asked to play, in order.</summary>
+    internal sealed class HeardCues : List<AudioCue>, IAudioService
+    {
+        public void Play(AudioCue cue) => Add(cue);
+        public void PlayLoop(AudioCue cue) { }
+        public void StopLoop(AudioCue cue) { }
     }
 
     internal static class Keys
