@@ -202,7 +202,7 @@ namespace Fusion.CodeGen {
       var reference = type.Module.ImportReference(definition).CloneAsMember(type);
       reference.CallingConvention = callingConvention;
       reference.HasThis = (attributes & MethodAttributes.Static) == 0;
-      return type.Module.ImportReference(reference);
+      return reference;
     }
 
     public static void EmitCall(this MethodReference method, int argCount, ILProcessor il) {
@@ -213,8 +213,8 @@ namespace Fusion.CodeGen {
     }
 
     public static MethodReference GetMethodOrThrow(this TypeReference type, string methodName, int? argCount = null) {
-      var definition = type.Resolve().GetMethodOrThrow(methodName, argCount);
-      return type is GenericInstanceType ? type.Module.ImportReference(definition).CloneAsMember(type) : type.Module.ImportReference(definition);
+      var imported = type.Module.ImportReference(type.Resolve().GetMethodOrThrow(methodName, argCount));
+      return type is GenericInstanceType ? imported.CloneAsMember(type) : imported;
     }
 
     public static MethodReference CloneAsMember(this MethodReference method, TypeReference declaringType) {
